@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// This class has no members. APIHandler fetches it with GetComponent.
+/// </summary>
+public class AuthAPI : MonoBehaviour
+{
+}

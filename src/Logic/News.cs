@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using Base;
+using ExternalScripts;
+using SimpleJSON;
+
+namespace Logic {
+	public class News {
+        public Dictionary<string, NewsData> All;
+        private static Logger log = LogContext.getLogger(typeof(Model));
+
+		public News() {
+            All = new Dictionary<string, NewsData>();
+        }
+
+		public bool update(JSONNode data) {
+            bool isNews = false;
+			if (data != null && data[Model.NEWS_TABLE] != null) {
+				foreach (KeyValuePair<string, JSONNode> row in data[Model.NEWS_TABLE]) {
+					try {
+						if (row.Key != "") {
+                            // Existing entries are looked up by the numeric form of the key, but
+                            // new entries are stored under the raw key; both agree only for plain
+                            // integer keys.
+                            string id = BaseUtils.toInt(row.Key).ToString();
+							if (All.ContainsKey(id)) All[id].update(row.Value);
+							else All.Add(row.Key, new NewsData(row.Value));
+							isNews = true;
+						}
+					} catch {
+                        log.error("Error news : " + row.Key);
+                    }
+				}
+			}
+            
+			return isNews;
+		}
+        
+        public void checkWindowPopup() {
+            string fav = Main.User.getStringPref("news");
+            if (fav == null) fav = "";
+            Dictionary<string, string> favorites = BaseUtils.ParseQueryString(fav);
+            bool isChange = false;
+
+            foreach (var row in All) {
+                if (row.Value.status == AllTypes.NEWS_OFF) continue;
+                if (row.Value.popup <= 0) continue;
+                // Shown if never shown before or if popup hours have passed since the last show;
+                // popup 2 means 7200 seconds.
+                if (!favorites.ContainsKey(row.Value.id) || BaseUtils.toInt(favorites[row.Value.id]) + row.Value.popup*3600 < User.getTimeNow()) {
+                    WindowShowNews.show(row.Value);
+                    isChange = true;
+
+                    // Stores the show time so the next popup waits a full interval.
+                    if (!favorites.ContainsKey(row.Value.id)) favorites.Add(row.Value.id, User.getTimeNow().ToString());
+                    else favorites[row.Value.id] = User.getTimeNow().ToString();
+				}
+            }
+
+            // Drops timestamps for news no longer loaded, and saves whenever anything changed.
+            Dictionary<string, string> newFav = new Dictionary<string, string>();
+            foreach (var row in favorites) {
+                if (All.ContainsKey(row.Key)) newFav.Add(row.Key, row.Value);
+                else isChange = true;
+            }
+
+            if (isChange) {
+                Main.User.setPref("news", BaseUtils.GetQueryString("", newFav));
+            }
+        }
+    }
+}

@@ -1,0 +1,256 @@
+using System.Collections.Generic;
+using System.Linq;
+using Base;
+using Logic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Per-student summary of marks and comments for one chat's journal; it never opens in cache mode.
+/// </summary>
+public class WindowParsStats : CommonWindow {
+    /// <summary>
+    /// Marks and comments collected for one student across all entries, oldest first.
+    /// </summary>
+    public class userStats {
+        public List<string> balls;
+
+        public List<string> comment;
+    }
+
+    public ScrollRect parsScroll;
+
+    private Dictionary<string, ShowParLine> parLines;
+
+    public ScrollRect groupScroll;
+
+    public ShowToggle toggleSubgroup;
+
+    private ShowMenuGroup selectedGroup;
+
+    private ShowParDay selectedParDay;
+
+    protected ChatData chatData;
+
+    private bool showSubgr;
+
+    public static void show(ChatData _chat, System.Action _close, string pref = "WindowParsStats") {
+        if (Main.useCache) {
+            return;
+        }
+        
+        if (isWindowOpen(pref)) {
+            return;
+        }
+        
+        var gameObject = AssetManager.getWindowPrefab(pref, Main.WindowParent);
+        var component = gameObject.GetComponent<RectTransform>();
+        component.localPosition = new Vector3(0f, 0f, 0f);
+        component.localScale = new Vector3(1f, 1f, 1f);
+        var component2 = gameObject.GetComponent<WindowParsStats>();
+        component2.name = pref;
+        component2.addBack(gameObject);
+        component2.chatData = _chat;
+        WindowsArray.Add(component2);
+        component2.onShow(animate: false);
+    }
+
+    public override void init() {
+        base.init();
+
+        if (groupScroll != null) {
+            BaseUtils.RemoveAllChildren(groupScroll.content.transform);
+            ShowMenuGroup showMenuGroup = null;
+
+            // Only chat admins get the "Все" entry, whose empty group shows every group.
+            if (chatData.userStatus() == AllTypes.CHATUSER_ADMIN) {
+                showMenuGroup = AssetManager.getPrefab("Objects/SimpleGroup", groupScroll.content.transform).GetComponent<ShowMenuGroup>();
+                showMenuGroup.init("", "", "Все", onGroupSelect);
+            }
+
+            // Non-admins only get buttons for their own group.
+            foreach (string item in (from x in chatData.groupList
+                orderby x
+                select x).ToList()) {
+                if (chatData.userStatus() != AllTypes.CHATUSER_ADMIN && Main.User.group != item) {
+                    continue;
+                }
+
+                if (showSubgr) {
+                    int num = 1;
+
+                    // The subgroup count for a group comes from Main.User.groups and defaults to 1
+                    // when the group is absent.
+                    if (Main.User.groups.ContainsKey(item)) {
+                        num = BaseUtils.toInt(Main.User.groups[item]);
+                    }
+
+                    for (int i = 1; i <= num; i++) {
+                        showMenuGroup = AssetManager.getPrefab("Objects/SimpleGroup", groupScroll.content.transform).GetComponent<ShowMenuGroup>();
+                        showMenuGroup.init(item, i.ToString(), AllTypes.getGroupText(item, i.ToString()), onGroupSelect);
+                    }
+                } else {
+                    showMenuGroup = AssetManager.getPrefab("Objects/SimpleGroup", groupScroll.content.transform).GetComponent<ShowMenuGroup>();
+                    showMenuGroup.init(item, "", item, onGroupSelect);
+                }
+
+                // The first button created becomes the selection; later ones do not replace it.
+                if (selectedGroup == null) {
+                    onGroupSelect(showMenuGroup);
+                }
+            }
+
+            // Students get the last button created selected, which for a non-admin is a button of
+            // their own group.
+            if (showMenuGroup != null && chatData.userStatus() == AllTypes.CHATUSER_STUDENT) {
+                onGroupSelect(showMenuGroup);
+            }
+        }
+
+        // With no loaded entries, the journal is fetched first; drawPars also runs earlier through
+        // group selection, drawing from what is there.
+        if (chatData.Pars.Count == 0) {
+            Queries.getPars(chatData.id,
+                delegate (SimpleJSON.JSONNode data) {
+                    Main.User.update(data);
+                    drawPars();
+                },
+                delegate (string mess) {
+                });
+        } else {
+            drawPars();
+        }
+    }
+
+    private void onGroupSelect(ShowMenuGroup gr) {
+        if (selectedGroup != null) {
+            selectedGroup.Select(value: false);
+        }
+
+        selectedGroup = gr;
+        selectedGroup.Select(value: true);
+        drawPars();
+    }
+
+    private void drawPars() {
+        BaseUtils.RemoveAllChildren(parsScroll.content.transform);
+        Dictionary<string, userStats> dictionary = new Dictionary<string, userStats>();
+
+        // Entries are taken in time order, so each student's marks and comments are listed
+        // chronologically.
+        foreach (var item in chatData.Pars.OrderBy((KeyValuePair<int, ChatPar> x) => x.Value.time).ToList()) {
+            foreach (var item2 in item.Value.parUser) {
+                // Only entries where isBallPar is false are counted, and a student with both mark
+                // and comment empty gets no record from that entry.
+                if (!item.Value.isBallPar && !BaseUtils.isStringEmpty(item2.Value.ball + item2.Value.comment)) {
+                    string ucode = item2.Value.ucode;
+
+                    if (!dictionary.ContainsKey(ucode)) {
+                        dictionary[ucode] = new userStats {
+                            balls = new List<string>(),
+                            comment = new List<string>()
+                        };
+                    }
+
+                    // The BALL_PLUS value is left out of both the marks list and the comments
+                    // list.
+                    if (!BaseUtils.isStringEmpty(item2.Value.ball) && item2.Value.ball != AllTypes.BALL_PLUS) {
+                        dictionary[ucode].balls.Add(item2.Value.ball);
+                    }
+
+                    if (!BaseUtils.isStringEmpty(item2.Value.comment) && item2.Value.comment != AllTypes.BALL_PLUS) {
+                        dictionary[ucode].comment.Add(item2.Value.comment);
+                    }
+                }
+            }
+        }
+
+        parLines = new Dictionary<string, ShowParLine>();
+
+        foreach (var item3 in (from x in chatData.groupList
+            orderby x
+            select x).ToList()) {
+            if (!Main.User.groupUsers.ContainsKey(item3)) {
+                continue;
+            }
+
+            var list = (from x in Main.User.groupUsers[item3]
+                orderby x.Value.name
+                select x).ToList();
+
+            // Numbering restarts at 1 for every group and also counts students skipped by the
+            // filters below.
+            int num = 1;
+
+            foreach (var item4 in list) {
+                try {
+                    // Nothing is drawn until a group is selected.
+                    if (selectedGroup == null) {
+                        continue;
+                    }
+
+                    if (selectedGroup != null && selectedGroup.group != "" && selectedGroup.group != item4.Value.group) {
+                        continue;
+                    }
+
+                    // With subgroups shown, a student in subgroup "0" appears under every subgroup
+                    // of their group.
+                    if (selectedGroup != null && selectedGroup.group != "" && showSubgr && selectedGroup.subgroup != item4.Value.subgroup && item4.Value.subgroup != "0") {
+                        continue;
+                    }
+
+                    if (item4.Value.role != AllTypes.ROLE_STUDENT) {
+                        continue;
+                    }
+
+                    string code = item4.Value.code;
+
+                    // A student code already drawn is not drawn again, even if it appears in more
+                    // than one group.
+                    if (!parLines.ContainsKey(code)) {
+                        var sh = AssetManager.getPrefab("Objects/ParLineUserStats", parsScroll.content.transform).GetComponent<ShowParLine>();
+
+                        sh.init(item4.Value, delegate (AllUser usr) {
+                            if (usr != null && usr.user != null) {
+                                WindowUserInfo.show(usr.user.id);
+                            }
+                        });
+
+                        sh.showUser.setNum(num);
+
+                        if (dictionary.ContainsKey(item4.Value.code)) {
+                            float num2 = 0f;
+                            float num3 = 0f;
+
+                            foreach (string ball in dictionary[code].balls) {
+                                if (!BaseUtils.isStringEmpty(ball)) {
+                                    // Each mark counts once; a mark that toFloat cannot read still
+                                    // adds 1 to the count.
+                                    num2 += BaseUtils.toFloat(ball);
+                                    num3 += 1f;
+                                }
+                            }
+
+                            // The divisor never drops below 1, so a student with only comments
+                            // gets an average of 0.0 rather than a division by zero; marks 4 and 5
+                            // give "4.5".
+                            if (num3 == 0f) {
+                                num3 = 1f;
+                            }
+
+                            sh.setStats(string.Join(", ", dictionary[code].balls.ToArray()), string.Join(", ", dictionary[code].comment.ToArray()), (num2 / num3).ToString("0.0"));
+                        } else {
+                            sh.setStats("", "", "");
+                        }
+
+                        parLines.Add(code, sh);
+                    }
+                } catch {
+                    Debug.Log("Error");
+                }
+
+                num++;
+            }
+        }
+    }
+}
