@@ -4,7 +4,6 @@ using Logic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Ookii.Dialogs;
 using Assets.Scripts.Logic;
 
 /// <summary>

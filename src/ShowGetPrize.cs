@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using Logic;
 
 /// <summary>
 /// A claim button for one reward of a timed activity.

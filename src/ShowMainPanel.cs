@@ -9,7 +9,6 @@ using Assets.Scripts.Logic;
 using Assets.Scripts.Show.Object;
 using Assets.Scripts.Show.UI;
 using Base;
-using Base.Http;
 using TMPro;
 
 public class ShowMainPanel : MonoBehaviour

@@ -6,6 +6,7 @@ using SimpleJSON;
 using Base;
 
 using Assets.Scripts.Logic;
+using Logic;
 
 
 /// <summary>

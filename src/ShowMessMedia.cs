@@ -2,9 +2,9 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Base;
-using Lean.Touch;
 
 using Assets.Scripts.Logic;
+using Logic;
 
 /// <summary>
 /// Chat image thumbnail that is moved into the media viewer when tapped and returned afterwards.

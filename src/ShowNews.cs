@@ -3,11 +3,9 @@ using UnityEngine.UI;
 using TMPro;
 using SimpleJSON;
 using Base;
-using MyBox;
 
 using Assets.Scripts.Logic;
-using Assets.Scripts.Common.Containers;
-using Assets.Scripts.Common.Model;
+using Logic;
 
 
 /// <summary>

@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-using Lean.Gui;
 using Assets.Scripts.Logic;
+using Logic;
 
 /// <summary>
 /// Research-work row; fields are copied once at init.

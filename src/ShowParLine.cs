@@ -8,6 +8,7 @@ using SimpleJSON;
 using Base;
 
 using Assets.Scripts.Logic;
+using Logic;
 
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using SimpleJSON;
-using Lean.Gui;
 using Base;
 
 using Assets.Scripts.Logic;

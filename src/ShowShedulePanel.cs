@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Logic;
 using SimpleJSON;
-using Logic.Calendar;
 using UnityEngine.UI;
 using ExternalScripts;
 using Assets.Scripts.Show.UI;

@@ -1,5 +1,4 @@
 using SimpleJSON;
-using Ted;
 using Logic;
 using TMPro;
 using UnityEngine;

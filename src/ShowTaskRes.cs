@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Logic;
-using RuntimeFileBrowser;
 using SimpleJSON;
 using TMPro;
 using UnityEngine;

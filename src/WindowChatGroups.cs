@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static Logic.Params;
 
 /// <summary>
 /// Picker that moves group names between an available list and a selected list and returns the

@@ -8,10 +8,8 @@ using Assets.Scripts.Logic;
 using System;
 using SimpleJSON;
 using Newtonsoft.Json;
-using UnityEngine.Video;
 using UnityEngine.UI;
 using TMPro;
-using Paroxe.PdfRenderer.WebGL;
 
 /// <summary>
 /// Admin window for one group's learning material. A null task means a new one is created on OK.

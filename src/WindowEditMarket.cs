@@ -7,7 +7,6 @@ using Assets.Scripts.Logic;
 using System;
 using SimpleJSON;
 using Newtonsoft.Json;
-using UnityEngine.Video;
 using UnityEngine.UI;
 using TMPro;
 

@@ -1,5 +1,4 @@
 using Base;
-using Constants;
 using Logic;
 using SimpleJSON;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using Assets.Scripts.Show.Object;
 using Base;
-using Constants;
 using Logic;
 using SimpleJSON;
 using TMPro;

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using SimpleJSON;
-using UnityEngine.Networking;
 
 /// <summary>
 /// Grid of stock images for a type; the callback gets the chosen image number.

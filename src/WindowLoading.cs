@@ -2,7 +2,6 @@ using Base;
 using Logic;
 using SimpleJSON;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 
 public class WindowLoading : CommonWindow

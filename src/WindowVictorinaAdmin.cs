@@ -4,6 +4,7 @@ using SimpleJSON;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts.Logic;
 
 /// <summary>
 /// Admin list of editable quizzes; clicking one shows its scheduled sessions in a second scroll

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Globalization;
 using Logic;
 using XCharts.Runtime;
-using WindowGrades;
+using static WindowGrades;
 
 namespace Graphs
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Services;
 using ExternalScripts;
-using OneSignalPush.MiniJSON;
 using SimpleJSON;
 
 namespace Logic

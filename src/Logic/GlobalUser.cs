@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using SimpleJSON;
-using Assets.Scripts.Windows;
 using Assets.Scripts.Logic;
 using ExternalScripts;
 

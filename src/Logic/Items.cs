@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Base;
 using SimpleJSON;
 using UnityEngine;
-using Assets.Scripts.Windows;
 using Assets.Scripts.Logic;
 using ExternalScripts;
 

@@ -6,7 +6,6 @@ using Assets.Scripts.Push;
 using Base;
 using Base.DataLoader;
 using ExternalScripts;
-using Logic.Controller;
 using Newtonsoft.Json;
 using SimpleJSON;
 using TMPro;
@@ -167,7 +166,7 @@ namespace Logic
             {
                 GameNotification.ClearAllNotify();
                 GameNotification.InitChanel();
-                Push.PushNotification.InitMessenger();
+                PushNotification.InitMessenger();
             }
 
 

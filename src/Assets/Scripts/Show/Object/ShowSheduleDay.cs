@@ -5,6 +5,7 @@ using System.Globalization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Logic;
 
 namespace Assets.Scripts.Show.Object {
     /// <summary>
