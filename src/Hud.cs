@@ -418,7 +418,7 @@ public class Hud : MonoBehaviour {
 	/// open list's name differs from the prefab path for the category, all chat panels are dropped
 	/// and rebuilt.
 	/// </summary>
-	public void onShowChats(bool _switch, bool newChats = false) {
+	public void onShowChats(bool _switch = true, bool newChats = false) {
 
 		string namePref = "Panels/ChatsPanel";
 		if (Main.Hud.CurCategoryChats == AllTypes.CATEGORY_CHAT_EVENT)
@@ -515,7 +515,7 @@ public class Hud : MonoBehaviour {
 	/// priority: a vacancy on the task tab, then an event, then unread messages or the message tab,
 	/// then a new task or the task tab, and last the content tab.
 	/// </summary>
-	public void onChatClick( ChatData chat, ShowChat showChat) {
+	public void onChatClick( ChatData chat, ShowChat showChat = null) {
 
 		bool newChat = false;
 		// Task and content panels are kept across chats of the same category and dropped when the

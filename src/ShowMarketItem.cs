@@ -42,7 +42,7 @@ public class ShowMarketItem : MonoBehaviour {
 	/// When buyEnabled is false the buy button opens the editor, but only for admins or the seller;
 	/// for anyone else the click does nothing.
 	/// </summary>
-	public void init(MarketItem itemData, bool buyEnabled, Action _onBuy = null){
+	public void init(MarketItem itemData, bool buyEnabled = false, Action _onBuy = null){
 
 		item = itemData;
 		onBuy = _onBuy;

@@ -68,7 +68,7 @@ public class ShowMenuGroup : MonoBehaviour {
 	/// <summary>
 	/// Text is not null-checked here, unlike in init, so it must be assigned.
 	/// </summary>
-	public void Select( bool set){
+	public void Select( bool set = true){
 
 		if(select != null){
 			select.SetActive(set);

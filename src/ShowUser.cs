@@ -29,7 +29,7 @@ public class ShowUser : MonoBehaviour
     public ShowParLine parLine;
     
     // AllUsers
-    public void init(GlobalUser _user, System.Action<GlobalUser> onSelectCallback)
+    public void init(GlobalUser _user, System.Action<GlobalUser> onSelectCallback = null)
     {
         // A null user still wires the button and leaves the text and sort keys untouched.
         globUser = _user;
@@ -57,7 +57,7 @@ public class ShowUser : MonoBehaviour
     }
     
     // AllUsers
-    public void init(AllUser _user, System.Action<AllUser> onSelectCallback)
+    public void init(AllUser _user, System.Action<AllUser> onSelectCallback = null)
     {
         // A null AllUser leaves the row unchanged.
         if (_user == null) return;

@@ -9,7 +9,7 @@ using static Logic.Main;
 
 public class WindowBalls : CommonWindow
 {
-    public static void show(Logic.ChatData _chat, string _group, Action _close, string pref = "WindowBalls")
+    public static void show(Logic.ChatData _chat, string _group, Action _close = null, string pref = "WindowBalls")
     {
         // No grade sheet opens while Logic.Main.useCache is true.
         if (Logic.Main.useCache) return;

@@ -23,7 +23,7 @@ public class WindowBalls1C : CommonWindow
   /// <summary>
   /// Only one instance per prefab name is opened; a second call while it is open does nothing.
   /// </summary>
-  public static void show(ChatData _chat, string _group, System.Action _close, string pref = "WindowBalls1C")
+  public static void show(ChatData _chat, string _group, System.Action _close = null, string pref = "WindowBalls1C")
   {
 
     if (isWindowOpen(pref))

@@ -163,7 +163,7 @@ public class WindowEditTaskRes : CommonWindow
 
             // With an empty result there is nothing to draw, so the chart, the text and the whole
             // test block are hidden.
-            if (Base.BaseUtils.isStringEmpty(taskRes.result))
+            if (BaseUtils.isStringEmpty(taskRes.result))
             {
                 maxHeigth = 600;
                 if (victorinaChart.chartPanel != null)

@@ -11,6 +11,7 @@ using Scroll = UnityEngine.UI.ScrollRect;
 
 ///Окно библиотека
 public class WindowLibrary : CommonWindow {
+	private static ExternalScripts.Logger log = ExternalScripts.LogContext.getLogger(typeof(WindowLibrary));
 	[SerializeField]
 	public  GameObject                   BookScroll;
 	public  Button                       search;

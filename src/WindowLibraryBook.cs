@@ -12,7 +12,7 @@ using Scroll = UnityEngine.UI.ScrollRect;
 public class WindowLibraryBook : CommonWindow {
 	[SerializeField]
 	public  ShowContentBookPanel curContentPanel;
-	public static WindowLibraryBook show(Action<BookLan> callback) {
+	public static WindowLibraryBook show(Action<BookLan> callback = null) {
 		string pref = "WindowLibraryBook";
 		// Returns null when already open. The callback argument is not stored.
 		if (isWindowOpen(pref))

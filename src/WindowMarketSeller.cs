@@ -117,7 +117,7 @@ public class WindowMarketSeller : CommonWindow {
                 if (Main.User.isAdmin || Main.User.id == item2.Value.seller) {
                     AssetManager.getPrefab("Objects/MarketItem", listContent.content.transform)
                         .GetComponent<ShowMarketItem>()
-                        .init(item2.Value, close: false, refresh);
+                        .init(item2.Value, buyEnabled: false, refresh);
                 }
             }
         }

@@ -61,7 +61,7 @@ public class WindowNewMess : CommonWindow {
     }
 
     private void onClick(ChatMess mess) {
-        Main.Hud.onShowChats(show: true, enter: false);
+        Main.Hud.onShowChats(_switch: true, newChats: false);
         Main.Hud.onChatClick(mess.chat);
         onClose();
     }

@@ -15,7 +15,7 @@ public class WindowPars : CommonWindow {
 
     protected ChatData chat;
 
-    public static void show(ChatData _chat, string _group, System.Action _close, string pref = "WindowPars") {
+    public static void show(ChatData _chat, string _group, System.Action _close = null, string pref = "WindowPars") {
        // Returns before any window is created while offline data is in use.
        if (Main.useCache) {
            return;

@@ -124,11 +124,11 @@ public class WindowParsStats : CommonWindow {
 
     private void onGroupSelect(ShowMenuGroup gr) {
         if (selectedGroup != null) {
-            selectedGroup.Select(value: false);
+            selectedGroup.Select(set: false);
         }
 
         selectedGroup = gr;
-        selectedGroup.Select(value: true);
+        selectedGroup.Select(set: true);
         drawPars();
     }
 

@@ -14,7 +14,7 @@ public class WindowPlan : CommonWindow
     private Dictionary<int, ShowPlanSemestr> showSemestr;
 
 
-    public static void show(string _num , System.Action _close, string pref = "WindowPlan")
+    public static void show(string _num , System.Action _close = null, string pref = "WindowPlan")
     {
         // When Logic.Main.useCache is set, the window is never opened.
         if (Logic.Main.useCache) return;

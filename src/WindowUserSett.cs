@@ -402,9 +402,9 @@ public class WindowUserSett : CommonWindow
 			{
 				Queries.delUser(delegate
 				{
-					// Unlike logout and password reset, account deletion keeps the premium state
-					// (clearPrem false).
-					Main.User.reset(clearPrem: false);
+					// The account is gone, so its push token is not cleared on the server
+					// (needUpdate false).
+					Main.User.reset(needUpdate: false);
 					Main.User.clearPrefs();
 					base.onOk();
 					WindowLogin.show("", delegate

@@ -55,7 +55,7 @@ public class WindowVictorina : CommonWindow
 	/// Returns null and opens nothing if a quiz window is already open; the name is set so that
 	/// check finds this one.
 	/// </summary>
-	public static WindowVictorina show(ChatTask _task, Action callback = null)
+	public static WindowVictorina show(ChatTask _task = null, Action callback = null)
 	{
 		string text = "WindowVictorina";
 		if (CommonWindow.isWindowOpen(text))
@@ -350,7 +350,7 @@ public class WindowVictorina : CommonWindow
 		BaseUtils.RemoveAllChildren(victListContent.transform);
 		Queries.getVictorina(delegate(JSONNode data)
 		{
-			Main.User.update(data, clear: false);
+			Main.User.update(data, newChats: false);
 			foreach (KeyValuePair<int, VictCalendar> item in Main.User.victorins.calendar)
 			{
 				if (item.Value.isActive() && Main.User.victorins.victorinas.ContainsKey(item.Value.vict))

@@ -32,7 +32,7 @@ public class WindowVictorinaAdd : CommonWindow
     /// <summary>
     /// Only one instance may be open at a time; a second call while it is open does nothing.
     /// </summary>
-    public static void show(Victorina victorina, Action callback = null)
+    public static void show(Victorina victorina = null, Action callback = null)
     {
         if (isWindowOpen("WindowVictorinaAdd"))
             return;

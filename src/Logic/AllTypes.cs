@@ -394,7 +394,7 @@ namespace Logic
         }
 
         //Dropdown - заполнение
-        public static int initDropdown(List<DropDownItem> list, TMP_Dropdown drop, string curKey)
+        public static int initDropdown(List<DropDownItem> list, TMP_Dropdown drop, string curKey = "")
         {
             int curNum = 0;
             // Old options are cleared first so that the option indexes line up with the list

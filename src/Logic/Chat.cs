@@ -402,7 +402,7 @@ namespace Logic
         }
 
         //Обновить данные пользователя
-        public void updateUser(JSONNode data, bool system, ChatMess mess)
+        public void updateUser(JSONNode data, bool system = false, ChatMess mess = null)
         {
             // A removal record replayed from old messages must not remove anyone again, so only
             // new messages or direct updates (mess null) apply it.
@@ -751,7 +751,7 @@ namespace Logic
         }
 
         //Показать список пользователей        
-        public void ShowUsers(Action onClose)
+        public void ShowUsers(Action onClose = null)
         {
             WindowChatUsers.show(this, false, (ChatUser user) =>
             {
@@ -951,8 +951,25 @@ namespace Logic
             return BaseUtils.DictionaryToJson(mess).ToString();
         }
 
-        public static void systemMess(JSONNode res, ChatMess mess)
+        // Applies the chat-member record (join or leave) that a system message carries.
+        public static void systemMess(JSONNode res, ChatMess mess = null)
         {
+            if (res == null || res[Model.CHAT_USER_TABLE] == null)
+            {
+                return;
+            }
+
+            JSONNode json = res[Model.CHAT_USER_TABLE];
+            ChatData chat = mess != null ? mess.chat : null;
+            if (json["chat"] != null && Main.User.chats.All.ContainsKey(json["chat"]))
+            {
+                chat = Main.User.chats.All[json["chat"]];
+            }
+
+            if (chat != null && json["user"] != null)
+            {
+                chat.updateUser(json, true, mess);
+            }
         }
 
         

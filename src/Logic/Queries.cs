@@ -94,7 +94,7 @@ namespace Logic
 			Main.Networking.Request (urlPars, null, complete, error);
 		}
 
-		public static void sendStatsLog (string log, string par, string val, Action<JSONNode> complete, Action<string> error)
+		public static void sendStatsLog (string log, string par, string val, Action<JSONNode> complete = null, Action<string> error = null)
 		{
 			Dictionary<string, string> urlPars = new Dictionary<string, string> 
 			{

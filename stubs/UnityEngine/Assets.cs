@@ -60,6 +60,8 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
+        /// <summary>The image file the device camera sees (the Player's camera command).</summary>
+        public static string seenImage;
     }
 
     public class Animator : Behaviour

@@ -225,6 +225,28 @@ namespace UnityEngine
         public static int vSyncCount { get; set; }
     }
 
+    public struct LayerMask
+    {
+        static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        public static int NameToLayer(string layerName) { return names.IndexOf(layerName); }
+    }
+
+    public static class AudioSettings
+    {
+        public static class Mobile
+        {
+            public static bool muteState { get { return false; } }
+        }
+    }
+
+    /// <summary>The Android bridge: there is no Java runtime, so calls return defaults.</summary>
+    public static class AndroidJNI
+    {
+        public static IntPtr FindClass(string name) { return IntPtr.Zero; }
+        public static IntPtr GetStaticFieldID(IntPtr clazz, string name, string sig) { return IntPtr.Zero; }
+        public static int GetStaticIntField(IntPtr clazz, IntPtr fieldID) { return 0; }
+    }
+
     public enum CursorMode { Auto, ForceSoftware }
 
     public static class Cursor

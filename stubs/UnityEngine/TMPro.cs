@@ -13,7 +13,16 @@ namespace TMPro
     [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
     public enum TextAlignmentOptions { Left = 257, Center = 514, Right = 516, Justified = 520, TopLeft = 257, Midline = 4610 }
 
-    public class TMP_SpriteAsset : UnityEngine.Object { }
+    public class TMP_SpriteCharacter
+    {
+        public uint glyphIndex { get; set; }
+        public string name { get; set; }
+    }
+
+    public class TMP_SpriteAsset : UnityEngine.Object
+    {
+        public List<TMP_SpriteCharacter> spriteCharacterTable { get; } = new List<TMP_SpriteCharacter>();
+    }
     public class TMP_FontAsset : UnityEngine.Object { }
 
     public abstract class TMP_Text : MaskableGraphic

@@ -99,6 +99,7 @@ namespace UnityEngine.EventSystems
         }
         public GameObject currentSelectedGameObject { get; private set; }
         public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) { currentSelectedGameObject = selected; }
         /// <summary>Nothing is drawn, so no pointer ever hits anything.</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { }
     }
@@ -141,6 +142,7 @@ namespace UnityEngine.UI
         public Type type { get; set; }
         public FillMethod fillMethod { get; set; }
         public float fillAmount { get; set; } = 1f;
+        public float alphaHitTestMinimumThreshold { get; set; }
         public bool preserveAspect { get; set; }
         public void SetNativeSize() { }
     }
@@ -171,6 +173,7 @@ namespace UnityEngine.UI
         public Graphic targetGraphic { get; set; }
         public Transition transition { get; set; }
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+        public Image image { get { return targetGraphic as Image ?? GetComponent<Image>(); } set { targetGraphic = value; } }
         public bool IsInteractable() { return interactable; }
         public virtual void Select() { EventSystem.current.SetSelectedGameObject(gameObject); }
     }
@@ -274,7 +277,7 @@ namespace UnityEngine.UI
         public void DeactivateInputField() { }
     }
 
-    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress, DecimalPad }
 
     public class Scrollbar : Selectable
     {

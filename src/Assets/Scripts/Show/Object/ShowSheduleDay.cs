@@ -36,7 +36,7 @@ namespace Assets.Scripts.Show.Object {
         /// <summary>
         /// An empty _dateFormat keeps the culture's long date pattern with the weekday name added.
         /// </summary>
-        public void init(string code, DateTime _date, bool clearPars, string _prefab, string _dateFormat = "") {
+        public void init(string code, DateTime _date, bool clearPars = true, string _prefab = "", string _dateFormat = "") {
             date = _date;
             transf = gameObject.GetComponent<RectTransform>();
             prefab = _prefab;
@@ -126,7 +126,7 @@ namespace Assets.Scripts.Show.Object {
         /// Builds the lesson prefabs into the container and returns them; calendarPars is reset on
         /// every call even when the container is null.
         /// </summary>
-        public List<ShowShedulePar> showPars(GameObject _ParsContainer, bool clearPars) {
+        public List<ShowShedulePar> showPars(GameObject _ParsContainer, bool clearPars = false) {
             calendarPars = new List<ShowShedulePar>();
             if (_ParsContainer != null) {
                 if (dateText != null) {

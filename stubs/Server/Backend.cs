@@ -1,0 +1,169 @@
+// Stand-in for the app's backend: an HttpListener on 127.0.0.1 that answers the app's requests
+// (POST /api?action=...&uid=..&auth=.. with form fields, or with the file's bytes as the body) from tables
+// kept in memory (Db), serves data/data.json (the app's configuration) and the uploaded files.
+// Every reply is computed from the tables and the request, and carries "tm" (the server time).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Web;
+
+namespace Server
+{
+    public delegate JsonObject Handler(Call call);
+
+    /// <summary>A refusal: the reply is {"error": message}, which the app hands to its error callback.</summary>
+    public class Refusal : Exception
+    {
+        public Refusal(string message) : base(message) { }
+    }
+
+    public class Backend : IDisposable
+    {
+        static readonly Dictionary<string, Handler> handlers = new Dictionary<string, Handler>();
+
+        /// <summary>Registers an action of src/Logic/Queries.cs.</summary>
+        public static void on(string action, Handler handler) { handlers[action] = handler; }
+
+        static Backend()
+        {
+            Account.register();
+        }
+
+        public readonly Db db;
+        public readonly int port;
+        readonly HttpListener listener = new HttpListener();
+        readonly string dataDir;
+        /// <summary>Where the Server prints what the real service would mail or send (its console).</summary>
+        public Action<string> print = Console.WriteLine;
+
+        public Backend(int port, string seedFile)
+        {
+            this.port = port;
+            dataDir = Path.Combine(AppContext.BaseDirectory, "data");
+            db = new Db(seedFile ?? Path.Combine(dataDir, "seed.json"), this);
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Prefixes.Add("http://localhost:" + port + "/");
+        }
+
+        public Backend start()
+        {
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = listener.GetContext(); }
+                    catch (Exception) { break; }
+                    ThreadPool.QueueUserWorkItem(_ => serve(ctx));
+                }
+            }) { IsBackground = true }.Start();
+            return this;
+        }
+
+        public void Dispose()
+        {
+            try { listener.Stop(); listener.Close(); } catch (Exception) { }
+        }
+
+        void serve(HttpListenerContext ctx)
+        {
+            var res = ctx.Response;
+            try
+            {
+                var path = ctx.Request.Url.AbsolutePath.TrimStart('/');
+                if (path == "api") answer(res, api(ctx.Request));
+                else if (path.StartsWith("files/") && db.files.TryGetValue(Uri.UnescapeDataString(path.Substring(6)), out var bytes)) send(res, bytes);
+                else if (path.StartsWith("data/") && File.Exists(Path.Combine(dataDir, path.Substring(5)))) send(res, File.ReadAllBytes(Path.Combine(dataDir, path.Substring(5))));
+                else { res.StatusCode = 404; send(res, Encoding.UTF8.GetBytes("not found")); }
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e);
+                res.StatusCode = 500;
+                send(res, Encoding.UTF8.GetBytes(e.Message));
+            }
+        }
+
+        static void send(HttpListenerResponse res, byte[] bytes)
+        {
+            res.ContentLength64 = bytes.Length;
+            res.OutputStream.Write(bytes, 0, bytes.Length);
+            res.Close();
+        }
+
+        static void answer(HttpListenerResponse res, JsonNode reply)
+        {
+            if (reply is JsonObject o && o["tm"] == null) o["tm"] = Db.now();
+            res.ContentType = "application/json; charset=utf-8";
+            send(res, Encoding.UTF8.GetBytes(reply.ToJsonString()));
+        }
+
+        JsonNode api(HttpListenerRequest req)
+        {
+            byte[] body;
+            using (var ms = new MemoryStream()) { req.InputStream.CopyTo(ms); body = ms.ToArray(); }
+            var call = new Call(this, HttpUtility.ParseQueryString(req.Url.Query), body, req.ContentType);
+            if (!handlers.TryGetValue(call.action, out var handler)) return new JsonObject { ["error"] = "Unknown action " + call.action };
+            try
+            {
+                lock (db) return handler(call) ?? new JsonObject();
+            }
+            catch (Refusal r) { return new JsonObject { ["error"] = r.Message }; }
+        }
+    }
+
+    /// <summary>One request: its query, its form fields or uploaded bytes, and the caller.</summary>
+    public class Call
+    {
+        public readonly Backend backend;
+        public readonly Db db;
+        readonly Dictionary<string, string> pars = new Dictionary<string, string>();
+        public readonly byte[] body;
+        JsonObject _user;
+        bool userRead;
+
+        public Call(Backend backend, System.Collections.Specialized.NameValueCollection query, byte[] body, string contentType)
+        {
+            this.backend = backend;
+            db = backend.db;
+            this.body = body;
+            foreach (string k in query.AllKeys) if (k != null) pars[k] = query[k];
+            if (contentType != null && contentType.StartsWith("application/x-www-form-urlencoded"))
+            {
+                var form = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body));
+                foreach (string k in form.AllKeys) if (k != null) pars[k] = form[k];
+            }
+        }
+
+        public string action { get { return this["action"]; } }
+
+        /// <summary>A query or form value; "" when the request doesn't carry it.</summary>
+        public string this[string key] { get { return pars.TryGetValue(key, out var v) ? v ?? "" : ""; } }
+        public bool has(string key) { return pars.ContainsKey(key); }
+        public int num(string key) { int.TryParse(this[key], out var n); return n; }
+
+        /// <summary>The signed-in caller, or null; a uid with a wrong auth key is refused.</summary>
+        public JsonObject user
+        {
+            get
+            {
+                if (userRead) return _user;
+                userRead = true;
+                if (!has("uid")) return null;
+                var u = db.row("users", this["uid"]);
+                if (u == null || (string)u["auth"] != this["auth"] || this["auth"] == "") throw new Refusal("Auth key error");
+                return _user = u;
+            }
+        }
+
+        /// <summary>The caller, who must be signed in.</summary>
+        public JsonObject me { get { return user ?? throw new Refusal("Auth key error"); } }
+        public int myId { get { return (int)me["id"]; } }
+    }
+}
