@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 
 namespace UnityEngine
 {
@@ -56,10 +57,65 @@ namespace UnityEngine
                         yield return f;
         }
 
+        static readonly Dictionary<short, OpCode> opcodes = typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static)
+            .Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
+        static readonly Dictionary<Assembly, HashSet<FieldInfo>> selfFilled = new Dictionary<Assembly, HashSet<FieldInfo>>();
+
+        /// <summary>The fields that the scripts fill themselves with an object they get or make (x = ...GetComponent,
+        /// AddComponent, Instantiate): the scene leaves those empty, so a placeholder does too.</summary>
+        static HashSet<FieldInfo> filledByScripts(Assembly asm)
+        {
+            if (selfFilled.TryGetValue(asm, out var set)) return set;
+            set = new HashSet<FieldInfo>();
+            foreach (var type in asm.GetTypes())
+                foreach (var m in type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Cast<MethodBase>().Concat(type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)))
+                {
+                    byte[] il;
+                    try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { il = null; }
+                    if (il == null) continue;
+                    string lastCall = null;
+                    for (int i = 0; i < il.Length;)
+                    {
+                        short code = il[i] == 0xFE ? (short)(0xFE00 | il[i + 1]) : il[i];
+                        if (!opcodes.TryGetValue(code, out var op)) break;
+                        int at = i + op.Size;
+                        int token = at + 4 <= il.Length ? BitConverter.ToInt32(il, at) : 0;
+                        if (op == OpCodes.Call || op == OpCodes.Callvirt)
+                        {
+                            try { lastCall = m.Module.ResolveMethod(token, type.IsGenericType ? type.GetGenericArguments() : null, null).Name; }
+                            catch (Exception) { lastCall = null; }
+                        }
+                        else if (op == OpCodes.Stfld && lastCall != null && (lastCall.StartsWith("GetComponent") || lastCall == "AddComponent" || lastCall == "Instantiate"))
+                        {
+                            try { set.Add(m.Module.ResolveField(token)); } catch (Exception) { }
+                        }
+                        else if (op != OpCodes.Castclass && op != OpCodes.Isinst && op != OpCodes.Dup) lastCall = null;
+                        i = at + operandSize(op, il, at);
+                    }
+                }
+            return selfFilled[asm] = set;
+        }
+
+        static int operandSize(OpCode op, byte[] il, int at)
+        {
+            switch (op.OperandType)
+            {
+                case OperandType.InlineNone: return 0;
+                case OperandType.ShortInlineBrTarget: case OperandType.ShortInlineI: case OperandType.ShortInlineVar: return 1;
+                case OperandType.InlineVar: return 2;
+                case OperandType.InlineI8: case OperandType.InlineR: return 8;
+                case OperandType.InlineSwitch: return 4 + 4 * BitConverter.ToInt32(il, at);
+                default: return 4;
+            }
+        }
+
         internal static void fillFields(Component comp, int depth)
         {
+            var scripts = filledByScripts(comp.GetType().Assembly);
             foreach (var f in serializedFields(comp.GetType()))
             {
+                if (scripts.Contains(f)) continue;
                 var ft = f.FieldType;
                 var value = f.GetValue(comp);
                 if (value != null && !(value is Object o && !o)) continue;
