@@ -121,13 +121,11 @@ public class CommonWindow : MonoBehaviour
         onShowed();
     }
 
+    /// <summary>
+    /// Wires the cancel and close buttons; each window wires its own OK button.
+    /// </summary>
     public virtual void init()
     {
-        if (btn_ok != null)
-        {
-            btn_ok.onClick.RemoveAllListeners();
-            btn_ok.onClick.AddListener(onOk);
-        }
         if (btn_cancel != null)
         {
             btn_cancel.onClick.RemoveAllListeners();

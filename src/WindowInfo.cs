@@ -88,6 +88,8 @@ public class WindowInfo : CommonWindow
             text2.gameObject.SetActive(!string.IsNullOrEmpty(mess2));
         }
 
+        btn_ok.onClick.RemoveAllListeners();
+        btn_ok.onClick.AddListener(onOk);
         setLabel(btn_ok, okLabel);
         if (btn_cancel != null)
         {

@@ -118,7 +118,7 @@ namespace Logic
 			{
 				error((string)data["error"]);
 			}
-			else
+			else if (complete != null)
 			{
 				complete(data);
 			}

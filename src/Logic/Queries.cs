@@ -246,8 +246,8 @@ namespace Logic
 			// Settings.localFiles is a prefix, so the cache key is prefix plus a fixed name; every
 			// getInfo call shares one file regardless of the getchats/getnews flags.
 			string localFile = Settings.localFiles + "getInfo";
-			// Offline fallback: on failure the caller's error callback is never invoked; instead
-			// the last saved copy is parsed and passed to complete. If nothing was saved yet,
+			// Offline fallback: a refused auth key goes to the caller's error callback; any other
+			// failure parses the last saved copy and passes it to complete. If nothing was saved yet,
 			// complete receives whatever JSON.Parse yields for that load result, so callers must
 			// cope with missing or empty data here.
 			Main.Networking.Request (pars, headpars, delegate(JSONNode data) {
@@ -259,6 +259,10 @@ namespace Logic
 				}
 				complete (data);
 			}, delegate(string mess) {
+				if (mess == "Auth key error") {
+					error (mess);
+					return;
+				}
 				// If LoadData returns nothing usable, complete is still called, with whatever
 				// JSON.Parse produces for it.
 				JSONNode data = JSON.Parse (BaseUtils.LoadData(localFile));

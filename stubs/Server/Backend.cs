@@ -40,12 +40,15 @@ namespace Server
         readonly string dataDir;
         /// <summary>Where the Server prints what the real service would mail or send (its console).</summary>
         public Action<string> print = Console.WriteLine;
+        /// <summary>Technical works: every request is answered 503.</summary>
+        public bool works;
 
         public Backend(int port, string seedFile)
         {
             this.port = port;
             dataDir = Path.Combine(AppContext.BaseDirectory, "data");
             db = new Db(seedFile ?? Path.Combine(dataDir, "seed.json"), this);
+            db.config = JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, "data.json"))).AsObject();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Prefixes.Add("http://localhost:" + port + "/");
         }
@@ -76,17 +79,25 @@ namespace Server
             var res = ctx.Response;
             try
             {
-                var path = ctx.Request.Url.AbsolutePath.TrimStart('/');
+                var path = Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath.TrimStart('/'));
+                if (works) { res.StatusCode = 503; send(res, Encoding.UTF8.GetBytes("technical works")); return; }
                 if (path == "api") answer(res, api(ctx.Request));
-                else if (path.StartsWith("files/") && db.files.TryGetValue(Uri.UnescapeDataString(path.Substring(6)), out var bytes)) send(res, bytes);
+                else if (path.StartsWith("files/") && db.files.TryGetValue(path.Substring(6), out var bytes)) send(res, bytes);
+                else if (path == "data/data.json") send(res, Encoding.UTF8.GetBytes(db.config.ToJsonString()));
                 else if (path.StartsWith("data/") && File.Exists(Path.Combine(dataDir, path.Substring(5)))) send(res, File.ReadAllBytes(Path.Combine(dataDir, path.Substring(5))));
+                else if (path.StartsWith("assets/") && File.Exists(Path.Combine(dataDir, path))) send(res, File.ReadAllBytes(Path.Combine(dataDir, path)));
                 else { res.StatusCode = 404; send(res, Encoding.UTF8.GetBytes("not found")); }
             }
             catch (Exception e)
             {
+                if (!listener.IsListening) return;
                 Console.Error.WriteLine(e);
-                res.StatusCode = 500;
-                send(res, Encoding.UTF8.GetBytes(e.Message));
+                try
+                {
+                    res.StatusCode = 500;
+                    send(res, Encoding.UTF8.GetBytes(e.Message));
+                }
+                catch (Exception) { }
             }
         }
 

@@ -11,6 +11,8 @@ namespace Server
     public class Db
     {
         public readonly JsonObject data;
+        /// <summary>The app's configuration, served as data/data.json.</summary>
+        public JsonObject config;
         public readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         readonly Backend backend;
 
@@ -35,6 +37,26 @@ namespace Server
 
         public static long now() { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
 
+        // Every change of a row takes the next number, so a poll can send what changed after the last one.
+        public long ver;
+        public readonly Dictionary<int, long> polled = new Dictionary<int, long>();
+
+        public JsonObject touch(JsonObject row)
+        {
+            row["ver"] = ++ver;
+            return row;
+        }
+
+        public static long verOf(JsonObject row) { return row["ver"] == null ? 0 : (long)row["ver"]; }
+
+        /// <summary>Rows as the app reads a table: an object keyed by id, each row shown through view.</summary>
+        public static JsonObject keyed(IEnumerable<JsonObject> rows, Func<JsonObject, JsonObject> view = null)
+        {
+            var res = new JsonObject();
+            foreach (var r in rows) res[r["id"].ToString()] = view != null ? view(r) : r.DeepClone();
+            return res;
+        }
+
         public void print(string line) { backend.print(line); }
 
         public JsonObject table(string name)
@@ -57,7 +79,7 @@ namespace Server
             int id = t.Select(p => int.TryParse(p.Key, out var n) ? n : 0).DefaultIfEmpty(0).Max() + 1;
             row["id"] = id;
             t[id.ToString()] = row;
-            return row;
+            return touch(row);
         }
 
         public void delete(string name, object id) { table(name).Remove(id.ToString()); }

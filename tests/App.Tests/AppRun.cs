@@ -1,0 +1,172 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using System.Threading;
+using Player;
+using Server;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace App.Tests
+{
+    /// <summary>
+    /// The app as the Player runs it, against the server stand-in started in-process on a free port:
+    /// build the scene, drive frames, run the Player's commands, read what `show` prints.
+    /// </summary>
+    public sealed class AppRun : IDisposable
+    {
+        public readonly Backend server;
+        public readonly Commands player = new Commands("Logic.Main");
+        public readonly List<string> mails = new List<string>();
+        public readonly List<string> logs = new List<string>();
+        readonly string folder;
+
+        public AppRun(bool start = true, string dataFolder = null)
+        {
+            Statics.reset();
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            server = new Backend(port, null) { print = mails.Add }.start();
+            Settings.setServerUrl("http://localhost:" + port + "/");
+            folder = dataFolder ?? Path.Combine(Path.GetTempPath(), "apptest-" + Guid.NewGuid().ToString("N"));
+            Application.dataFolder = folder;
+            Application.logMessageReceived += onLog;
+            if (start) this.start();
+        }
+
+        void onLog(string text, string stack, LogType type) { if (type == LogType.Exception) logs.Add(text + "\n" + stack); }
+
+        public void start()
+        {
+            player.build();
+            frames(2);
+        }
+
+        public Db db { get { return server.db; } }
+
+        public void frames(int n = 1) { for (int i = 0; i < n; i++) EngineLoop.Frame(); }
+
+        /// <summary>Runs frames (replies arrive in real time) until the condition holds or the time is up.</summary>
+        public bool until(Func<bool> condition, double seconds = 10)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end) return false;
+                EngineLoop.Frame();
+                Thread.Sleep(3);
+            }
+            return true;
+        }
+
+        /// <summary>Game time passing (timers, polls), with real time for the replies.</summary>
+        public void wait(float seconds)
+        {
+            var until = Time.time + seconds;
+            while (Time.time < until) { EngineLoop.Frame(); Thread.Sleep(1); }
+        }
+
+        public string show() { return player.show(); }
+
+        /// <summary>Waits until `show` prints the text; fails with what it printed.</summary>
+        public string see(string text, double seconds = 10)
+        {
+            string shown = "";
+            Assert.True(until(() => (shown = show()).Contains(text), seconds), "not shown: " + text + "\n" + shown);
+            return shown;
+        }
+
+        /// <summary>A command that must succeed (the Player prints nothing for it).</summary>
+        public void act(string command)
+        {
+            Assert.Equal("", player.run(command));
+            frames();
+        }
+
+        public void login(string email, string pass)
+        {
+            see("WindowLogin/email");
+            act("type WindowLogin/email " + email);
+            act("type WindowLogin/pass " + pass);
+            act("click WindowLogin/btn_ok");
+            Assert.True(until(() => Logic.Main.User.isLogined && !CommonWindow.isWindowOpen("WindowLoading") && !show().Contains("WindowLogin/")), show());
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= onLog;
+            EngineLoop.clear();
+            server.Dispose();
+            try { Directory.Delete(folder, true); } catch (Exception) { }
+        }
+    }
+
+    /// <summary>The app's static state, put back as it was before the first run, so each test starts anew.</summary>
+    static class Statics
+    {
+        static List<Tuple<FieldInfo, object>> saved;
+
+        static IEnumerable<FieldInfo> fields()
+        {
+            var types = typeof(Logic.Main).Assembly.GetTypes().Where(t => !t.Name.Contains("<") && !t.ContainsGenericParameters)
+                .Concat(new[] { typeof(SFB.StandaloneFileBrowser), typeof(Camera) });
+            foreach (var t in types)
+                foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsLiteral) yield return f;
+        }
+
+        static object copy(object v)
+        {
+            if (v is IDictionary d && v.GetType().GetConstructor(Type.EmptyTypes) != null)
+            {
+                var c = (IDictionary)Activator.CreateInstance(v.GetType());
+                foreach (DictionaryEntry e in d) c[e.Key] = e.Value;
+                return c;
+            }
+            if (v is IList l && v.GetType().IsGenericType && v.GetType().GetConstructor(Type.EmptyTypes) != null)
+            {
+                var c = (IList)Activator.CreateInstance(v.GetType());
+                foreach (var e in l) c.Add(e);
+                return c;
+            }
+            if (v is SimpleJSON.JSONNode n) return SimpleJSON.JSON.Parse(n.ToString());
+            return v;
+        }
+
+        public static void reset()
+        {
+            EngineLoop.clear();
+            if (saved == null)
+            {
+                saved = new List<Tuple<FieldInfo, object>>();
+                foreach (var f in fields())
+                {
+                    try { saved.Add(Tuple.Create(f, copy(f.GetValue(null)))); }
+                    catch (Exception) { }
+                }
+                return;
+            }
+            foreach (var s in saved)
+            {
+                var now = s.Item1.GetValue(null);
+                if (s.Item1.IsInitOnly)
+                {
+                    if (now is IDictionary d) { d.Clear(); foreach (DictionaryEntry e in (IDictionary)s.Item2) d[e.Key] = e.Value; }
+                    else if (now is IList l && !(now is Array)) { l.Clear(); foreach (var e in (IList)s.Item2) l.Add(e); }
+                    else if (now is Queue<string> q) q.Clear();
+                }
+                else s.Item1.SetValue(null, copy(s.Item2));
+            }
+        }
+    }
+}
