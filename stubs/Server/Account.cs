@@ -86,6 +86,7 @@ namespace Server
             if (u == null) return new JsonObject { ["result"] = "Пользователь с таким email не найден" };
             var pass = newPassword();
             u["pass"] = pass;
+            u.Remove("auth");
             c.db.print("Mail to " + u["email"] + ": your new password is " + pass);
             return new JsonObject { ["ok"] = "1", ["result"] = "Новый пароль отправлен на " + u["email"] };
         }

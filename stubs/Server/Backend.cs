@@ -29,9 +29,11 @@ namespace Server
         /// <summary>Registers an action of src/Logic/Queries.cs.</summary>
         public static void on(string action, Handler handler) { handlers[action] = handler; }
 
+        // Each area's class registers its actions in a static register().
         static Backend()
         {
-            Account.register();
+            foreach (var t in typeof(Backend).Assembly.GetTypes())
+                t.GetMethod("register", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, Type.EmptyTypes)?.Invoke(null, null);
         }
 
         public readonly Db db;
@@ -71,7 +73,7 @@ namespace Server
 
         public void Dispose()
         {
-            try { listener.Stop(); listener.Close(); } catch (Exception) { }
+            try { listener.Abort(); } catch (Exception) { }
         }
 
         void serve(HttpListenerContext ctx)

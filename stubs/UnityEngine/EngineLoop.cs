@@ -53,6 +53,9 @@ namespace UnityEngine
             do Frame(deltaTime); while (Time.time < until);
         }
 
+        /// <summary>How many coroutines the behaviour is running (tests wait for the app's requests to end).</summary>
+        public static int coroutinesOf(MonoBehaviour owner) { return coroutines.Count(c => c.owner == owner && !c.done); }
+
         /// <summary>Holds a key down for the next frame (Input.GetKey and GetKeyDown see it).</summary>
         public static void pressKey(KeyCode key) { keysNext.Add(key); }
 

@@ -28,16 +28,24 @@ namespace App.Tests
         public readonly List<string> mails = new List<string>();
         public readonly List<string> logs = new List<string>();
         readonly string folder;
+        readonly bool ownFolder;
+        // A port is not taken twice, so no connection kept from an earlier test reaches a new server.
+        static readonly HashSet<int> usedPorts = new HashSet<int>();
 
         public AppRun(bool start = true, string dataFolder = null)
         {
             Statics.reset();
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int port;
+            do
+            {
+                var l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                port = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+            } while (!usedPorts.Add(port));
             server = new Backend(port, null) { print = mails.Add }.start();
             Settings.setServerUrl("http://localhost:" + port + "/");
+            ownFolder = dataFolder == null;
             folder = dataFolder ?? Path.Combine(Path.GetTempPath(), "apptest-" + Guid.NewGuid().ToString("N"));
             Application.dataFolder = folder;
             Application.logMessageReceived += onLog;
@@ -83,13 +91,16 @@ namespace App.Tests
         {
             string shown = "";
             Assert.True(until(() => (shown = show()).Contains(text), seconds), "not shown: " + text + "\n" + shown);
+            // A window that has just opened slides in for a few frames, as a person sees it do.
+            frames(8);
             return shown;
         }
 
         /// <summary>A command that must succeed (the Player prints nothing for it).</summary>
         public void act(string command)
         {
-            Assert.Equal("", player.run(command));
+            var said = player.run(command);
+            Assert.True(said == "", command + ": " + said);
             frames();
         }
 
@@ -100,6 +111,14 @@ namespace App.Tests
             act("type WindowLogin/pass " + pass);
             act("click WindowLogin/btn_ok");
             Assert.True(until(() => Logic.Main.User.isLogined && !CommonWindow.isWindowOpen("WindowLoading") && !show().Contains("WindowLogin/")), show());
+            idle();
+        }
+
+        /// <summary>Runs frames until the app has no request in flight (they run as coroutines of Main) for a few frames.</summary>
+        public void idle()
+        {
+            int quiet = 0;
+            Assert.True(until(() => (quiet = EngineLoop.coroutinesOf(Logic.Main.Instance) == 0 ? quiet + 1 : 0) > 5), "requests still running");
         }
 
         public void Dispose()
@@ -107,7 +126,7 @@ namespace App.Tests
             Application.logMessageReceived -= onLog;
             EngineLoop.clear();
             server.Dispose();
-            try { Directory.Delete(folder, true); } catch (Exception) { }
+            if (ownFolder) try { Directory.Delete(folder, true); } catch (Exception) { }
         }
     }
 
