@@ -40,10 +40,21 @@ namespace Player
             return root;
         }
 
+        /// <summary>The names from the scene's root down, joined by '/'; among active siblings of the same
+        /// name, the k-th carries [k] (rows made from one prefab).</summary>
         public static string pathOf(GameObject go)
         {
             var names = new List<string>();
-            for (var t = go.transform; t != null; t = t.parent) names.Add(t.name);
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                var name = t.name;
+                if (t.parent != null)
+                {
+                    var same = t.parent.Cast<Transform>().Where(c => c.gameObject.activeSelf && c.name == name).ToList();
+                    if (same.Count > 1) name += "[" + (same.IndexOf(t) + 1) + "]";
+                }
+                names.Add(name);
+            }
             names.Reverse();
             return string.Join("/", names);
         }
