@@ -427,7 +427,7 @@ public class Hud : MonoBehaviour {
 			namePref = "Panels/VacancyPanel";
 
 		if (curChatPanel != null)
-			if (curChatPanel.name != namePref) {
+			if ("Panels/" + curChatPanel.name != namePref) {
 				delChatPanel();
 			}
 

@@ -66,7 +66,15 @@ public class ShowChat : MonoBehaviour
                 chatImage.Image.color = chat.status == AllTypes.CHAT_STATUS_ARCHIV ? Color.gray : Color.white;
         }
 
-        // The newest message by time; a picture without text shows as "Изображение".
+        checkNewMess();
+        changeChatSize();
+    }
+
+    /// <summary>
+    /// The newest message by time and its time; a picture without text shows as "Изображение".
+    /// </summary>
+    private void showLastMess()
+    {
         ChatMess last = chat.Mess.Values.OrderByDescending(m => m.time).FirstOrDefault();
         if (lastMess != null)
         {
@@ -83,9 +91,6 @@ public class ShowChat : MonoBehaviour
         }
         if (lastTime != null)
             lastTime.text = chat.time > 0 ? BaseUtils.TimeToString(chat.time, "dd.MM HH:mm") : "";
-
-        checkNewMess();
-        changeChatSize();
     }
 
     /// <summary>
@@ -99,12 +104,14 @@ public class ShowChat : MonoBehaviour
 
     /// <summary>
     /// The count is the number of new messages in User.chats.NewMess; the marker also shows for
-    /// unread messages and new tasks without a count.
+    /// unread messages and new tasks without a count. The last message is shown again, since new
+    /// messages may have come.
     /// </summary>
     public void checkNewMess()
     {
         if (chat == null || chat.Users == null)
             return;
+        showLastMess();
         int cnt = 0;
         Main.User.chats.NewMess.TryGetValue(chat.id, out cnt);
 

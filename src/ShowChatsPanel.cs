@@ -190,8 +190,16 @@ public class ShowChatsPanel : MonoBehaviour
     /// <param name="_val"></param>
     private void redrawSearch(string _val)
     {
-        _val.ToLower(); 
+        _val = _val.ToLower(); 
         BaseUtils.RemoveAllChildren(searchContainer.content.transform);
+        // Чаты текущей категории, в названии которых есть искомый текст; клик открывает чат
+        foreach (ChatData chat in Main.User.chats.All.Values)
+        {
+            if (_val != "" && chat.id != AllTypes.LIBRARY_CHAT && chat.status != AllTypes.CHAT_STATUS_DEL && chat.category == Main.Hud.CurCategoryChats && chat.name.ToLower().Contains(_val))
+            {
+                Base.AssetManager.getPrefab("Objects/ChatSelect", searchContainer.content.transform).GetComponent<ShowChatSelect>().init(chat, (ShowChatSelect found) => { Main.Hud.onChatClick(found.chat, getShowChat(found.chat.id)); });
+            }
+        }
     }
 
     #endregion

@@ -442,6 +442,11 @@ public class ShowMainPanel : MonoBehaviour
         {
             if (keyPair.Value.status == AllTypes.NEWS_OFF)
             {
+                if (newsList.ContainsKey(keyPair.Value.id))
+                {
+                    Destroy(newsList[keyPair.Value.id].gameObject);
+                    newsList.Remove(keyPair.Value.id);
+                }
                 continue;
             }
 

@@ -404,8 +404,8 @@ public class WindowEditContent : CommonWindow
         }
     }
     /// <summary>
-    /// Sends the one chosen attachment for an existing task. A file upload does not invoke the
-    /// callback; linking a material or a book calls it on success. Failures are silently ignored.
+    /// Sends the one chosen attachment for an existing task; the callback runs once the upload or
+    /// the link succeeds. Failures of a link are silently ignored.
     /// </summary>
     private void checkSaveFile(System.Action callback)
     {
@@ -413,7 +413,7 @@ public class WindowEditContent : CommonWindow
         {
             if (selectedFile != null)
             {
-                chatTask.SaveToServerFile(selectedFile, "content");
+                chatTask.SaveToServerFile(selectedFile, "content", "", 0, callback);
             }
             else if (selectedContent != null)
             {

@@ -86,11 +86,10 @@ public class WindowEditTaskRes : CommonWindow
             btnPrizeUser.interactable = (globalUser != null);
             btnPrizeUser.onClick.RemoveAllListeners();
             btnPrizeUser.onClick.AddListener(() => {
-                // taskName is worked out here, but the prize title is built from the chat name and
-                // task name.
+                // The prize title names the chat and the task (its number when the task is not known).
                 string taskName = taskRes.task.ToString();
                 if (Main.User.chats.allTasks.ContainsKey(taskRes.task)) taskName = Main.User.chats.allTasks[taskRes.task].name;
-                WindowSendPrize.show("Задача " + taskRes.chatTask.chatData.name + taskRes.chatTask.name,
+                WindowSendPrize.show("Задача " + taskRes.chatTask.chatData.name + ": " + taskName,
                     globalUser);
             });
         }

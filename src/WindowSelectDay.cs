@@ -182,9 +182,8 @@ public class WindowSelectDay : CommonWindow
 
     public override void onOk() {
 
-        // The hour and minutes are added onto selectedDate. This assumes the date comes from the
-        // calendar or DateTime.Now, and any time of day already on that date is added to as well.
-        if (callback != null) callback(selectedDate.AddHours(curHour).AddMinutes(curMin));
+        // The hour and minutes of the wheels are set on the selected day.
+        if (callback != null) callback(selectedDate.Date.AddHours(curHour).AddMinutes(curMin));
 
         base.onOk();
     }

@@ -64,12 +64,12 @@ public class WindowTopUser : CommonWindow
                 item.text = "Все";
             }
             group.init(item, selectGroup);
-            // n never changes, so only the first faculty item is selected here, which also
-            // triggers a request.
+            // Only the first faculty item is selected here, which also triggers a request.
             if (n == 1)
             {
                 selectGroup(group);
             }
+            n++;
         }
         onUpdateTop();
     }
@@ -87,7 +87,6 @@ public class WindowTopUser : CommonWindow
 
     public void onUpdateTop()
     {
-        topList = new List<TopUser>();
         // 50 entries for all faculties, 20 when one faculty is chosen; the group is sent to the
         // server as the filter.
         int cnt = 50;
@@ -109,6 +108,7 @@ public class WindowTopUser : CommonWindow
                     if (data[Model.USER_TOP] != null)
                     {
                         StopAllCoroutines();
+                        topList = new List<TopUser>();
                         JSONNode top = JSONNode.Parse(GZip.GZipDecompressString(data[Model.USER_TOP].Value));
                         if (top != null)
                         {

@@ -38,6 +38,8 @@ public class WindowVictorinaAdmin : CommonWindow
         onUpdate();
         btnAddCalendar.onClick.RemoveAllListeners();
         btnAddCalendar.onClick.AddListener(onVictorinaCalendarAdd);
+        btnAddVictorina.onClick.RemoveAllListeners();
+        btnAddVictorina.onClick.AddListener(() => WindowVictorinaAdd.show(null, onUpdate));
         // The session list stays hidden until a quiz is chosen, since adding a session needs a
         // current quiz.
         calendarScroll.gameObject.SetActive(false);

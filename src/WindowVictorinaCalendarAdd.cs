@@ -37,9 +37,7 @@ public class WindowVictorinaCalendarAdd : CommonWindow
         rectTransform.localPosition = new Vector3(0, 1000, 0);
         rectTransform.localScale = new Vector3(1, 1, 1);
         WindowVictorinaCalendarAdd script = prefab.GetComponent<WindowVictorinaCalendarAdd>();
-        // The window name differs from the one checked by isWindowOpen, so the single-instance
-        // check does not see this window.
-        script.name = "WindowEditNews";
+        script.name = "WindowVictorinaCalendarAdd";
         script.addBack(prefab);
         WindowsArray.Add(script);
         script.callback = callback;

@@ -41,7 +41,7 @@ namespace Client
             public EventWaitHandle handle;
         }
 
-        void Awake()
+        void Start()
         {
             ConnectButton_Click();
         }

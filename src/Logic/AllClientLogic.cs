@@ -999,10 +999,10 @@ namespace Logic
         }
 
         /// <summary>
-        /// Compares against money, not coins, and shows a notice when the balance is short.
+        /// Compares against the coins, and shows a notice when the balance is short.
         /// </summary>
         public bool checkCoins(int _money) {
-            if (money < _money)
+            if (coins < _money)
             {
                 WindowInfo.showInfo("Информация", "Не хватает пульсиков", "Ok", "WindowInfo", null);
                 return false;

@@ -368,11 +368,10 @@ namespace Logic {
 								curChatMess.Add(newMess);
 							}
 						} else {
-							// A message from an unknown partner creates the personal chat from the
-							// message JSON itself. Every message now in that chat is returned,
-							// which here is just the one added.
-							chat = new ChatData(pair.Value);
-							All.Add(key, chat);
+							// A message from an unknown partner creates the personal chat with that
+							// partner. Every message now in that chat is returned, which here is
+							// just the one added.
+							chat = addPersonCaht(uid);
 							chat.updateMess(json, true);
 							
 							if (uid1 != Main.User.id) {

@@ -34,7 +34,22 @@ namespace Player
         {
             var type = Assembly.Load("App").GetType(rootType) ?? Assembly.Load("Plugins").GetType(rootType)
                 ?? throw new ArgumentException("no such root type: " + rootType);
+            // The prefabs' fixed sets of rows that the scripts fill by position: a materials panel's folder for
+            // each material category (AllTypes.CATEGORY_DISC), the programme documents' links (data.json "oop").
+            foreach (var panel in new[] { "ShowContentChatPanel", "ShowContentBookPanel" }) Placeholder.setRows(panel + ".groupList", 5);
+            Placeholder.setRows("WindowDranovioPdf.plans", 6);
+            // The prefab of a task panel's rows.
+            Placeholder.setText("ShowTaskPanel.taskPrefab", "Objects/Task");
+            // The date picker's wheels: the last of their steps (hours 0-23, minutes 0-55 by 5).
+            Placeholder.setNumber("WindowSelectDay.hoursCnt", 23);
+            Placeholder.setNumber("WindowSelectDay.minCnt", 11);
             root = Placeholder.createRoot(type);
+            // The scene's sound player, which no script holds in a field (they reach it as SoundController.Instance).
+            var sound = Assembly.Load("App").GetType("SoundController");
+            if (sound != null) Placeholder.createRoot(sound);
+            // The scene's QR scanner, which no script holds in a field either (they call SimpleBarcodeScanner's statics).
+            var scanner = Assembly.Load("App").GetType("SimpleBarcodeScanner");
+            if (scanner != null) Placeholder.createRoot(scanner);
             foreach (Transform child in root.transform)
                 ((RectTransform)child).sizeDelta = new Vector2(Screen.width, Screen.height);
             return root;
@@ -96,7 +111,8 @@ namespace Player
                 switch (cmd)
                 {
                     case "show": return show();
-                    case "click": return click(find(arg));
+                    // The whole rest of the line: a name may hold a space (the calendar's "Day 14").
+                    case "click": return click(find(line.Substring(5).Trim()));
                     case "type": return type(find(arg), rest);
                     case "toggle": return toggle(find(arg), rest == "on");
                     case "select": return select(find(arg), int.Parse(rest));

@@ -38,7 +38,8 @@ namespace Server
             return res;
         }
 
-        /// <summary>The caller's own record; dv_id is the slot this device is authorised as (0: none).</summary>
+        /// <summary>The caller's own record; dv_id is the slot this device is authorised as (0: none), told only to a
+        /// request that names its device (dv: info, not the poll).</summary>
         public static JsonObject myUser(Call c)
         {
             var u = c.me.DeepClone().AsObject();
@@ -46,7 +47,7 @@ namespace Server
             u.Remove("devices");
             var devices = c.me["devices"] as JsonObject;
             var slot = devices?.FirstOrDefault(d => (string)d.Value == c["dv"] && c["dv"] != "");
-            u["dv_id"] = slot?.Key == null ? 0 : int.Parse(slot.Value.Key);
+            if (c.has("dv")) u["dv_id"] = slot?.Key == null ? 0 : int.Parse(slot.Value.Key);
             return u;
         }
 

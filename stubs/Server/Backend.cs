@@ -28,6 +28,9 @@ namespace Server
 
         /// <summary>Registers an action of src/Logic/Queries.cs.</summary>
         public static void on(string action, Handler handler) { handlers[action] = handler; }
+        /// <summary>Registers an action for the requests of one "type" only (uploadcontent carries the files of several
+        /// areas: market, news...); it comes before the action's general handler.</summary>
+        public static void on(string action, string type, Handler handler) { handlers[action + ":" + type] = handler; }
 
         // Each area's class registers its actions in a static register().
         static Backend()
@@ -83,11 +86,13 @@ namespace Server
             {
                 var path = Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath.TrimStart('/'));
                 if (works) { res.StatusCode = 503; send(res, Encoding.UTF8.GetBytes("technical works")); return; }
-                if (path == "api") answer(res, api(ctx.Request));
+                if (path == "api") { var reply = api(ctx.Request, res); if (reply != null) answer(res, reply); }
                 else if (path.StartsWith("files/") && db.files.TryGetValue(path.Substring(6), out var bytes)) send(res, bytes);
                 else if (path == "data/data.json") send(res, Encoding.UTF8.GetBytes(db.config.ToJsonString()));
                 else if (path.StartsWith("data/") && File.Exists(Path.Combine(dataDir, path.Substring(5)))) send(res, File.ReadAllBytes(Path.Combine(dataDir, path.Substring(5))));
                 else if (path.StartsWith("assets/") && File.Exists(Path.Combine(dataDir, path))) send(res, File.ReadAllBytes(Path.Combine(dataDir, path)));
+                // A stock picture (chat or task logo...) with no art here: a blank one.
+                else if (path.StartsWith("assets/") && path.EndsWith(".png")) send(res, Vacancies.blank);
                 else { res.StatusCode = 404; send(res, Encoding.UTF8.GetBytes("not found")); }
             }
             catch (Exception e)
@@ -117,15 +122,20 @@ namespace Server
             send(res, Encoding.UTF8.GetBytes(reply.ToJsonString()));
         }
 
-        JsonNode api(HttpListenerRequest req)
+        JsonNode api(HttpListenerRequest req, HttpListenerResponse res)
         {
             byte[] body;
             using (var ms = new MemoryStream()) { req.InputStream.CopyTo(ms); body = ms.ToArray(); }
             var call = new Call(this, HttpUtility.ParseQueryString(req.Url.Query), body, req.ContentType);
-            if (!handlers.TryGetValue(call.action, out var handler)) return new JsonObject { ["error"] = "Unknown action " + call.action };
+            if (!handlers.TryGetValue(call.action + ":" + call["type"], out var handler) && !handlers.TryGetValue(call.action, out handler)) return new JsonObject { ["error"] = "Unknown action " + call.action };
             try
             {
-                lock (db) return handler(call) ?? new JsonObject();
+                JsonObject reply;
+                lock (db) reply = handler(call) ?? new JsonObject();
+                // A handler that serves a file (a GET address the app loads, e.g. getmedia) answers with its bytes.
+                if (call.file == null) return reply;
+                send(res, call.file);
+                return null;
             }
             catch (Refusal r) { return new JsonObject { ["error"] = r.Message }; }
         }
@@ -138,6 +148,8 @@ namespace Server
         public readonly Db db;
         readonly Dictionary<string, string> pars = new Dictionary<string, string>();
         public readonly byte[] body;
+        /// <summary>Set by a handler whose reply is a file's bytes rather than JSON.</summary>
+        public byte[] file;
         JsonObject _user;
         bool userRead;
 

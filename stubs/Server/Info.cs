@@ -17,7 +17,8 @@ namespace Server
         {
             var reply = new JsonObject();
             var id = call.myId;
-            long since = full || !call.db.polled.ContainsKey(id) ? 0 : call.db.polled[id];
+            // A full reply takes every row, the seed's too (rows never changed have no version: 0).
+            long since = full || !call.db.polled.ContainsKey(id) ? -1 : call.db.polled[id];
             call.db.polled[id] = call.db.ver;
             foreach (var p in parts) p(call, reply, since);
             return reply;

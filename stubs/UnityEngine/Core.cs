@@ -69,6 +69,14 @@ namespace UnityEngine
         public static void OpenURL(string url) { Console.WriteLine("OpenURL " + url); }
         public static void Quit() { EngineLoop.broadcast("OnApplicationQuit"); }
 
+        // The scene's objects stop hearing the log when the scene is cleared (between tests).
+        internal static void forgetScene()
+        {
+            if (logMessageReceived == null) return;
+            foreach (LogCallback h in logMessageReceived.GetInvocationList())
+                if (h.Target is Object) logMessageReceived -= h;
+        }
+
         internal static void log(string condition, string stackTrace, LogType type)
         {
             Console.Error.WriteLine(type + ": " + condition + (type == LogType.Exception ? "\n" + stackTrace : ""));

@@ -71,6 +71,7 @@ namespace UnityEngine
             foreach (var r in roots.ToArray()) destroyNow(r);
             roots.Clear();
             coroutines.Clear();
+            Application.forgetScene();
             toDestroy.Clear();
         }
 

@@ -21,7 +21,8 @@ namespace TMPro
 
     public class TMP_SpriteAsset : UnityEngine.Object
     {
-        public List<TMP_SpriteCharacter> spriteCharacterTable { get; } = new List<TMP_SpriteCharacter>();
+        // A blank asset (the art is missing) still has a few blank glyphs, so what lists them has entries.
+        public List<TMP_SpriteCharacter> spriteCharacterTable { get; } = Enumerable.Range(0, 8).Select(i => new TMP_SpriteCharacter { glyphIndex = (uint)i, name = "" }).ToList();
     }
     public class TMP_FontAsset : UnityEngine.Object { }
 

@@ -170,7 +170,9 @@ namespace UnityEngine.UI
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
+        Graphic _targetGraphic;
+        // As Unity's Selectable does when it wakes: the graphic on its own object, unless one was set.
+        public Graphic targetGraphic { get { return _targetGraphic ?? (_targetGraphic = GetComponent<Graphic>()); } set { _targetGraphic = value; } }
         public Transition transition { get; set; }
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Image image { get { return targetGraphic as Image ?? GetComponent<Image>(); } set { targetGraphic = value; } }

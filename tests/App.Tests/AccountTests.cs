@@ -87,7 +87,7 @@ namespace App.Tests
             }
             using (var app = new AppRun(dataFolder: data))
             {
-                app.see("WindowLogin/email");
+                app.see("/email [input]");
                 Assert.False(Main.User.isLogined);
             }
             System.IO.Directory.Delete(data, true);

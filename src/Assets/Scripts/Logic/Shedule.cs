@@ -275,13 +275,13 @@ namespace Assets.Scripts.Logic
             shedulePars = new Dictionary<string, ShedulePar>();
         }
         /// <summary>
-        /// Key is id + name. Entries with the same key merge their groups, except calendar events,
-        /// which overwrite the stored event's data.
+        /// Key is id + name, for a calendar event its id alone. Entries with the same key merge their
+        /// groups, except calendar events, which overwrite the stored event's data.
         /// </summary>
         public void addPar(ShedulePar par)
         {
             // ключ делаем из id + имя дисциплины
-            string key = par.id + par.name;
+            string key = par.isCalendar() ? par.id : par.id + par.name;
             // если такая пара уже есть
             if (shedulePars.ContainsKey(key))
             {
