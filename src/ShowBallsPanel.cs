@@ -103,6 +103,7 @@ public class ShowBallsPanel: MonoBehaviour {
 		}
 		if (groupScroll != null) {
 			BaseUtils.RemoveAllChildren (groupScroll.content.transform);
+			selectedGroup = null;
 			ShowMenuGroup firstSelect = null;
 			foreach (string key in chatData.groupList.OrderBy(x => x).ToList()) {
 				// Admins see every group. Everyone else sees only their own group. The first group

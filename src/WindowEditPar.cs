@@ -270,9 +270,7 @@ public class WindowEditPar : CommonWindow
             if (Checktime != null) form.Add("chktime", BaseUtils.DateToTimestamp(chktime).ToString());
             if (parStatus != null)
             {
-                // The index assumes CHAT_STATUS is in the same order as BASE_STATUS, which filled
-                // the dropdown.
-                form.Add("status", AllTypes.CHAT_STATUS[parStatus.value].key);
+                form.Add("status", AllTypes.BASE_STATUS[parStatus.value].key);
             }
             else form.Add("status", AllTypes.STATUS_ON);
             form.Add("disc", discName);

@@ -93,10 +93,13 @@ namespace Logic
 				yield break;
 			}
 			var task = client.PostAsync(address, content);
-			while (!task.IsCompleted)
+			// The reply comes in a later frame, as an engine request's does, even when it is already there:
+			// never while the caller is still running (a panel's Start comes first).
+			do
 			{
 				yield return null;
 			}
+			while (!task.IsCompleted);
 			string text = reply(task);
 			if (text == null)
 			{

@@ -21,7 +21,7 @@ namespace Server
         // Sheet types (AllTypes.TYPE_PAR) and their names as the app shows them.
         static readonly Dictionary<string, string> sheets = new Dictionary<string, string>
         {
-            { "TK1", "ТК1" }, { "TK2", "ТК2" }, { "TK3", "ТК3" }, { "TK4", "ТК4" }, { "PK1", "ПК1" }, { "PK2", "ПК2" }, { "Exam", "Итоговая" }
+            { "TK1", "TK1" }, { "TK2", "TK2" }, { "TK3", "TK3" }, { "TK4", "TK4" }, { "PK1", "ПK1" }, { "PK2", "ПK2" }, { "Exam", "Итоговая" }
         };
         static readonly string[] texts = { "group", "type", "exam", "disc", "mess", "status", "data" };
         static readonly string[] times = { "time", "chktime" };

@@ -2,8 +2,8 @@
 // tasks and sends them in the info reply and the poll) whose result holds what it gives: an uploaded file,
 // a file uploaded before (a content), a link or an e-library book. Here: the uploaded files (uploadcontent;
 // a material's file through uploadtaskcontent of type "content", which comes before the tasks' own handler),
-// linking and unlinking, copying materials between chats, a teacher's uploaded files and where they are used,
-// and the e-library's stand-in (bookget).
+// linking them to materials, deleting, copying materials between chats, a teacher's uploaded files and where
+// they are used, and the e-library's stand-in (bookget). The programme documents (F7) are files under data/docs.
 //
 // Tables: "content" {id, uid (who uploaded it), time, name (the file's name), type ("content"), status ("1",
 // "-1" deleted), view (times opened), path (its file: a db.saveFile address, never sent)}; "books" (the
@@ -56,7 +56,7 @@ namespace Server
         static JsonObject material(Call c, int id)
         {
             var task = c.db.row("tasks", id);
-            if (task == null || !sees(c, task) || str(task["status"]) == "-1") throw new Refusal("Материал не найден");
+            if (task == null || str(task["type"]) != "content" || !sees(c, task) || str(task["status"]) == "-1") throw new Refusal("Материал не найден");
             if (!runs(c, num(task["chat"]))) throw new Refusal("Нет прав на изменение материалов");
             return task;
         }
@@ -94,8 +94,8 @@ namespace Server
             return db.touch(res);
         }
 
-        // A picture of another area (an event's or a vacancy's: type and val, as getmedia then finds it); the
-        // market's pictures go to the market.
+        // A file of another area that has no handler of its own (an event's picture: type and val, as getmedia
+        // then finds it); the market's pictures go to the market.
         static JsonObject picture(Call c)
         {
             if (c.body == null || c.body.Length == 0) throw new Refusal("Пустой файл");
@@ -207,7 +207,8 @@ namespace Server
                 var copy = t.DeepClone().AsObject();
                 copy["chat"] = to;
                 copy["uid"] = c.myId;
-                copy["time"] = copy["updtime"] = Db.now();
+                copy["time"] = Db.now();
+                copy["updtime"] = Db.now();
                 tasks.Add(c.db.insert("tasks", copy));
                 foreach (var r in c.db.rows("taskres").Where(r => num(r["task"]) == num(t["id"])).ToList())
                 {

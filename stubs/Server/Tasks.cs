@@ -5,7 +5,8 @@
 //
 // Tables: "tasks" {id, chat, uid (author), time, updtime, name, desc, category (how it is done: "file", "qr",
 // "qst", "entr", "tst"; a material's folder), type ("content" for a material), num, img, status ("1" active,
-// "0" off, "-1" deleted), data (JSON text: view, use, tst = the quiz of a test), result, link}; the bookshelf's
+// "0" off, "-1" deleted), data (JSON text: view, use, tst = the quiz of a test), result (a question's answer:
+// an answer that matches it is done; with none, any answer is), link}; the bookshelf's
 // tasks (chat -1) are each their author's own. "taskres" {id, task, uid, time, status (what it holds: "file",
 // "content", "book", "qr", "qst", "entr", "tst"), file (its file's name), val, code (the key of its file's
 // address), result, ball, comment, commtime, mess, path (its file: a db.saveFile address, never sent)}.
@@ -60,10 +61,12 @@ namespace Server
             return num(Chats.member(c.db, chat, c.myId)?["status"]) == Chats.ADMIN;
         }
 
+        /// <summary>Whether the caller sees the task: a member of its chat, or one whom its open chat shows to (an open
+        /// vacancy's applicants send their résumé to its task without joining).</summary>
         static bool sees(Call c, JsonObject task)
         {
             int chat = num(task["chat"]);
-            return chat == LIBRARY ? num(task["uid"]) == c.myId : Chats.member(c.db, chat, c.myId) != null;
+            return chat == LIBRARY ? num(task["uid"]) == c.myId : Chats.member(c.db, chat, c.myId) != null || c.db.row("chats", chat) is JsonObject ch && Chats.open(ch, c.me);
         }
 
         static JsonObject resultOf(Db db, JsonObject task, int uid)

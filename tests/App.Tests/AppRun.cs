@@ -35,16 +35,18 @@ namespace App.Tests
         public AppRun(bool start = true, string dataFolder = null)
         {
             Statics.reset();
-            int port;
-            do
+            while (server == null)
             {
                 var l = new TcpListener(IPAddress.Loopback, 0);
                 l.Start();
-                port = ((IPEndPoint)l.LocalEndpoint).Port;
+                int port = ((IPEndPoint)l.LocalEndpoint).Port;
                 l.Stop();
-            } while (!usedPorts.Add(port));
-            server = new Backend(port, null) { print = mails.Add }.start();
-            Settings.setServerUrl("http://localhost:" + port + "/");
+                if (!usedPorts.Add(port)) continue;
+                // Another program may take the port meanwhile: then another one is tried.
+                try { server = new Backend(port, null) { print = mails.Add }.start(); }
+                catch (HttpListenerException) { }
+            }
+            Settings.setServerUrl("http://localhost:" + server.port + "/");
             ownFolder = dataFolder == null;
             folder = dataFolder ?? Path.Combine(Path.GetTempPath(), "apptest-" + Guid.NewGuid().ToString("N"));
             Application.dataFolder = folder;
