@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -48,11 +49,14 @@ namespace App.Tests
             }
             Settings.setServerUrl("http://localhost:" + server.port + "/");
             ownFolder = dataFolder == null;
-            folder = dataFolder ?? Path.Combine(Path.GetTempPath(), "apptest-" + Guid.NewGuid().ToString("N"));
+            folder = dataFolder ?? tempFolder();
             Application.dataFolder = folder;
             Application.logMessageReceived += onLog;
             if (start) this.start();
         }
+
+        /// <summary>A new folder name under the system's temp folder (not created), for the app's data.</summary>
+        public static string tempFolder() { return Path.Combine(Path.GetTempPath(), "apptest-" + Guid.NewGuid().ToString("N")); }
 
         void onLog(string text, string stack, LogType type) { if (type == LogType.Exception) logs.Add(text + "\n" + stack); }
 
@@ -106,6 +110,26 @@ namespace App.Tests
             frames();
         }
 
+        /// <summary>Commands that must succeed, one after another.</summary>
+        public void acts(params string[] commands) { foreach (var c in commands) act(c); }
+
+        /// <summary>What the Player prints on stdout (Application.OpenURL) while the command runs, and while `after` runs if given.</summary>
+        public string printed(string command, Action after = null)
+        {
+            var was = Console.Out;
+            var text = new StringWriter();
+            Console.SetOut(text);
+            try { act(command); after?.Invoke(); } finally { Console.SetOut(was); }
+            return text.ToString();
+        }
+
+        /// <summary>The path of the (list row) object whose child shows the text, on a line that also has within; waits until shown.</summary>
+        public string row(string text, string within = "")
+        {
+            var line = see(text).Split('\n').First(l => l.Contains(text) && l.Contains(within));
+            return line.Substring(0, line.LastIndexOf('/', line.IndexOf(' ')));
+        }
+
         public void login(string email, string pass)
         {
             see("WindowLogin/email");
@@ -115,6 +139,35 @@ namespace App.Tests
             Assert.True(until(() => Logic.Main.User.isLogined && !CommonWindow.isWindowOpen("WindowLoading") && !show().Contains("WindowLogin/")), show());
             idle();
         }
+
+        /// <summary>Logs out from the user's settings window, confirming it.</summary>
+        public void logOut() { acts("click hud/btnLogIn", "click WindowUserSett/btnOut", "click WindowInfo/btn_ok"); }
+
+        /// <summary>A request of another device of the user (the seed's password: the name before @ and "1"): it logs in,
+        /// then posts the action with uid and auth and the form's fields, given as name, value, name, value...</summary>
+        public JsonNode request(string email, string action, params string[] form)
+        {
+            var fields = new Dictionary<string, string>();
+            for (int i = 0; i < form.Length; i += 2) fields[form[i]] = form[i + 1];
+            return request(email, action, new FormUrlEncodedContent(fields));
+        }
+
+        /// <summary>The same request with the bytes as its body (an upload).</summary>
+        public JsonNode request(string email, string action, byte[] body) { return request(email, action, new ByteArrayContent(body)); }
+
+        JsonNode request(string email, string action, HttpContent body)
+        {
+            using (var http = new HttpClient())
+            {
+                string url = "http://localhost:" + server.port + "/api?action=";
+                JsonNode post(string a, HttpContent b) { return JsonNode.Parse(http.PostAsync(url + a, b).Result.Content.ReadAsStringAsync().Result); }
+                var who = post("login", new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = email, ["pass"] = email.Split('@')[0] + "1" }))["my_user"];
+                return post(action + "&uid=" + who["id"] + "&auth=" + who["auth"], body);
+            }
+        }
+
+        /// <summary>A copy of the server's row of the chat.</summary>
+        public JsonObject chat(int id) { lock (db) return db.row("chats", id).DeepClone().AsObject(); }
 
         /// <summary>Runs frames until the app has no request in flight (they run as coroutines of Main) for a few frames.</summary>
         public void idle()

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Text.Json.Nodes;
 using UnityEngine.UI;
 using Xunit;
@@ -14,30 +13,7 @@ namespace App.Tests
     {
         const string T = "teacher@college.test", S = "student@college.test", CH = "Кураторский час 1-ИС";
 
-        /// <summary>Another member's app: a request to the server as that user (password: name + "1").</summary>
-        static JsonNode other(AppRun app, string email, string action, params string[] form)
-        {
-            using (var http = new HttpClient())
-            {
-                string url = "http://localhost:" + app.server.port + "/api?action=";
-                JsonNode post(string a, Dictionary<string, string> f) { return JsonNode.Parse(http.PostAsync(url + a, new FormUrlEncodedContent(f)).Result.Content.ReadAsStringAsync().Result); }
-                var who = post("login", new Dictionary<string, string> { ["email"] = email, ["pass"] = email.Split('@')[0] + "1" })["my_user"];
-                var pars = new Dictionary<string, string>();
-                for (int i = 0; i < form.Length; i += 2) pars[form[i]] = form[i + 1];
-                return post(action + "&uid=" + who["id"] + "&auth=" + who["auth"], pars);
-            }
-        }
-
         static string mess(string name, string text) { return new JsonObject { ["name"] = name, ["mess"] = text }.ToJsonString(); }
-
-        static void acts(AppRun app, params string[] commands) { foreach (var c in commands) app.act(c); }
-
-        /// <summary>The path of the (list row) object whose child shows the text.</summary>
-        static string row(AppRun app, string text)
-        {
-            var line = app.see(text).Split('\n').First(l => l.Contains(text));
-            return line.Substring(0, line.LastIndexOf('/', line.IndexOf(' ')));
-        }
 
         static List<JsonObject> rows(AppRun app, string table) { lock (app.db) return app.db.rows(table).ToList(); }
         static int status(AppRun app, string table, int id) { return (int)rows(app, table).First(r => (int)r["id"] == id)["status"]; }
@@ -46,14 +22,14 @@ namespace App.Tests
         {
             app.login(email, email.Split('@')[0] + "1");
             app.act("click MainPanel/btnChats");
-            app.act("click " + row(app, "chatName \"" + name + "\"") + "/btnClick");
+            app.act("click " + app.row("chatName \"" + name + "\"") + "/btnClick");
             app.see("MessPanel/chatMenu/chatName \"Беседа : " + name + "\"");
             app.idle();
         }
 
         static void relogin(AppRun app, string email)
         {
-            acts(app, "click hud/btnLogIn", "click WindowUserSett/btnOut", "click WindowInfo/btn_ok");
+            app.logOut();
             app.login(email, email.Split('@')[0] + "1");
             app.act("click MainPanel/btnChats");
         }
@@ -63,21 +39,21 @@ namespace App.Tests
         {
             using (var app = new AppRun())
             {
-                other(app, "admin@college.test", "addchat", "params", "{\"name\":\"День открытых дверей\",\"category\":\"evnt\",\"status\":\"2\",\"group\":\"*\"}");
-                other(app, "employer@college.test", "addchat", "params", "{\"name\":\"Стажёр-программист\",\"category\":\"vacn\",\"status\":\"2\"}");
+                app.request("admin@college.test", "addchat", "params", "{\"name\":\"День открытых дверей\",\"category\":\"evnt\",\"status\":\"2\",\"group\":\"*\"}");
+                app.request("employer@college.test", "addchat", "params", "{\"name\":\"Стажёр-программист\",\"category\":\"vacn\",\"status\":\"2\"}");
                 app.login(S, "student1");
                 app.act("click MainPanel/btnDisc");
                 Assert.DoesNotContain("Кураторский", app.see("ChatsList/Chat/chatName \"Программирование\""));
-                acts(app, "click hud/btnMain", "click MainPanel/btnEvents");
+                app.acts("click hud/btnMain", "click MainPanel/btnEvents");
                 app.see("EventsPanel/ChatsList/ChatEvent/chatName \"День открытых дверей\"");
-                acts(app, "click hud/btnMain", "click MainPanel/btnVacancy");
+                app.acts("click hud/btnMain", "click MainPanel/btnVacancy");
                 app.see("VacancyPanel/ChatsList/ChatVacancy/chatName \"Стажёр-программист\"");
-                acts(app, "click hud/btnMain", "click MainPanel/btnChats");
+                app.acts("click hud/btnMain", "click MainPanel/btnChats");
                 Assert.DoesNotContain("Программирование", app.see("ChatsList/Chat/lastMess \"Петров Пётр Петрович: Спасибо, буду\""));
-                other(app, T, "sendchat", "chat", "2", "mess", mess("Иванов Иван Иванович", "Перенесём на 11:00"));
+                app.request(T, "sendchat", "chat", "2", "mess", mess("Иванов Иван Иванович", "Перенесём на 11:00"));
                 app.see("ChatsList/Chat/newMessCnt \"1\"", 20);
                 app.see("ChatsList/Chat/lastMess \"Иванов Иван Иванович: Перенесём на 11:00\"");
-                other(app, T, "sendchat", "chat", "2", "mess", mess("Иванов Иван Иванович", "Аудитория 305"));
+                app.request(T, "sendchat", "chat", "2", "mess", mess("Иванов Иван Иванович", "Аудитория 305"));
                 app.see("ChatsList/Chat/newMessCnt \"2\"", 20);
             }
         }
@@ -88,7 +64,7 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 app.login(S, "student1");
-                acts(app, "click MainPanel/btnChats", "type ChatsPanel/searchField ПРОГ");
+                app.acts("click MainPanel/btnChats", "type ChatsPanel/searchField ПРОГ");
                 Assert.DoesNotContain("searchContainer/content/ChatSelect", app.show());
                 app.act("type ChatsPanel/searchField час");
                 app.see("searchContainer/content/ChatSelect/chatName \"" + CH + "\"");
@@ -116,12 +92,12 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 openChat(app, S, CH);
-                acts(app, "type MessPanel/messText Буду вовремя :)", "click EmojiPanel/EmojiButton[1]/btnEmoji");
+                app.acts("type MessPanel/messText Буду вовремя :)", "click EmojiPanel/EmojiButton[1]/btnEmoji");
                 app.see("MessPanel/messText [input] \"Буду вовремя :)<sprite=0>\"");
                 app.act("click MessPanel/btnSend");
-                app.act("click " + row(app, "messText \"Буду вовремя <sprite=4><sprite=0>\"") + "/btnEdit");
+                app.act("click " + app.row("messText \"Буду вовремя <sprite=4><sprite=0>\"") + "/btnEdit");
                 app.see("MessPanel/messText [input] \"Буду вовремя <sprite=4><sprite=0>\"");
-                acts(app, "type MessPanel/messText Буду к 10:00", "click MessPanel/btnSend");
+                app.acts("type MessPanel/messText Буду к 10:00", "click MessPanel/btnSend");
                 app.see("ChatMessMy[1]/messText \"Буду к 10:00\"");
                 Assert.Equal(3, rows(app, "chatstext").Count(m => (int?)m["chat"] == 2));
                 relogin(app, T);
@@ -138,7 +114,7 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 openChat(app, T, CH);
-                acts(app, "file " + file, "click MessPanel/btnMedia", "click MessPanel/btnSend");
+                app.acts("file " + file, "click MessPanel/btnMedia", "click MessPanel/btnSend");
                 app.see("ChatsText/ChatMessMyMedia/media/btnClick [button]");
                 app.act("click ChatMessMyMedia/media/btnClick");
                 app.see("WindowViewMedia/imageContainer/media/image/btnClick [button]");
@@ -164,16 +140,16 @@ namespace App.Tests
                 var shown = app.see("WindowChatUsers/userScroll/ChatUser[1]/UserName \"Иванов Иван Иванович\"");
                 Assert.DoesNotContain("btnAddUser", shown);
                 Assert.DoesNotContain("/onMenu [button]", shown);
-                acts(app, "click ChatUser[1]/onSelect", "click WindowUserInfo/btnSend");
+                app.acts("click ChatUser[1]/onSelect", "click WindowUserInfo/btnSend");
                 app.see("MessPanel/chatMenu/chatName \"Личная беседа : Иванов Иван Иванович\"");
-                acts(app, "type MessPanel/messText Здравствуйте, Иван Иванович", "click MessPanel/btnSend");
+                app.acts("type MessPanel/messText Здравствуйте, Иван Иванович", "click MessPanel/btnSend");
                 app.see("ChatMessMy/messText \"Здравствуйте, Иван Иванович\"");
                 Assert.Equal(2, (int)rows(app, "chatstext").Last()["uid2"]);
                 relogin(app, T);
                 app.see("ChatPersonal/lastMess \"Здравствуйте, Иван Иванович\"");
-                other(app, "guest@college.test", "sendpers", "uid2", "2", "mess", mess("Гость Гостевой", "Можно вопрос?"));
+                app.request("guest@college.test", "sendpers", "uid2", "2", "mess", mess("Гость Гостевой", "Можно вопрос?"));
                 app.see("WindowNewMess/messContainer/ChatMess/messText \"Можно вопрос?\"", 20);
-                acts(app, "click hud/btnMain", "click MainPanel/btnChats");
+                app.acts("click hud/btnMain", "click MainPanel/btnChats");
                 app.see("/chatName \"Гость Гостевой\"");
             }
         }
@@ -184,7 +160,7 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 app.login(S, "student1");
-                other(app, T, "sendchat", "chat", "1", "mess", mess("Иванов Иван Иванович", "Контрольная в пятницу"));
+                app.request(T, "sendchat", "chat", "1", "mess", mess("Иванов Иван Иванович", "Контрольная в пятницу"));
                 app.see("WindowNewMess/messContainer/ChatMess/chatName \"Программирование\"", 20);
                 app.act("click WindowNewMess/messContainer/ChatMess/btnClick");
                 app.see("MessPanel/chatMenu/chatName \"Беседа : Программирование\"");
@@ -199,19 +175,19 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 app.login(T, "teacher1");
-                acts(app, "click MainPanel/btnChats", "click ChatsPanel/btnAddChat", "type WindowEditChat/name Проектная группа",
+                app.acts("click MainPanel/btnChats", "click ChatsPanel/btnAddChat", "type WindowEditChat/name Проектная группа",
                     "type WindowEditChat/desc Курсовые проекты", "click WindowEditChat/btnAddGroup");
-                acts(app, "click " + row(app, "Name \"1-ИС\"") + "/onSelect", "click WindowChatGroups/btn_ok");
+                app.acts("click " + app.row("Name \"1-ИС\"") + "/onSelect", "click WindowChatGroups/btn_ok");
                 app.see("WindowEditChat/listGroup \"1-ИС\"");
                 app.act("click WindowEditChat/btn_ok");
-                acts(app, "click " + row(app, "chatName \"Проектная группа\"") + "/btnClick", "click MessPanel/chatMenu/btnSett");
+                app.acts("click " + app.row("chatName \"Проектная группа\"") + "/btnClick", "click MessPanel/chatMenu/btnSett");
                 app.see("WindowEditChat/txtStatus \"в этой беседе (#3) ваш статус Администратор\"");
-                acts(app, "type WindowEditChat/desc Курсовые проекты 1 и 2 курса", "click WindowEditChat/btnImage");
+                app.acts("type WindowEditChat/desc Курсовые проекты 1 и 2 курса", "click WindowEditChat/btnImage");
                 app.see("WindowGetImage/imgList/7/btnClick");
-                acts(app, "click WindowGetImage/imgList/7/btnClick", "click WindowEditChat/btnAddGroup");
-                acts(app, "click " + row(app, "Name \"2-ПР\"") + "/onSelect", "click WindowChatGroups/btn_ok");
+                app.acts("click WindowGetImage/imgList/7/btnClick", "click WindowEditChat/btnAddGroup");
+                app.acts("click " + app.row("Name \"2-ПР\"") + "/onSelect", "click WindowChatGroups/btn_ok");
                 app.see("WindowEditChat/listGroup \"1-ИС, 2-ПР\"");
-                acts(app, "select WindowEditChat/chatStatus 3", "click WindowEditChat/toggleMess/btnToggle", "click WindowEditChat/btn_ok");
+                app.acts("select WindowEditChat/chatStatus 3", "click WindowEditChat/toggleMess/btnToggle", "click WindowEditChat/btn_ok");
                 Assert.True(app.until(() => !app.show().Contains("WindowEditChat")), app.show());
                 app.idle();
                 var chat = rows(app, "chats").Last();
@@ -231,7 +207,7 @@ namespace App.Tests
                 var shown = app.see("WindowEditChat/txtStatus \"в этой беседе (#2) ваш статус Студент\"");
                 Assert.Contains("WindowEditChat/txtChatStatus \"Статус : Активен с регистрацией\"", shown);
                 Assert.DoesNotContain("btnDelete", shown);
-                acts(app, "click WindowEditChat/toggleMess/btnToggle", "click WindowEditChat/btn_ok");
+                app.acts("click WindowEditChat/toggleMess/btnToggle", "click WindowEditChat/btn_ok");
                 Assert.True(app.until(() => (int)rows(app, "chatusers")[3]["mess"] == 0), app.show());
                 Assert.Equal("Беседа группы 1-ИС", (string)rows(app, "chats")[1]["desc"]);
             }
@@ -249,16 +225,16 @@ namespace App.Tests
                 Assert.Contains("ChatUserInactive[1]/UserName \"Сидорова Анна Сергеевна\"", shown);
                 app.act("click WindowChatUsers/btnAddUser");
                 app.see("WindowFindUser/searchField [input]");
-                acts(app, "type WindowFindUser/searchField Гость", "click WindowFindUser/userScroll/GlobalUserFind/onSelect");
+                app.acts("type WindowFindUser/searchField Гость", "click WindowFindUser/userScroll/GlobalUserFind/onSelect");
                 Assert.True(app.until(() => !app.show().Contains("WindowFindUser")), app.show());
-                var guest = row(app, "UserName \"Гость Гостевой\"");
-                acts(app, "click " + guest + "/onMenu", "click " + guest + "/onSetGuest");
+                var guest = app.row("UserName \"Гость Гостевой\"");
+                app.acts("click " + guest + "/onMenu", "click " + guest + "/onSetGuest");
                 app.see(guest + "/UserStatus \"Гость\"");
-                var student = row(app, "UserName \"Петров Пётр Петрович\"");
-                acts(app, "click " + student + "/onMenu", "click " + student + "/onDelete", "click WindowInfo/btn_ok");
+                var student = app.row("UserName \"Петров Пётр Петрович\"");
+                app.acts("click " + student + "/onMenu", "click " + student + "/onDelete", "click WindowInfo/btn_ok");
                 Assert.True(app.until(() => !app.show().Contains("UserName \"Петров")), app.show());
                 Assert.Equal(new[] { 100, -1, 50 }, rows(app, "chatusers").Where(u => (int)u["chat"] == 2).Select(u => (int)u["status"]));
-                acts(app, "click WindowChatUsers/btn_close", "click MessPanel/chatMenu/btnSett", "click WindowEditChat/btnAddUsers");
+                app.acts("click WindowChatUsers/btn_close", "click MessPanel/chatMenu/btnSett", "click WindowEditChat/btnAddUsers");
                 app.see("WindowEditChat/cntUsers \"Активных участников : 3\"");
                 Assert.Equal(30, status(app, "chatusers", 4));
             }
@@ -270,18 +246,18 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 openChat(app, T, CH);
-                acts(app, "click MessPanel/chatMenu/btnSett", "click WindowEditChat/btnClearChat");
+                app.acts("click MessPanel/chatMenu/btnSett", "click WindowEditChat/btnClearChat");
                 app.see("WindowInfo/header \"Удалить сообщения\"");
                 app.act("click WindowInfo/btn_ok");
                 Assert.True(app.until(() => !rows(app, "chatstext").Any()), app.show());
-                acts(app, "click MessPanel/chatMenu/btnSett", "click WindowEditChat/btnClearStudent", "click WindowInfo/btn_ok");
+                app.acts("click MessPanel/chatMenu/btnSett", "click WindowEditChat/btnClearStudent", "click WindowInfo/btn_ok");
                 Assert.True(app.until(() => status(app, "chatusers", 4) == -1), app.show());
                 app.idle();
                 app.act("click MessPanel/chatMenu/btnSett");
                 app.see("WindowEditChat/cntUsers \"Активных участников : 1\"");
                 app.act("click WindowEditChat/btnExitChat");
                 app.see("WindowInfo/text \"Беседа\\n Если вы выйдите, то не будет администратора\"");
-                acts(app, "click WindowInfo/btn_ok", "click WindowEditChat/btnDelete");
+                app.acts("click WindowInfo/btn_ok", "click WindowEditChat/btnDelete");
                 app.see("WindowInfo/header \"Выход из беседы\"");
                 app.act("click WindowInfo/btn_ok");
                 Assert.True(app.until(() => !app.show().Contains("Кураторский")), app.show());
@@ -296,7 +272,7 @@ namespace App.Tests
             {
                 openChat(app, S, CH);
                 app.act("click MessPanel/btnChatUsers");
-                app.act("click " + row(app, "UserName \"Петров Пётр Петрович\"") + "/onDelete");
+                app.act("click " + app.row("UserName \"Петров Пётр Петрович\"") + "/onDelete");
                 app.see("WindowInfo/header \"Покинуть чат\"");
                 app.act("click WindowInfo/btn_ok");
                 Assert.True(app.until(() => !app.show().Contains("Кураторский")), app.show());
@@ -309,7 +285,7 @@ namespace App.Tests
         {
             using (var app = new AppRun(start: false))
             {
-                void no(string error, string email, string action, params string[] form) { Assert.Equal(error, (string)other(app, email, action, form)["error"]); }
+                void no(string error, string email, string action, params string[] form) { Assert.Equal(error, (string)app.request(email, action, form)["error"]); }
                 string member = "Вы не участник беседы", admin = "Нет прав на изменение беседы", add = "Нет прав на создание беседы", g = "guest@college.test";
                 no(member, g, "getchat", "chat", "2");
                 no(member, g, "sendchat", "chat", "2", "mess", mess("Гость", "Привет"));
@@ -321,7 +297,7 @@ namespace App.Tests
                 no(add, T, "addchat", "params", "{\"name\":\"x\",\"category\":\"evnt\"}");
                 no("Укажите название беседы", T, "addchat", "params", "{\"name\":\" \"}");
                 no("В беседе должен остаться администратор", T, "updchatuser", "id", "3", "status", "30");
-                other(app, S, "delchat&chat=2");
+                app.request(S, "delchat&chat=2");
                 Assert.Equal(new[] { 1, -1 }, new[] { status(app, "chats", 2), status(app, "chatusers", 4) });
             }
         }

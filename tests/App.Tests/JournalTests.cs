@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Text.Json.Nodes;
 using Server;
 using Xunit;
@@ -37,12 +36,10 @@ namespace App.Tests
             db.insert("parsdata", new JsonObject { ["par"] = p["id"].DeepClone(), ["chat"] = 1, ["ucode"] = ucode, ["ball"] = ball, ["comment"] = comment, ["time"] = 1 });
         }
 
-        static void acts(AppRun app, params string[] commands) { foreach (var c in commands) app.act(c); }
-
         static void open(AppRun app, string email, string menu, int group = 0)
         {
             app.login(email, email.Split('@')[0] + "1");
-            acts(app, "click hud/btnShowDisc", "click ChatsList/Chat/btnClick", "click chatMenu/" + menu);
+            app.acts("click hud/btnShowDisc", "click ChatsList/Chat/btnClick", "click chatMenu/" + menu);
             app.idle();
             if (group > 0) app.act("click groupScroll/content/SimpleGroup[" + group + "]/btnClick");
         }
@@ -63,7 +60,7 @@ namespace App.Tests
                 open(app, T, "btnPars", 1);
                 var shown = app.see("WindowPars/header \"Журнал: Программирование\"");
                 Assert.Contains("userScroll/content/ParLineUser[3]/UserName \"Сидорова Анна Сергеевна\"", shown);
-                acts(app, "click " + Head + "/btnClick", "type WindowEditPar/mess Циклы", "select WindowEditPar/type 1", "click WindowEditPar/btnCalendartime",
+                app.acts("click " + Head + "/btnClick", "type WindowEditPar/mess Циклы", "select WindowEditPar/type 1", "click WindowEditPar/btnCalendartime",
                     "click WindowSelectDay/calendar/DOMContainer/Day 5", "click WindowSelectDay/btn_ok", "click WindowEditPar/btnAddChecktime");
                 app.see("WindowEditPar/Calendartime \"05." + DateTime.Now.ToString("MM.yyyy"));
                 app.act("click WindowEditPar/btn_ok");
@@ -72,12 +69,12 @@ namespace App.Tests
                 Assert.InRange(long.Parse(rows(app, "pars", "chktime").Single()) - now, 0, 60);
                 app.act("click " + Head + "[1]/btnClick");
                 app.see("WindowEditPar/mess [input] \"Циклы\"");
-                acts(app, "type WindowEditPar/mess Циклы и ветвления", "click WindowEditPar/btn_ok");
+                app.acts("type WindowEditPar/mess Циклы и ветвления", "click WindowEditPar/btn_ok");
                 app.see(Head + "[1]/text \"Циклы и ветвления\"");
                 // Archived, the column leaves the journal.
                 app.act("click " + Head + "[1]/btnClick");
                 app.see("WindowEditPar/mess [input] \"Циклы и ветвления\"");
-                acts(app, "select WindowEditPar/parStatus 3", "click WindowEditPar/btn_ok");
+                app.acts("select WindowEditPar/parStatus 3", "click WindowEditPar/btn_ok");
                 Assert.True(app.until(() => !app.show().Contains("Циклы")), app.show());
                 Assert.Equal("99", rows(app, "pars", "status").Single());
             }
@@ -89,7 +86,7 @@ namespace App.Tests
             using (var app = run(false, db => par(db, "lect", now - day, 0, "Введение")))
             {
                 open(app, T, "btnPars", 2);
-                acts(app, "click " + cell(1, 0) + "btnClick", "type WindowParString/inputMarker 5", "click WindowParString/onSendMarker");
+                app.acts("click " + cell(1, 0) + "btnClick", "type WindowParString/inputMarker 5", "click WindowParString/onSendMarker");
                 app.see("WindowInfoFull/text \"В целях безопасности необходимо авторизировать данное устройство\"");
                 app.act("click WindowInfoFull/btn_ok");
                 app.see("WindowUserSett/btnLinkDevice");
@@ -105,7 +102,7 @@ namespace App.Tests
                 open(app, T, "btnPars", 2);
                 app.act("click " + cell(1, 0) + "btnClick");
                 app.see("WindowParString/selectedUserText \"Петров Пётр Петрович\"");
-                acts(app, "type WindowParString/inputMarker 5", "type WindowParString/inputComment опоздал", "click WindowParString/onSendMarker");
+                app.acts("type WindowParString/inputMarker 5", "type WindowParString/inputComment опоздал", "click WindowParString/onSendMarker");
                 var shown = app.see(cell(1, 0) + "comment \"опоздал\"");
                 Assert.Contains(cell(1, 0) + "text \"5\"", shown);
                 Assert.Equal("s_1001|5|опоздал|2", rows(app, "parsdata", "ucode", "ball", "comment", "uid").Single());
@@ -125,7 +122,7 @@ namespace App.Tests
                 app.act("click " + cell(1, 2) + "btnClick");
                 app.see(cell(1, 2) + "text \"+\"");
                 // A closed lesson, another student's cell.
-                acts(app, "click " + cell(1, 1) + "btnClick", "click " + cell(2, 2) + "btnClick");
+                app.acts("click " + cell(1, 1) + "btnClick", "click " + cell(2, 2) + "btnClick");
                 app.idle();
                 Assert.DoesNotContain(cell(1, 1) + "text", app.show());
                 Assert.DoesNotContain(cell(2, 2) + "text", app.show());
@@ -184,13 +181,13 @@ namespace App.Tests
                 app.see("WindowEditBallPar/type [dropdown 0: \"TK1\" of \"TK1\", \"TK2\", \"ПK1\", \"TK3\", \"TK4\", \"ПK2\", \"Итоговая\"]");
                 app.act("click WindowEditBallPar/btn_ok");
                 app.see(Head + "[1]/text \"TK1\"");
-                acts(app, "click " + cell(2, 0, "ParDayPrep") + "btnClick", "type WindowParString/inputMarker 4", "click WindowParString/onSendMarker");
+                app.acts("click " + cell(2, 0, "ParDayPrep") + "btnClick", "type WindowParString/inputMarker 4", "click WindowParString/onSendMarker");
                 var shown = app.see("ParLineUserBall[2]/rating \"10\"");
                 Assert.Contains(cell(2, 0, "ParDayPrep") + "text \"4\"", shown);
                 // The 1C sheet of the selected group (H2).
                 app.act("click WindowBalls/btn1C");
                 app.see("WindowBalls1C/userScroll/content/ParControlUser[2]/SI \"82.5\"");
-                acts(app, "click WindowBalls1C/btn_close", "click WindowBalls/btnArchiv", "click WindowInfoFull/btn_ok");
+                app.acts("click WindowBalls1C/btn_close", "click WindowBalls/btnArchiv", "click WindowInfoFull/btn_ok");
                 app.see("WindowInfo/text \"Ведомость закрыта: TK1 1-ИС\"");
                 Assert.True(app.until(() => !app.show().Contains("text \"TK1\"")), app.show());
                 Assert.Equal("TK1|99|Программирование", rows(app, "pars", "type", "status", "disc").Single());
@@ -225,20 +222,6 @@ namespace App.Tests
             }
         }
 
-        /// <summary>The error the server answers a user's request with (sent as another device of theirs would).</summary>
-        static string refusal(AppRun app, string email, string action, params string[] form)
-        {
-            using (var http = new HttpClient())
-            {
-                string url = "http://localhost:" + app.server.port + "/api?action=";
-                JsonNode post(string a, Dictionary<string, string> f) { return JsonNode.Parse(http.PostAsync(url + a, new FormUrlEncodedContent(f)).Result.Content.ReadAsStringAsync().Result); }
-                var who = post("login", new Dictionary<string, string> { ["email"] = email, ["pass"] = email.Split('@')[0] + "1" })["my_user"];
-                var pars = new Dictionary<string, string>();
-                for (int i = 0; i < form.Length; i += 2) pars[form[i]] = form[i + 1];
-                return (string)post(action + "&uid=" + who["id"] + "&auth=" + who["auth"], pars)["error"];
-            }
-        }
-
         [Fact]
         public void OnlyTheTeachersAuthorisedDeviceMarksAndAStudentMarksOnlyTheirAttendance()
         {
@@ -248,12 +231,12 @@ namespace App.Tests
                 par(app.db, "lect", now - day, now - 60);
                 par(app.db, "TK1", now)["status"] = "99";
                 string[] five = { "chat", "1", "parid", "1", "params", "{\"ucode\":\"s_1001\",\"ball\":\"5\"}", "dv" };
-                Assert.Equal("Журнал ведёт только преподаватель дисциплины", refusal(app, S, "editpardata", five.Append("dev-1").ToArray()));
-                Assert.Equal("Устройство не авторизовано", refusal(app, T, "editpardata", five.Append("dev-2").ToArray()));
-                Assert.Equal("Данная ведомость закрыта", refusal(app, T, "editparlist", "chat", "1", "parid", "2", "params", "{\"s_1001\":\"5\"}", "dv", "dev-1"));
-                Assert.Equal("Вы не участник беседы", refusal(app, "guest@college.test", "getpars", "chat", "1"));
-                Assert.Equal("Оценки выставляет преподаватель", refusal(app, S, "editparuser", "chat", "1", "parid", "2"));
-                Assert.Equal("Отметка на занятии закрыта", refusal(app, S, "editparuser", "chat", "1", "parid", "1"));
+                Assert.Equal("Журнал ведёт только преподаватель дисциплины", (string)app.request(S, "editpardata", five.Append("dev-1").ToArray())["error"]);
+                Assert.Equal("Устройство не авторизовано", (string)app.request(T, "editpardata", five.Append("dev-2").ToArray())["error"]);
+                Assert.Equal("Данная ведомость закрыта", (string)app.request(T, "editparlist", "chat", "1", "parid", "2", "params", "{\"s_1001\":\"5\"}", "dv", "dev-1")["error"]);
+                Assert.Equal("Вы не участник беседы", (string)app.request("guest@college.test", "getpars", "chat", "1")["error"]);
+                Assert.Equal("Оценки выставляет преподаватель", (string)app.request(S, "editparuser", "chat", "1", "parid", "2")["error"]);
+                Assert.Equal("Отметка на занятии закрыта", (string)app.request(S, "editparuser", "chat", "1", "parid", "1")["error"]);
                 Assert.Empty(rows(app, "parsdata"));
             }
         }

@@ -37,9 +37,7 @@ namespace App.Tests
 
         static void relogin(AppRun app, string email, string pass, bool save = false)
         {
-            app.act("click hud/btnLogIn");
-            app.act("click WindowUserSett/btnOut");
-            app.act("click WindowInfo/btn_ok");
+            app.logOut();
             app.see("WindowLogin/saveLogin");
             if (save) app.act("toggle WindowLogin/saveLogin on");
             app.login(email, pass);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -15,49 +14,22 @@ namespace App.Tests
         const string T = "teacher@college.test", S = "student@college.test", A = "admin@college.test";
         static readonly byte[] pdf = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "data/docs/plan.pdf"));
 
-        static JsonNode ask(AppRun app, string email, string query, HttpContent body = null)
-        {
-            using (var http = new HttpClient())
-            {
-                string url = "http://localhost:" + app.server.port + "/api?action=";
-                JsonNode post(string q, HttpContent b) { return JsonNode.Parse(http.PostAsync(url + q, b).Result.Content.ReadAsStringAsync().Result); }
-                var who = post("login", form("email", email, "pass", email.Split('@')[0] + "1"))["my_user"];
-                return post(query + "&uid=" + who["id"] + "&auth=" + who["auth"], body ?? form());
-            }
-        }
-
-        static HttpContent form(params string[] kv)
-        {
-            var f = new Dictionary<string, string>();
-            for (int i = 0; i < kv.Length; i += 2) f[kv[i]] = kv[i + 1];
-            return new FormUrlEncodedContent(f);
-        }
-
         /// <summary>A material the teacher adds to a chat (with a file, if named): its task's id.</summary>
         static int material(AppRun app, int chat, string name, string category, string file = null, string link = "")
         {
             var pars = new JsonObject { ["chat"] = chat.ToString(), ["name"] = name, ["category"] = category, ["type"] = "content", ["status"] = "1", ["link"] = link };
-            int id = (int)ask(app, T, "addtask", form("params", pars.ToJsonString()))["new_task"];
-            if (file != null) ask(app, T, "uploadtaskcontent&type=content&id=" + id + "&name=" + file + "&first=0", new ByteArrayContent(pdf));
+            int id = (int)app.request(T, "addtask", "params", pars.ToJsonString())["new_task"];
+            if (file != null) app.request(T, "uploadtaskcontent&type=content&id=" + id + "&name=" + file + "&first=0", pdf);
             return id;
         }
 
         static string fields(AppRun app, string table, int id, params string[] keys) { lock (app.db) return string.Join(" ", keys.Select(k => app.db.row(table, id)[k])); }
 
-        static void acts(AppRun app, params string[] commands) { foreach (var c in commands) app.act(c); }
-
-        /// <summary>The path of the list row whose child shows the text.</summary>
-        static string rowOf(AppRun app, string text, string within = "")
-        {
-            var line = app.see(text).Split('\n').First(l => l.Contains(text) && l.Contains(within));
-            return line.Substring(0, line.LastIndexOf('/', line.IndexOf(' ')));
-        }
-
         static void openMaterials(AppRun app, string email)
         {
             app.login(email, email.Split('@')[0] + "1");
             app.act("click hud/btnShowDisc");
-            app.act("click " + rowOf(app, "chatName \"Программирование\"") + "/btnClick");
+            app.act("click " + app.row("chatName \"Программирование\"") + "/btnClick");
             app.idle();
             app.act("click hud/btnContent");
             app.see("ContentChatPanel/chatMenu/chatName \"Материалы : Программирование\"");
@@ -80,12 +52,7 @@ namespace App.Tests
                 app.act("click groupList[2]/content/ContentChat/btnLoadFile");
                 app.see("WindowViewPdf/header \"content_1_");
                 // A link opens in the browser (the Player prints it).
-                var was = Console.Out;
-                var printed = new StringWriter();
-                Console.SetOut(printed);
-                try { app.act("click groupList[1]/content/ContentChat/btnLoadFile"); app.until(() => printed.ToString() != ""); }
-                finally { Console.SetOut(was); }
-                Assert.Contains("OpenURL https://video.college.test/lecture1", printed.ToString());
+                Assert.Contains("OpenURL https://video.college.test/lecture1", app.printed("click groupList[1]/content/ContentChat/btnLoadFile", app.idle));
             }
         }
 
@@ -98,7 +65,7 @@ namespace App.Tests
             {
                 material(app, 1, "Старая лекция", "lect", "old.pdf");
                 openMaterials(app, T);
-                acts(app, "click ContentChatPanel/btnAddContent", "type WindowEditContent/name Лекция 2", "select WindowEditContent/category 4", "file " + file, "click WindowEditContent/btnSaveFile");
+                app.acts("click ContentChatPanel/btnAddContent", "type WindowEditContent/name Лекция 2", "select WindowEditContent/category 4", "file " + file, "click WindowEditContent/btnSaveFile");
                 app.see("WindowEditContent/statusTaskRes \"Выбран файл для загрузки \\n" + file + "\"");
                 app.act("click WindowEditContent/btn_ok");
                 Assert.Contains("groupList[2]/title \"Разное\"", app.see("groupList[2]/content/ContentChat/ContentName \"Лекция 2\""));
@@ -107,8 +74,8 @@ namespace App.Tests
                 // A file uploaded before instead, and a new name.
                 app.act("click groupList[2]/content/ContentChat/btnSett");
                 app.see("WindowEditContent/statusTaskRes \"Файл : apptest-lecture2.pdf");
-                acts(app, "type WindowEditContent/name Лекция 2 (новая)", "click WindowEditContent/btnLinkContent");
-                app.act("click " + rowOf(app, "name \"old.pdf\"") + "/onSelect");
+                app.acts("type WindowEditContent/name Лекция 2 (новая)", "click WindowEditContent/btnLinkContent");
+                app.act("click " + app.row("name \"old.pdf\"") + "/onSelect");
                 app.see("WindowEditContent/statusTaskRes \"Выбран загруженный материал \\nold.pdf\"");
                 app.act("click WindowEditContent/btn_ok");
                 app.see("ContentName \"Лекция 2 (новая)\"");
@@ -118,8 +85,8 @@ namespace App.Tests
                 // A book of the e-library instead, which the material then opens.
                 app.act("click groupList[2]/content/ContentChat/btnSett");
                 app.see("WindowEditContent/statusTaskRes \"Файл : old.pdf");
-                acts(app, "click WindowEditContent/btnLibrary", "type WindowLibrary/searchField алгоритмы", "click WindowLibrary/search");
-                app.act("click " + rowOf(app, "titleText \"Алгоритмы и структуры данных\"") + "/btnSelect");
+                app.acts("click WindowEditContent/btnLibrary", "type WindowLibrary/searchField алгоритмы", "click WindowLibrary/search");
+                app.act("click " + app.row("titleText \"Алгоритмы и структуры данных\"") + "/btnSelect");
                 app.see("WindowEditContent/statusTaskRes \"Выбрана книга из библиотеки \\nКузьмина Е. П. Алгоритмы");
                 app.act("click WindowEditContent/btn_ok");
                 app.idle();
@@ -146,7 +113,7 @@ namespace App.Tests
                 Assert.Equal("-1 1", fields(app, "tasks", first, "status") + " " + fields(app, "content", 1, "status"));
                 app.act("click ContentChat/btnSett");
                 app.see("WindowEditContent/name [input] \"Лекция 2\"");
-                acts(app, "click WindowEditContent/btnDelTaskContent", "click WindowInfo/btn_ok");
+                app.acts("click WindowEditContent/btnDelTaskContent", "click WindowInfo/btn_ok");
                 Assert.True(app.until(() => !app.show().Contains("ContentName")));
                 Assert.Equal("-1 -1", fields(app, "tasks", second, "status") + " " + fields(app, "content", 2, "status"));
                 lock (app.db) Assert.Single(app.db.files);
@@ -158,14 +125,14 @@ namespace App.Tests
         {
             using (var app = new AppRun())
             {
-                int db = (int)ask(app, T, "addchat", form("params", "{\"name\":\"Базы данных\",\"category\":\"disc\",\"group\":\"1-ИС\"}"))["m_chats"].AsObject().First().Value["id"];
+                int db = (int)app.request(T, "addchat", "params", "{\"name\":\"Базы данных\",\"category\":\"disc\",\"group\":\"1-ИС\"}")["m_chats"].AsObject().First().Value["id"];
                 material(app, db, "SQL: запросы", "labs", "sql.pdf");
                 material(app, db, "Нормальные формы", "lect");
                 openMaterials(app, T);
                 app.act("click ContentChatPanel/btnCopyContent");
-                app.act("click " + rowOf(app, "chatName \"Базы данных\"", "WindowFindChat") + "/btnClick");
+                app.act("click " + app.row("chatName \"Базы данных\"", "WindowFindChat") + "/btnClick");
                 app.see("ContentChatSelect[2]/ContentName \"Нормальные формы\"");
-                acts(app, "toggle ContentChatSelect[1]/btnSelect on", "click WindowFindChat/btnSelectChat");
+                app.acts("toggle ContentChatSelect[1]/btnSelect on", "click WindowFindChat/btnSelectChat");
                 var shown = app.see("groupList/content/ContentChat/ContentName \"SQL: запросы\"");
                 Assert.Contains("groupList/title \"Лабораторные\"", shown);
                 Assert.DoesNotContain("Нормальные формы", shown);
@@ -189,10 +156,10 @@ namespace App.Tests
                 app.act("click Content/btnLoadFile");
                 app.see("WindowViewPdf/header \"content_1_1.pdf\"");
                 Assert.Equal("1", fields(app, "content", 1, "view"));
-                acts(app, "click WindowViewPdf/btn_close", "click Content/btnInfo");
+                app.acts("click WindowViewPdf/btn_close", "click Content/btnInfo");
                 shown = app.see("WindowFindTaskContent/contScroll/ContentTask/chat_name \"Программирование\"");
                 Assert.Contains("ContentTask/task_name \"Лекция 1\"\nMain/WinCanvas/WindowFindTaskContent/contScroll/ContentTask/cont_name \"lecture.pdf\"", shown);
-                acts(app, "click WindowFindTaskContent/btn_close", "click Content/btnDelete");
+                app.acts("click WindowFindTaskContent/btn_close", "click Content/btnDelete");
                 Assert.True(app.until(() => !app.show().Contains("Content/name")));
                 Assert.Equal("-1", fields(app, "content", 1, "status"));
             }
@@ -204,13 +171,13 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 app.login(T, "teacher1");
-                acts(app, "click MainPanel/btnLibrary", "click WindowLibraryBook/curContentPanel/btnAddContent", "type WindowLibrary/searchField базы", "click WindowLibrary/search");
+                app.acts("click MainPanel/btnLibrary", "click WindowLibraryBook/curContentPanel/btnAddContent", "type WindowLibrary/searchField базы", "click WindowLibrary/search");
                 var shown = app.see("BookLan/titleText \"Базы данных\"");
                 Assert.Contains("BookLan/descText \"Орлов Д. С. Базы данных: учебник. — М.: Юрайт, 2020. — 198 с.\"", shown);
                 Assert.DoesNotContain("Алгоритмы", shown);
                 app.act("click BookLan/btnClick");
                 app.see("WindowViewUrl/urlText \"https://library.college.test/reader/book/103\"");
-                acts(app, "click WindowViewUrl/btn_close", "click BookLan/btnSelect");
+                app.acts("click WindowViewUrl/btn_close", "click BookLan/btnSelect");
                 app.see("WindowEditBookContent/desc [input] \"Проектирование баз данных и язык SQL\"");
                 app.act("click WindowEditBookContent/btn_ok");
                 app.see("WindowLibraryBook/curContentPanel/groupList/content/ContentBookChat/ContentName \"Базы данных\"");
@@ -241,33 +208,32 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 int task = material(app, 1, "Лекция 1", "lect", "l1.pdf"), shelf = material(app, -1, "Моя книга", "oth");
-                string error(string email, string query, HttpContent body = null) { return (string)ask(app, email, query, body)["error"]; }
                 const string rights = "Нет прав на изменение материалов";
-                Assert.Equal(rights, error(S, "linktaskcontent&taskid=" + task + "&contid=1"));
-                Assert.Equal(rights, error(S, "deltaskcontent&delcont=1", form("task", task.ToString())));
-                Assert.Equal(rights, error(S, "uploadtaskcontent&type=content&id=" + task + "&name=x.pdf&first=0", new ByteArrayContent(pdf)));
-                Assert.Equal(rights, error(S, "copytask&fromchat=1&tochat=1", form("tasks", task.ToString())));
+                Assert.Equal(rights, (string)app.request(S, "linktaskcontent&taskid=" + task + "&contid=1")["error"]);
+                Assert.Equal(rights, (string)app.request(S, "deltaskcontent&delcont=1", "task", task.ToString())["error"]);
+                Assert.Equal(rights, (string)app.request(S, "uploadtaskcontent&type=content&id=" + task + "&name=x.pdf&first=0", pdf)["error"]);
+                Assert.Equal(rights, (string)app.request(S, "copytask&fromchat=1&tochat=1", "tasks", task.ToString())["error"]);
                 // Another's shelf is not seen; one's own takes copies.
-                Assert.Equal("Материал не найден", error(S, "linktaskurl&taskid=" + shelf + "&status=book&val=101", form("url", "x", "mess", "{}")));
-                Assert.Single(ask(app, S, "copytask&fromchat=1&tochat=-1", form("tasks", task.ToString()))["m_tasks"].AsObject());
-                Assert.Equal("Материалы не найдены", error(T, "copytask&fromchat=1&tochat=1", form("tasks", shelf.ToString())));
+                Assert.Equal("Материал не найден", (string)app.request(S, "linktaskurl&taskid=" + shelf + "&status=book&val=101", "url", "x", "mess", "{}")["error"]);
+                Assert.Single(app.request(S, "copytask&fromchat=1&tochat=-1", "tasks", task.ToString())["m_tasks"].AsObject());
+                Assert.Equal("Материалы не найдены", (string)app.request(T, "copytask&fromchat=1&tochat=1", "tasks", shelf.ToString())["error"]);
 
                 // Uploaded files: one's own are listed (an admin's: all), deleted by the uploader or an admin.
-                Assert.Empty(ask(app, S, "getcontents")["m_content"].AsObject());
-                Assert.Equal("l1.pdf", (string)ask(app, A, "getcontents")["m_content"]["1"]["name"]);
-                Assert.Equal("Нет прав на удаление материала", error(S, "delcontent", form("id", "1")));
+                Assert.Empty(app.request(S, "getcontents")["m_content"].AsObject());
+                Assert.Equal("l1.pdf", (string)app.request(A, "getcontents")["m_content"]["1"]["name"]);
+                Assert.Equal("Нет прав на удаление материала", (string)app.request(S, "delcontent", "id", "1")["error"]);
                 // Where it is used as the student sees it: the chat's material and the shelf's copy.
-                Assert.Equal(2, ask(app, S, "getconttask", form("id", "1"))["m_conttasks"].AsObject().Count);
-                Assert.Null(error(T, "delcontent", form("id", "1")));
-                Assert.Equal("Материал не найден", error(T, "linktaskcontent&taskid=" + task + "&contid=1"));
+                Assert.Equal(2, app.request(S, "getconttask", "id", "1")["m_conttasks"].AsObject().Count);
+                Assert.Null((string)app.request(T, "delcontent", "id", "1")["error"]);
+                Assert.Equal("Материал не найден", (string)app.request(T, "linktaskcontent&taskid=" + task + "&contid=1")["error"]);
 
                 // The e-library: every word must match.
-                Assert.Empty(ask(app, S, "bookget", form("query", "базы C#", "jt", ""))["book"]["data"]["book"]["toc"].AsObject());
-                Assert.Equal("Книга не найдена", error(S, "bookget&bookid=999", form("jt", "")));
+                Assert.Empty(app.request(S, "bookget", "query", "базы C#", "jt", "")["book"]["data"]["book"]["toc"].AsObject());
+                Assert.Equal("Книга не найдена", (string)app.request(S, "bookget&bookid=999", "jt", "")["error"]);
 
                 // Other areas' pictures: the market's go to the market, an event's is kept for getmedia.
-                Assert.Equal("Нет прав на изменение товара", error(S, "uploadcontent&type=market&val=1&name=p.png", new ByteArrayContent(pdf)));
-                ask(app, A, "uploadcontent&type=event&val=2&name=e.png", new ByteArrayContent(pdf));
+                Assert.Equal("Нет прав на изменение товара", (string)app.request(S, "uploadcontent&type=market&val=1&name=p.png", pdf)["error"]);
+                app.request(A, "uploadcontent&type=event&val=2&name=e.png", pdf);
                 using (var http = new HttpClient())
                     Assert.StartsWith("%PDF", http.GetStringAsync(Settings.serverurl + "api?action=getmedia&table=content&type=event&val=2").Result);
             }

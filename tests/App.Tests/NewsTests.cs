@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -23,34 +22,12 @@ namespace App.Tests
             };
         }
 
-        // What another user's app sends: it signs in, then calls the action with one form field.
-        internal static JsonNode post(AppRun app, string email, string action, string key, string value)
-        {
-            string send(string query, Dictionary<string, string> f) =>
-                http.PostAsync("http://localhost:" + app.server.port + "/api?" + query, new FormUrlEncodedContent(f)).Result.Content.ReadAsStringAsync().Result;
-            var me = JsonNode.Parse(send("action=login", new Dictionary<string, string> { ["email"] = email, ["pass"] = email.Split('@')[0] + "1" }))["my_user"];
-            var form = new Dictionary<string, string> { [key] = value, ["mess"] = "{\"name\":\"Иванов\",\"mess\":\"" + value + "\"}" };
-            return JsonNode.Parse(send("action=" + action + "&uid=" + me["id"] + "&auth=" + me["auth"], form));
-        }
-
-        static JsonNode editNews(AppRun app, string email, JsonObject pars) { return post(app, email, "editnews", "params", pars.ToJsonString()); }
-
-        // What the Player prints on its console (Application.OpenURL) while the command runs.
-        static string printed(AppRun app, string command)
-        {
-            var was = Console.Out;
-            var text = new StringWriter();
-            Console.SetOut(text);
-            try { app.act(command); } finally { Console.SetOut(was); }
-            return text.ToString();
-        }
-
-        internal static string tempFolder() { return Path.Combine(Path.GetTempPath(), "apptest-" + Guid.NewGuid().ToString("N")); }
+        static JsonNode editNews(AppRun app, string email, JsonObject pars) { return app.request(email, "editnews", "params", pars.ToJsonString()); }
 
         [Fact]
         public void TheMainPanelShowsTheUsersNewsAndAPopUpNewsOpensOnce()
         {
-            var data = tempFolder();
+            var data = AppRun.tempFolder();
             for (int run = 0; run < 2; run++)
                 using (var app = new AppRun(start: false, dataFolder: data))
                 {
@@ -75,7 +52,7 @@ namespace App.Tests
                     app.frames(2);
                     app.act("click NewsTop/News1/clickNews");
                     app.see("WindowShowNews/newsHeader \"Каникулы\"");
-                    Assert.Contains("OpenURL http://portal.example/", printed(app, "click NewsBottom/News1/clickNews"));
+                    Assert.Contains("OpenURL http://portal.example/", app.printed("click NewsBottom/News1/clickNews"));
                 }
             Directory.Delete(data, true);
         }
@@ -152,11 +129,11 @@ namespace App.Tests
                 app.login("student@college.test", "student1");
                 app.act("click MainPanel/btnImpulse");
                 app.see("WindowInfoGoUrl/text \"Логин: petrov\\nПароль: 1c-petrov\"");
-                Assert.Contains("OpenURL http://ur.university.example/user/login?login=petrov&pass=1c-petrov", printed(app, "click WindowInfoGoUrl/btn_ok"));
+                Assert.Contains("OpenURL http://ur.university.example/user/login?login=petrov&pass=1c-petrov", app.printed("click WindowInfoGoUrl/btn_ok"));
                 Assert.True(app.until(() => !app.show().Contains("WindowInfoGoUrl")), app.show());
                 app.act("click MainPanel/btnBumerang");
                 app.see("WindowInfoGoUrl/header \"Бумеранг\"");
-                Assert.Contains("OpenURL http://bumerang.university.example/index.cfm?pulse=b-token", printed(app, "click WindowInfoGoUrl/btn_ok"));
+                Assert.Contains("OpenURL http://bumerang.university.example/index.cfm?pulse=b-token", app.printed("click WindowInfoGoUrl/btn_ok"));
 
                 lock (app.db) app.db.row("users", 3)["code"] = "ЗК-9999";
                 app.act("click MainPanel/btnImpulse");

@@ -17,12 +17,12 @@ namespace App.Tests
     public class SettingsTests
     {
         // A personal message from the teacher to the student.
-        static void message(AppRun app, string text) { NewsTests.post(app, "teacher@college.test", "sendpers&uid2=3", "text", text); }
+        static void message(AppRun app, string text) { app.request("teacher@college.test", "sendpers&uid2=3", "mess", "{\"name\":\"Иванов\",\"mess\":\"" + text + "\"}"); }
 
         [Fact]
         public void SettingsAreKeptAcrossARestartAndClearingTheCacheRemovesTheSavedFiles()
         {
-            var data = NewsTests.tempFolder();
+            var data = AppRun.tempFolder();
             using (var app = new AppRun(dataFolder: data))
             {
                 app.login("student@college.test", "student1");

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -19,15 +18,7 @@ namespace App.Tests
         /// <summary>A request as the user: body is the form's params (JSON), a file's text, or nothing.</summary>
         static JsonNode ask(AppRun app, string email, string query, object body = null)
         {
-            using (var http = new HttpClient())
-            {
-                string url = "http://localhost:" + app.server.port + "/api?action=";
-                Func<string, HttpContent, JsonNode> post = (q, c) => JsonNode.Parse(http.PostAsync(url + q, c).Result.Content.ReadAsStringAsync().Result);
-                Func<string, string, HttpContent> form = (k, v) => new FormUrlEncodedContent(new Dictionary<string, string> { [k] = v });
-                var who = post("login&pass=" + email.Split('@')[0] + "1", form("email", email))["my_user"];
-                var content = body is string text ? new ByteArrayContent(Encoding.UTF8.GetBytes(text)) : form("params", body?.ToString() ?? "");
-                return post(query + "&uid=" + who["id"] + "&auth=" + who["auth"], content);
-            }
+            return body is string text ? app.request(email, query, Encoding.UTF8.GetBytes(text)) : app.request(email, query, "params", body?.ToString() ?? "");
         }
 
         static JsonNode first(JsonNode reply, string table) { return reply[table].AsObject().First().Value; }
@@ -70,7 +61,7 @@ namespace App.Tests
 
         static void relogin(AppRun app, string email)
         {
-            foreach (var c in new[] { "click hud/btnLogIn", "click WindowUserSett/btnOut", "click WindowInfo/btn_ok" }) app.act(c);
+            app.logOut();
             open(app, email);
         }
 
@@ -79,16 +70,6 @@ namespace App.Tests
         {
             var line = app.see(field + " \"" + name + "\"").Split('\n').First(l => l.Contains(field + " \"" + name + "\""));
             return line.Substring(0, line.IndexOf("/" + field));
-        }
-
-        /// <summary>What the Player prints on its console (Application.OpenURL) while the command runs.</summary>
-        static string printed(AppRun app, string command)
-        {
-            var was = Console.Out;
-            var text = new StringWriter();
-            Console.SetOut(text);
-            try { app.act(command); app.idle(); } finally { Console.SetOut(was); }
-            return text.ToString();
         }
 
         static JsonObject result(AppRun app, int task, int uid)
@@ -272,7 +253,7 @@ namespace App.Tests
                 addTask(app, "Методичка", "file", 1, "http://docs.example/lab1.html");
                 addTask(app, "Схема", "file", 2, "http://docs.example/scheme.png");
                 open(app, S);
-                Assert.Contains("OpenURL http://docs.example/lab1.html", printed(app, "click " + row(app, "Методичка") + "/btnLink"));
+                Assert.Contains("OpenURL http://docs.example/lab1.html", app.printed("click " + row(app, "Методичка") + "/btnLink", app.idle));
                 Assert.DoesNotContain("WindowViewMedia", app.show());
                 app.act("click " + row(app, "Схема") + "/btnLink");
                 app.see("SystemCanvas/WindowViewMedia/btn_close");
@@ -344,7 +325,7 @@ namespace App.Tests
                 app.act("click Task_ResUser/btnLoadFile");
                 app.see("WindowViewPdf/header \"api_action=gettaskfile");
                 Assert.Equal("%PDF-1.4 отчёт", served(pdf(app).viewer.FileURL));
-                var url = printed(app, "click Task_ResUser/btnUploadFile").Split('\n').First(l => l.StartsWith("OpenURL ")).Substring(8).Trim();
+                var url = app.printed("click Task_ResUser/btnUploadFile", app.idle).Split('\n').First(l => l.StartsWith("OpenURL ")).Substring(8).Trim();
                 Assert.Contains("action=getmedia", url);
                 Assert.Equal("%PDF-1.4 отчёт", served(url));
             }
@@ -364,7 +345,7 @@ namespace App.Tests
                 Assert.Equal("%PDF-1.4 лекция", File.ReadAllText(pdf(app).viewer.FilePath));
                 var saved = file("saved-" + Guid.NewGuid().ToString("N") + ".docx", "");
                 app.act("file " + saved);
-                Assert.Contains("OpenURL " + saved, printed(app, "click " + row(app, "Шаблон", "ContentName") + "/btnLoadFile"));
+                Assert.Contains("OpenURL " + saved, app.printed("click " + row(app, "Шаблон", "ContentName") + "/btnLoadFile", app.idle));
                 Assert.Equal("шаблон", File.ReadAllText(saved));
             }
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -14,39 +13,11 @@ namespace App.Tests
     {
         const string E = "employer@college.test", S = "student@college.test";
 
-        /// <summary>A request of another user's app (password: name + "1").</summary>
-        static JsonNode other(AppRun app, string email, string action, params string[] form)
-        {
-            using (var http = new HttpClient())
-            {
-                string url = "http://localhost:" + app.server.port + "/api?action=";
-                JsonNode post(string a, HttpContent body) { return JsonNode.Parse(http.PostAsync(url + a, body).Result.Content.ReadAsStringAsync().Result); }
-                var who = post("login", new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = email, ["pass"] = email.Split('@')[0] + "1" }))["my_user"];
-                var pars = new Dictionary<string, string>();
-                for (int i = 0; i < form.Length; i += 2) pars[form[i]] = form[i + 1];
-                return post(action + "&uid=" + who["id"] + "&auth=" + who["auth"], action.StartsWith("uploadcontent") ? new ByteArrayContent(new byte[] { 1 }) : new FormUrlEncodedContent(pars));
-            }
-        }
-
         /// <summary>The employer's vacancy, open to everyone (status 2), as WindowEditVacancy sends it.</summary>
         static void post(AppRun app, string name)
         {
             var data = new JsonObject { ["cnd"] = "Удалённо", ["treb"] = "Знание C#", ["obaz"] = "Писать код", ["org"] = "ООО Работа", ["link"] = "https://rabota.test/1", ["cont"] = "hr@rabota.test" };
-            other(app, E, "addchat", "params", new JsonObject { ["category"] = "vacn", ["name"] = name, ["desc"] = "Разработка на C#", ["status"] = "2", ["data"] = data.ToJsonString() }.ToJsonString());
-        }
-
-        static void acts(AppRun app, params string[] commands) { foreach (var c in commands) app.act(c); }
-
-        static JsonObject chat(AppRun app, int id) { lock (app.db) return app.db.row("chats", id).DeepClone().AsObject(); }
-
-        // What the Player prints on its console (Application.OpenURL) while the command runs.
-        static string printed(AppRun app, string command)
-        {
-            var was = Console.Out;
-            var text = new StringWriter();
-            Console.SetOut(text);
-            try { app.act(command); } finally { Console.SetOut(was); }
-            return text.ToString();
+            app.request(E, "addchat", "params", new JsonObject { ["category"] = "vacn", ["name"] = name, ["desc"] = "Разработка на C#", ["status"] = "2", ["data"] = data.ToJsonString() }.ToJsonString());
         }
 
         [Fact]
@@ -58,11 +29,11 @@ namespace App.Tests
                 app.login(S, "student1");
                 app.act("click MainPanel/btnVacancy");
                 app.see("VacancyPanel/ChatsList/ChatVacancy/orgName \"ООО Работа\"");
-                acts(app, "click ChatVacancy/btnClick", "click MessPanel/chatMenu/btnTask");
+                app.acts("click ChatVacancy/btnClick", "click MessPanel/chatMenu/btnTask");
                 var shown = app.see("TaskVacancyPanel/trebovan \"Знание C#\"");
                 foreach (var line in new[] { "name \"Стажёр-программист\"", "desc \"Разработка на C#\"", "condition \"Удалённо\"", "obazan \"Писать код\"", "contact \"hr@rabota.test\"" })
                     Assert.Contains("TaskVacancyPanel/" + line, shown);
-                Assert.Contains("OpenURL https://rabota.test/1", printed(app, "click TaskVacancyPanel/btnLink"));
+                Assert.Contains("OpenURL https://rabota.test/1", app.printed("click TaskVacancyPanel/btnLink"));
                 // Another's vacancy opens read-only, with nothing to save.
                 app.act("click TaskVacancyPanel/chatMenu/btnSett");
                 shown = app.see("WindowEditVacancy/trebovan [input, read-only] \"Знание C#\"");
@@ -80,21 +51,21 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 app.login(E, "employer1");
-                acts(app, "type WindowUserSett/organization ООО Работа", "type WindowUserSett/orgLink https://rabota.test", "type WindowUserSett/orgContact hr@rabota.test", "click WindowUserSett/btn_ok");
+                app.acts("type WindowUserSett/organization ООО Работа", "type WindowUserSett/orgLink https://rabota.test", "type WindowUserSett/orgContact hr@rabota.test", "click WindowUserSett/btn_ok");
                 app.idle();
-                acts(app, "click MainPanel/btnVacancy", "click VacancyPanel/btnAddChat");
+                app.acts("click MainPanel/btnVacancy", "click VacancyPanel/btnAddChat");
                 app.see("WindowEditVacancy/organization [input] \"ООО Работа\"");
-                acts(app, "type WindowEditVacancy/name Стажёр-программист", "type WindowEditVacancy/desc Разработка на C#", "type WindowEditVacancy/trebovan Знание C#",
+                app.acts("type WindowEditVacancy/name Стажёр-программист", "type WindowEditVacancy/desc Разработка на C#", "type WindowEditVacancy/trebovan Знание C#",
                     "type WindowEditVacancy/condition Удалённо", "type WindowEditVacancy/obazan Писать код", "select WindowEditVacancy/chatStatus 3", "click WindowEditVacancy/btn_ok");
                 app.see("ChatVacancy/chatName \"Стажёр-программист\"");
-                acts(app, "click ChatVacancy/btnClick", "click MessPanel/chatMenu/btnSett");
+                app.acts("click ChatVacancy/btnClick", "click MessPanel/chatMenu/btnSett");
                 app.see("WindowEditVacancy/txtStatus \"в этой беседе (#3) ваш статус Администратор\"");
-                acts(app, "file " + logo, "click WindowEditVacancy/btnImage", "type WindowEditVacancy/condition Удалённо, 20 часов в неделю", "click WindowEditVacancy/btn_ok");
+                app.acts("file " + logo, "click WindowEditVacancy/btnImage", "type WindowEditVacancy/condition Удалённо, 20 часов в неделю", "click WindowEditVacancy/btn_ok");
                 app.act("click MessPanel/chatMenu/btnTask");
                 app.see("TaskVacancyPanel/condition \"Удалённо, 20 часов в неделю\"");
                 var image = app.player.find("ChatVacancy/chatImage").GetComponent<Image>();
                 Assert.True(app.until(() => image.sprite != null && image.sprite.texture.EncodeToPNG().SequenceEqual(bytes)), app.show());
-                var vacancy = chat(app, 3);
+                var vacancy = app.chat(3);
                 Assert.Equal(new[] { "vacn", "2", "ООО Работа", "https://rabota.test", "hr@rabota.test", "Удалённо, 20 часов в неделю" },
                     new[] { (string)vacancy["category"], vacancy["status"].ToString() }.Concat(new[] { "org", "link", "cont", "cnd" }.Select(k => (string)JsonNode.Parse((string)vacancy["data"])[k])));
             }
@@ -105,12 +76,10 @@ namespace App.Tests
         {
             app.login(email, email.Split('@')[0] + "1");
             if (email == E) app.act("click WindowUserSett/btn_close");
-            acts(app, "click MainPanel/btnVacancy", "click ChatVacancy/btnClick", "click MessPanel/chatMenu/btnTask");
+            app.acts("click MainPanel/btnVacancy", "click ChatVacancy/btnClick", "click MessPanel/chatMenu/btnTask");
             app.see("TaskVacancyPanel/name \"Стажёр-программист\"");
             app.idle();
         }
-
-        static void logOut(AppRun app) { acts(app, "click hud/btnLogIn", "click WindowUserSett/btnOut", "click WindowInfo/btn_ok"); }
 
         [Fact]
         public void AStudentSendsAResumeAndTheEmployerReviewsTheApplicants()
@@ -124,19 +93,19 @@ namespace App.Tests
                 openVacancy(app, E);
                 app.act("click TaskVacancyPanel/btnAddResumeTask");
                 Assert.True(app.until(() => !app.show().Contains("btnAddResumeTask")), app.show());
-                logOut(app);
+                app.logOut();
                 openVacancy(app, S);
                 app.act("file " + cv);
                 app.act("click TaskVacancyPanel/btnAddResume");
                 var shown = app.see("Task_ResUserVacancy/statusTaskRes \"Файл : cv.pdf [");
                 Assert.DoesNotContain("btnAddResume", shown);
-                logOut(app);
+                app.logOut();
                 openVacancy(app, E);
                 shown = app.see("Task_ResUserVacancy/UserName[1] \"Петров Пётр Петрович\"");
                 Assert.Contains("Task_ResUserVacancy/UserGroup \"1-ИС", shown);
                 Assert.Contains("Task_ResUserVacancy/statusTaskRes \"Файл : cv.pdf [", shown);
                 Assert.DoesNotContain("btnSavedFile", shown);
-                var url = printed(app, "click Task_ResUserVacancy/btnUploadFile").Trim().Substring("OpenURL ".Length);
+                var url = app.printed("click Task_ResUserVacancy/btnUploadFile").Trim().Substring("OpenURL ".Length);
                 using (var http = new HttpClient()) Assert.Equal(bytes, http.GetByteArrayAsync(url).Result);
                 lock (app.db) Assert.Equal(new[] { "Резюме", "3" }, new[] { (string)app.db.row("tasks", 1)["name"], app.db.row("taskres", 1)["uid"].ToString() });
             }
@@ -149,9 +118,9 @@ namespace App.Tests
             using (var app = new AppRun(start: false))
             {
                 post(app, "Стажёр-программист");
-                Assert.Equal("Нет прав на изменение беседы", (string)other(app, S, "uploadcontent&type=vacancy&val=3&name=a.png")["error"]);
-                Assert.Equal("Вакансия не найдена", (string)other(app, E, "uploadcontent&type=vacancy&val=2&name=a.png")["error"]);
-                Assert.NotNull(other(app, E, "uploadcontent&type=vacancy&val=3&name=a.png")["m_chats"]["3"]);
+                Assert.Equal("Нет прав на изменение беседы", (string)app.request(S, "uploadcontent&type=vacancy&val=3&name=a.png", new byte[] { 1 })["error"]);
+                Assert.Equal("Вакансия не найдена", (string)app.request(E, "uploadcontent&type=vacancy&val=2&name=a.png", new byte[] { 1 })["error"]);
+                Assert.NotNull(app.request(E, "uploadcontent&type=vacancy&val=3&name=a.png", new byte[] { 1 })["m_chats"]["3"]);
                 lock (app.db) Assert.Equal("3", (string)app.db.rows("media").Single()["val"]);
             }
         }
@@ -162,13 +131,13 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 post(app, "Стажёр-программист");
-                other(app, E, "addchatuser", "chat", "3", "user", "3");
+                app.request(E, "addchatuser", "chat", "3", "user", "3");
                 app.login(S, "student1");
-                acts(app, "click MainPanel/btnVacancy", "click ChatVacancy/btnClick", "click MessPanel/chatMenu/btnSett");
+                app.acts("click MainPanel/btnVacancy", "click ChatVacancy/btnClick", "click MessPanel/chatMenu/btnSett");
                 app.see("WindowEditVacancy/txtStatus \"в этой беседе (#3) ваш статус Студент\"");
-                acts(app, "click WindowEditVacancy/toggleMess/btnToggle", "click WindowEditVacancy/btn_ok");
+                app.acts("click WindowEditVacancy/toggleMess/btnToggle", "click WindowEditVacancy/btn_ok");
                 Assert.True(app.until(() => { lock (app.db) return (int)app.db.rows("chatusers").Last()["mess"] == 0; }), app.show());
-                Assert.Equal("Стажёр-программист", (string)chat(app, 3)["name"]);
+                Assert.Equal("Стажёр-программист", (string)app.chat(3)["name"]);
             }
         }
     }
