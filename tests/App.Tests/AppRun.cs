@@ -105,7 +105,9 @@ namespace App.Tests
         /// <summary>A command that must succeed (the Player prints nothing for it).</summary>
         public void act(string command)
         {
-            var said = player.run(command);
+            // As a person does, it waits (up to a few seconds) for the object to appear before acting on it.
+            var said = "";
+            until(() => !(said = player.run(command)).StartsWith("no active object"), 5);
             Assert.True(said == "", command + ": " + said);
             frames();
         }
