@@ -101,7 +101,8 @@ public class CommonWindow : MonoBehaviour
         onResize();
         if (animate && gameObject.activeInHierarchy)
         {
-            StartCoroutine(slideIn());
+            // Run on Main, so a window that stops its own coroutines is still marked shown.
+            (Main.Instance != null ? (MonoBehaviour)Main.Instance : this).StartCoroutine(slideIn());
         }
         else
         {
@@ -117,6 +118,7 @@ public class CommonWindow : MonoBehaviour
         {
             transform.localPosition = from * (1f - i / 5f);
             yield return null;
+            if (this == null) yield break;
         }
         onShowed();
     }

@@ -177,6 +177,17 @@ namespace App.Tests
                 app.act("click WindowTopUser/fakultContent/MarketGroup[2]/btnClick");
                 Assert.True(app.until(() => !app.show().Contains("UserName \"Петров")), app.show());
                 Assert.Contains("UserTop/UserName \"Гость Гостевой\"", app.show());
+                app.act("click WindowTopUser/btn_close");
+                Assert.True(app.until(() => !app.show().Contains("WindowTopUser")), app.show());
+                app.act("click hud/btnTop");
+                app.see("UserTop/UserName");
+                app.act("key Escape");
+                Assert.True(app.until(() => !app.show().Contains("WindowTopUser")), app.show());
+                // The prize history opens under the top's window name.
+                app.act("click MainPanel/btnTop");
+                app.see("WindowTopUser/btn_close");
+                app.act("click WindowTopUser/btn_close");
+                Assert.True(app.until(() => !app.show().Contains("WindowTopUser")), app.show());
             }
         }
 
