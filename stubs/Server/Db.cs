@@ -35,7 +35,10 @@ namespace Server
             }
         }
 
-        public static long now() { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+        /// <summary>Seconds the clock is moved forward (a test lets a short-lived code run out).</summary>
+        public static long shift;
+
+        public static long now() { return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + shift; }
 
         // Every change of a row takes the next number, so a poll can send what changed after the last one.
         public long ver;

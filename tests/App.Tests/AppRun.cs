@@ -183,6 +183,7 @@ namespace App.Tests
             Application.logMessageReceived -= onLog;
             EngineLoop.clear();
             server.Dispose();
+            Db.shift = 0;
             if (ownFolder) try { Directory.Delete(folder, true); } catch (Exception) { }
         }
     }

@@ -10,6 +10,8 @@ using Xunit;
 namespace App.Tests
 {
     // The market (jobs J1-J6): browse, buy, a bought code, the seller's figures, the editor, redeeming codes.
+    // The seed's offers: 1 "Премиум на 30 дней" (100 coins, the admin's), 2 "Кофе" (20 coins, its code lives
+    // 60 s) and 3 "Обед" (50 coins), both seller@'s.
     public class MarketTests
     {
         static JsonObject offer(Db db, string header, int coins, string group, int cnt = 5, string status = "1", int seller = 5)
@@ -55,37 +57,36 @@ namespace App.Tests
         {
             using (var app = market("student@college.test", "student1", db =>
             {
-                bought(db, 3, offer(db, "Обед", 50, "eat"), "11111111");
-                offer(db, "Абонемент в бассейн", 30, "sport");
+                bought(db, 3, db.row("market", 3), "11111111");
                 offer(db, "Снято с продажи", 10, "eat", status: "0");
                 offer(db, "Распродано", 10, "eat", cnt: 0);
             }))
             {
                 app.act("click hud/btnMarket");
-                var shown = app.see("marketContent/MarketItem[2]/Header \"Абонемент в бассейн\"");
-                Assert.Contains("marketContent/MarketItem[1]/Header \"Обед\"", shown);
+                var shown = app.see("marketContent/MarketItem[3]/Header \"Обед\"");
+                Assert.Contains("marketContent/MarketItem[1]/Header \"Премиум на 30 дней\"", shown);
                 Assert.Contains("itemsContent/UserItem/Header \"Обед\"", shown);
                 Assert.False(shown.Contains("Снято с продажи") || shown.Contains("Распродано"));
-                app.act("click MarketPanel/groupContent/MarketGroup[2]/btnClick");
-                shown = app.see("marketContent/MarketItem/Header \"Абонемент в бассейн\"");
-                Assert.DoesNotContain("Обед", shown);
+                app.act("click MarketPanel/groupContent/MarketGroup[5]/btnClick");
+                shown = app.see("marketContent/MarketItem/Header \"Премиум на 30 дней\"");
+                Assert.DoesNotContain("Кофе", shown);
             }
         }
 
         [Fact]
         public void BuyingSpendsCoinsAndShowsTheBoughtItemWithItsCode()
         {
-            using (var app = market("student@college.test", "student1", db => offer(db, "Обед", 50, "eat")))
+            using (var app = market("student@college.test", "student1", db => { }))
             {
                 app.act("click hud/btnMarket");
-                app.see("MarketItem/Header \"Обед\"");
-                app.act("click MarketItem/btnBuy");
+                app.see("MarketItem[3]/Header \"Обед\"");
+                app.act("click MarketItem[3]/btnBuy");
                 app.see("WindowBuyMarket/marketItem/Coins \"50\"");
                 app.act("click WindowBuyMarket/btnBuy");
                 var shown = app.see("hud/userCoins \"70\"");
-                Assert.Contains("MarketItem/Count \"4 шт\"", shown);
-                Assert.Contains("MarketItem/btnBuy [button, not interactable]", shown);
-                Assert.Contains("MarketItem/txtUniq \"КУПЛЕНО\"", shown);
+                Assert.Contains("MarketItem[3]/Count \"19 шт\"", shown);
+                Assert.Contains("MarketItem[3]/btnBuy [button, not interactable]", shown);
+                Assert.Contains("MarketItem[3]/txtUniq \"КУПЛЕНО\"", shown);
                 var code = (string)app.db.rows("items").Single(r => (int)r["uid"] == 3)["code"];
                 app.act("click UserItem/btnUse");
                 shown = app.see("WindowUserItem/code \"" + code + "\"");
@@ -96,11 +97,11 @@ namespace App.Tests
         [Fact]
         public void TooFewCoinsAreRefusedByTheAppAndByTheServer()
         {
-            using (var app = market("student@college.test", "student1", db => { offer(db, "Наушники", 500, "gift"); offer(db, "Обед", 50, "eat"); }))
+            using (var app = market("student@college.test", "student1", db => db.row("market", 3)["coins"] = 500))
             {
                 app.act("click hud/btnMarket");
-                app.see("MarketItem[1]/Header \"Наушники\"");
-                app.act("click MarketItem[1]/btnBuy");
+                app.see("MarketItem[3]/Coins \"500\"");
+                app.act("click MarketItem[3]/btnBuy");
                 app.act("click WindowBuyMarket/btnBuy");
                 app.see("WindowInfo/text \"Не хватает пульсиков\"");
                 app.act("click WindowInfo/btn_ok");
@@ -117,24 +118,29 @@ namespace App.Tests
         [Fact]
         public void TheSellerSeesOwnOffersAndTheirSalesByState()
         {
-            using (var app = market("seller@college.test", "seller1", db =>
+            using (var app = market("student@college.test", "student1", db =>
             {
-                var lunch = offer(db, "Обед", 50, "eat");
-                offer(db, "Чужой товар", 10, "fun", seller: 2);
-                bought(db, 3, lunch, "11111111");
+                var lunch = db.row("market", 3);
                 bought(db, 1, lunch, "22222222");
+                bought(db, 4, lunch, "44444444");
                 bought(db, 2, lunch, "33333333", selled: Db.now());
-                bought(db, 4, lunch, "44444444", tm: Db.now() - 60);
             }))
             {
+                app.act("click hud/btnMarket");
+                app.act("click MarketItem[2]/btnBuy");
+                app.act("click WindowBuyMarket/btnBuy");
+                app.see("hud/userCoins \"100\"");
+                relogin(app, "seller@college.test", "seller1");
+                // The coffee's code runs out a minute after it was bought.
+                Db.shift = 61;
                 app.act("click WindowUserSett/btn_close");
                 app.act("click MainPanel/btnAddMarket");
-                var shown = app.see("WindowMarketSeller/listContent/content/MarketItem/Header \"Обед\"");
-                Assert.DoesNotContain("Чужой товар", shown);
+                var shown = app.see("WindowMarketSeller/listContent/content/MarketItem[2]/Header \"Обед\"");
+                Assert.DoesNotContain("Премиум", shown);
                 app.act("click WindowMarketSeller/btnItems");
                 shown = app.see("WindowMarketSeller/listSeller/SellerItem/Count \"2 шт\"");
                 Assert.Contains("listSelled/SellerItem/Count \"1 шт\"", shown);
-                Assert.Contains("listSelTime/SellerItem/Header \"Обед\"", shown);
+                Assert.Contains("listSelTime/SellerItem/Header \"Кофе\"", shown);
                 Assert.Contains("listSelTime/SellerItem/Count \"1 шт\"", shown);
             }
         }
@@ -150,25 +156,25 @@ namespace App.Tests
                 app.act("click MainPanel/btnAddMarket");
                 app.act("click WindowMarketSeller/btnAddMarket");
                 app.see("WindowEditMarket/itemHeader [input] \"\"");
-                foreach (var field in new[] { "itemHeader Обед", "text Суп и второе", "coins 50", "count 10", "uniq 1" }) app.act("type WindowEditMarket/" + field);
+                foreach (var field in new[] { "itemHeader Блины", "text Блины с мёдом", "coins 50", "count 10", "uniq 1" }) app.act("type WindowEditMarket/" + field);
                 foreach (var choice in new[] { "itemType 2", "itemStatus 1", "itemGroup 2" }) app.act("select WindowEditMarket/" + choice);
                 app.act("click WindowEditMarket/btnSeller");
                 app.see("GlobalUserFind/UserName \"Столовая\\nseller\"");
                 app.act("click WindowFindUser/userScroll/GlobalUserFind/onSelect");
                 app.see("WindowEditMarket/Seller \"Столовая\"");
                 app.act("click WindowEditMarket/btn_ok");
-                app.see("WindowMarketSeller/listContent/content/MarketItem/Header \"Обед\"");
-                var row = app.db.row("market", 1);
-                Assert.Equal(new[] { "Суп и второе", "2", "1", "eat" }, new[] { "text", "type", "status", "group" }.Select(k => (string)row[k]));
+                var pancakes = app.row("Header \"Блины\"", "WindowMarketSeller/listContent");
+                var row = app.db.row("market", 4);
+                Assert.Equal(new[] { "Блины с мёдом", "2", "1", "eat" }, new[] { "text", "type", "status", "group" }.Select(k => (string)row[k]));
                 Assert.Equal(new[] { 50, 10, 5 }, new[] { "coins", "cnt", "seller" }.Select(k => (int)row[k]));
 
-                app.act("click MarketItem/btnEdit");
-                app.see("WindowEditMarket/itemHeader [input] \"Обед\"");
+                app.act("click " + pancakes + "/btnEdit");
+                app.see("WindowEditMarket/itemHeader [input] \"Блины\"");
                 app.act("file " + picture);
                 app.act("click WindowEditMarket/btnAddImage");
                 Assert.True(app.until(() => app.db.rows("media").Any()), app.show());
                 // The market shows the picture that getmedia serves for the offer's id.
-                var url = Queries.getMediaUrl("", "content", "market", "1");
+                var url = Queries.getMediaUrl("", "content", "market", "4");
                 var served = new MemoryStream();
                 new HttpClient().Send(new HttpRequestMessage(HttpMethod.Get, url)).Content.ReadAsStream().CopyTo(served);
                 Assert.Equal(File.ReadAllBytes(picture), served.ToArray());
@@ -179,14 +185,14 @@ namespace App.Tests
                 relogin(app, "seller@college.test", "seller1");
                 app.act("click WindowUserSett/btn_close");
                 app.act("click MainPanel/btnAddMarket");
-                app.act("click MarketItem/btnEdit");
+                app.act("click " + app.row("Header \"Блины\"", "WindowMarketSeller/listContent") + "/btnEdit");
                 var shown = app.see("WindowEditMarket/count [input] \"10\"");
                 Assert.DoesNotContain("WindowEditMarket/itemHeader", shown);
                 Assert.Contains("WindowEditMarket/btnAddImage [button, not interactable]", shown);
                 app.act("click WindowEditMarket/btnAddCount");
                 app.act("click WindowEditMarket/btn_ok");
-                app.see("WindowMarketSeller/listContent/content/MarketItem/Count \"11 шт\"");
-                Assert.Equal(11, (int)app.db.row("market", 1)["cnt"]);
+                app.see("/Count \"11 шт\"");
+                Assert.Equal(11, (int)app.db.row("market", 4)["cnt"]);
             }
             File.Delete(picture);
         }
@@ -196,8 +202,8 @@ namespace App.Tests
         {
             using (var app = market("seller@college.test", "seller1", db =>
             {
-                bought(db, 3, offer(db, "Обед", 50, "eat"), "11111111");
-                bought(db, 3, offer(db, "Чужой товар", 10, "fun", seller: 2), "22222222");
+                bought(db, 3, db.row("market", 3), "11111111");
+                bought(db, 3, db.row("market", 1), "22222222");
             }))
             {
                 app.act("click WindowUserSett/btn_close");
@@ -221,14 +227,14 @@ namespace App.Tests
         public void WithTheMarketClosedPricesAreMaskedAndBuyingIsOffButASellersSavedLoginOpensIt()
         {
             var data = Path.Combine(Path.GetTempPath(), "apptest-market-" + Guid.NewGuid().ToString("N"));
-            Action<Db> closed = db => { db.config["sett"]["market"] = "0"; offer(db, "Обед", 50, "eat"); };
+            Action<Db> closed = db => db.config["sett"]["market"] = "0";
             string auth;
             using (var app = market("student@college.test", "student1", closed, data))
             {
                 app.act("click hud/btnMarket");
-                var shown = app.see("MarketItem/Coins \"# #\"");
-                Assert.Contains("MarketItem/Count \"#\"", shown);
-                app.act("click MarketItem/btnBuy");
+                var shown = app.see("MarketItem[3]/Coins \"# #\"");
+                Assert.Contains("MarketItem[3]/Count \"#\"", shown);
+                app.act("click MarketItem[3]/btnBuy");
                 shown = app.see("WindowBuyMarket/marketItem/Header \"Обед\"");
                 Assert.DoesNotContain("WindowBuyMarket/btnBuy", shown);
                 app.act("click WindowBuyMarket/btn_close");
@@ -243,8 +249,8 @@ namespace App.Tests
                 app.see("hud/userName \"Столовая\"");
                 app.idle();
                 app.act("click hud/btnMarket");
-                app.see("MarketItem/Coins \"50\"");
-                app.act("click MarketItem/btnBuy");
+                app.see("MarketItem[3]/Coins \"50\"");
+                app.act("click MarketItem[3]/btnBuy");
                 app.see("WindowBuyMarket/btnBuy [button]");
             }
             Directory.Delete(data, true);

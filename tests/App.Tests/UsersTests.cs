@@ -240,12 +240,14 @@ namespace App.Tests
         [Fact]
         public void APremiumUserSetsAnAvatar()
         {
-            using (var app = new AppRun(start: false))
+            using (var app = new AppRun())
             {
-                var offer = app.db.insert("market", new JsonObject { ["coins"] = 100, ["type"] = "1", ["status"] = "1", ["header"] = "Премиум", ["time"] = 86400 });
-                app.db.insert("items", new JsonObject { ["uid"] = 2, ["itid"] = (int)offer["id"], ["cnt"] = 1, ["tm"] = Server.Db.now() + 86400, ["selled"] = 0, ["code"] = "12345678" });
-                app.start();
                 app.login("teacher@college.test", "teacher1");
+                app.act("click hud/btnLogIn");
+                Assert.DoesNotContain("btnSelectIcon", app.see("WindowUserSett/prizeCoins"));
+                // The seed's first offer is the premium one.
+                app.acts("click WindowUserSett/btn_close", "click hud/btnMarket", "click MarketItem[1]/btnBuy", "click WindowBuyMarket/btnBuy");
+                app.see("hud/userCoins \"400\"");
                 app.act("click hud/btnLogIn");
                 var shown = app.see("WindowUserSett/btnSelectIcon [button]");
                 Assert.Contains("WindowUserSett/prizeCoins \"300\"", shown);
