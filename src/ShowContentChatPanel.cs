@@ -125,7 +125,9 @@ public class ShowContentChatPanel : MonoBehaviour
             {
                 if (contentList.ContainsKey(task.Value.id))
                 {
-                    contentList[task.Value.id].onUpdate();
+                    // A deleted material's card has destroyed itself.
+                    if (contentList[task.Value.id] != null)
+                        contentList[task.Value.id].onUpdate();
                 }
                 else
                 {

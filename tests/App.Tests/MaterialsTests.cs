@@ -117,6 +117,12 @@ namespace App.Tests
                 Assert.True(app.until(() => !app.show().Contains("ContentName")));
                 Assert.Equal("-1 -1", fields(app, "tasks", second, "status") + " " + fields(app, "content", 2, "status"));
                 lock (app.db) Assert.Single(app.db.files);
+                // Materials added afterwards in the same open panel show at once.
+                foreach (var name in new[] { "Лекция 3", "Лекция 4" })
+                    app.acts("click ContentChatPanel/btnAddContent", "type WindowEditContent/name " + name, "file " + Path.Combine(AppContext.BaseDirectory, "data/docs/plan.pdf"),
+                        "click WindowEditContent/btnSaveFile", "click WindowEditContent/btn_ok");
+                Assert.Contains("ContentName \"Лекция 3\"", app.see("ContentName \"Лекция 4\""));
+                Assert.Empty(app.logs);
             }
         }
 
