@@ -20,6 +20,7 @@ namespace Server
             Backend.on("link1cemail", link1cEmail);
             Backend.on("checkdevice", checkDevice);
             Backend.on("logs", c => { c.db.insert("logs", new JsonObject { ["type"] = c["type"], ["text"] = c["text"], ["uid"] = c.user == null ? 0 : c.myId }); return new JsonObject(); });
+            Backend.on("stslogs", c => { c.db.insert("stslogs", new JsonObject { ["log"] = c["log"], ["par"] = c["par"], ["val"] = c["val"], ["uid"] = c.user == null ? 0 : c.myId }); return new JsonObject(); });
             Backend.on("get1group", c => new JsonObject { ["1c_group"] = c.db.dir("groups")?.DeepClone(), ["1c_prep"] = c.db.dir("preps")?.DeepClone() });
             Backend.on("getusers", c => new JsonObject { ["m_users"] = Db.keyed(c.db.rows("users").Skip(c.num("page") * c.num("count")).Take(c.num("count")), globalUser) });
             Info.add((c, reply, since) =>

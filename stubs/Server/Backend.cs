@@ -22,6 +22,12 @@ namespace Server
         public Refusal(string message) : base(message) { }
     }
 
+    /// <summary>A file the server does not hold: answered 404, as a web server does.</summary>
+    public class Missing : Refusal
+    {
+        public Missing() : base("Файл не найден") { }
+    }
+
     public class Backend : IDisposable
     {
         static readonly Dictionary<string, Handler> handlers = new Dictionary<string, Handler>();
@@ -91,6 +97,8 @@ namespace Server
                 else if (path == "data/data.json") send(res, Encoding.UTF8.GetBytes(db.config.ToJsonString()));
                 else if (path.StartsWith("data/") && File.Exists(Path.Combine(dataDir, path.Substring(5)))) send(res, File.ReadAllBytes(Path.Combine(dataDir, path.Substring(5))));
                 else if (path.StartsWith("assets/") && File.Exists(Path.Combine(dataDir, path))) send(res, File.ReadAllBytes(Path.Combine(dataDir, path)));
+                // The update package, under whichever name the app asks for it (src/WindowLoadApp.cs).
+                else if (path.StartsWith("assets/") && new[] { "_win.zip", "_win7.zip", "_win32.zip" }.Any(path.EndsWith)) send(res, File.ReadAllBytes(Path.Combine(dataDir, "assets/update.zip")));
                 // A stock picture (chat or task logo...) with no art here: a blank one.
                 else if (path.StartsWith("assets/") && path.EndsWith(".png")) send(res, Vacancies.blank);
                 else { res.StatusCode = 404; send(res, Encoding.UTF8.GetBytes("not found")); }
@@ -137,6 +145,7 @@ namespace Server
                 send(res, call.file);
                 return null;
             }
+            catch (Missing) { res.StatusCode = 404; send(res, Encoding.UTF8.GetBytes("not found")); return null; }
             catch (Refusal r) { return new JsonObject { ["error"] = r.Message }; }
         }
     }

@@ -220,7 +220,7 @@ namespace Server
             var row = c["id"] != "" ? c.db.row("media", c.num("id")) : null;
             if (row == null || c["table"] != "media" && (string)row["type"] != c["type"])
                 row = c.db.rows("media").LastOrDefault(m => (string)m["type"] == c["type"] && (string)m["val"] == c["val"]);
-            if (row == null || !c.db.files.TryGetValue(Uri.UnescapeDataString(((string)row["file"]).Substring(6)), out var bytes)) throw new Refusal("Файл не найден");
+            if (row == null || !c.db.files.TryGetValue(Uri.UnescapeDataString(((string)row["file"]).Substring(6)), out var bytes)) throw new Missing();
             c.file = bytes;
             return null;
         }

@@ -133,7 +133,7 @@ namespace Server
         {
             var content = liveContent(c, c.num("id"));
             _ = c.me;
-            if (!c.db.files.TryGetValue(Uri.UnescapeDataString(str(content["path"]).Substring(6)), out var bytes)) throw new Refusal("Файл не найден");
+            if (!c.db.files.TryGetValue(Uri.UnescapeDataString(str(content["path"]).Substring(6)), out var bytes)) throw new Missing();
             content["view"] = num(content["view"]) + 1;
             c.db.touch(content);
             c.file = bytes;

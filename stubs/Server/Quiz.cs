@@ -152,7 +152,7 @@ namespace Server
             {
                 // A test task is done with its last answer: its result goes to the task's results (what the teacher reviews).
                 var res = c.db.rows("taskres").FirstOrDefault(r => num(r["task"]) == s.id && num(r["uid"]) == c.myId)
-                    ?? c.db.insert("taskres", new JsonObject { ["task"] = s.id, ["uid"] = c.myId, ["status"] = "tst" });
+                    ?? c.db.insert("taskres", new JsonObject { ["task"] = s.id, ["uid"] = c.myId, ["status"] = "tst", ["ball"] = "", ["comment"] = "", ["commtime"] = 0 });
                 res["time"] = now;
                 res["val"] = str(s.quiz["id"]);
                 res["result"] = result(s.quiz, answers(c, s, c.myId)).ToJsonString();

@@ -214,7 +214,7 @@ namespace Server
         static byte[] bytesOf(Call c, JsonObject res)
         {
             var path = str(res?["path"]);
-            if (path == "" || !c.db.files.TryGetValue(Uri.UnescapeDataString(path.Substring(6)), out var bytes)) throw new Refusal("Файл не найден");
+            if (path == "" || !c.db.files.TryGetValue(Uri.UnescapeDataString(path.Substring(6)), out var bytes)) throw new Missing();
             return bytes;
         }
 
@@ -233,7 +233,7 @@ namespace Server
         {
             var key = c["val"].Split(':');
             var res = c.db.row("taskres", key[0]);
-            if (res == null || key.Length != 2 || str(res["code"]) != key[1]) throw new Refusal("Файл не найден");
+            if (res == null || key.Length != 2 || str(res["code"]) != key[1]) throw new Missing();
             c.file = bytesOf(c, res);
             return null;
         }

@@ -62,7 +62,9 @@ namespace TMPro
         public SelectionEvent onSelect { get; set; } = new SelectionEvent();
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
         public TMP_Text textComponent { get; set; }
-        public Graphic placeholder { get; set; }
+        // The text an empty field shows: a child of the field, as the other parts of a placeholder are.
+        [SerializeField] TMP_Text Placeholder;
+        public Graphic placeholder { get { return Placeholder; } set { Placeholder = value as TMP_Text; } }
         public bool readOnly { get; set; }
         public int characterLimit { get; set; }
         public ContentType contentType { get; set; }

@@ -40,7 +40,7 @@ namespace App.Tests
                 Assert.True(app.until(() => File.Exists(unpacked)), app.show());
                 app.see("WindowLoadApp/InputDebug [input] \"Распаковка файла\"");
             }
-            File.Delete(Path.Combine(Directory.GetCurrentDirectory(), "ispupulse_win.zip"));
+            foreach (var package in Directory.GetFiles(Directory.GetCurrentDirectory(), "*_win.zip")) File.Delete(package);
             Directory.Delete(Path.GetDirectoryName(unpacked), true);
         }
 

@@ -360,7 +360,7 @@ namespace App.Tests
                 Assert.Null(res["path"]);
                 string media = "http://localhost:" + app.server.port + "/api?action=getmedia&table=content&type=task&val=" + res["id"] + ":";
                 Assert.Equal("отчёт", served(media + res["code"]));
-                Assert.Equal("Файл не найден", (string)JsonNode.Parse(served(media + "0000"))["error"]);
+                using (var http = new HttpClient()) Assert.Equal(System.Net.HttpStatusCode.NotFound, http.GetAsync(media + "0000").Result.StatusCode);
                 Assert.Equal("Нет прав на добавление задания", (string)ask(app, S, "addtask", new JsonObject { ["chat"] = "1", ["name"] = "Своё" })["error"]);
                 Assert.Equal("Нет прав на изменение задания", (string)ask(app, S, "edittaskres&tresid=" + res["id"], new JsonObject { ["ball"] = "5" })["error"]);
                 Assert.Equal("Задание не найдено", (string)ask(app, "guest@college.test", "gettask&task=" + file)["error"]);
