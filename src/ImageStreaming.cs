@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -165,13 +163,6 @@ public class ImageStreaming : MonoBehaviour
     // One file per url, named by the MD5 of the url.
     private static string cacheFile(string url)
     {
-        using (MD5 md5 = MD5.Create())
-        {
-            byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(url));
-            StringBuilder name = new StringBuilder();
-            foreach (byte b in hash)
-                name.Append(b.ToString("x2"));
-            return BaseUtils.FullFileName(Settings.imgFiles + name.ToString(), "");
-        }
+        return BaseUtils.FullFileName(Settings.imgFiles + BaseUtils.GetMD5Hash(url), "");
     }
 }

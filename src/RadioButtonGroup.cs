@@ -50,13 +50,6 @@ public class RadioButtonGroup : MonoBehaviour
         if (radioButtons != null)
             return;
         radioButtons = GetComponentsInChildren<Toggle>(true);
-        // A group that comes without its buttons (a placeholder) gets the first of a numbered set, "1".
-        if (radioButtons.Length == 0)
-        {
-            GameObject first = new GameObject("1");
-            first.transform.SetParent(transform, false);
-            radioButtons = new Toggle[] { first.AddComponent<Toggle>() };
-        }
         foreach (Toggle t in radioButtons)
         {
             Toggle toggle = t;

@@ -14,15 +14,12 @@ public class WindowInfo : CommonWindow
 {
     public TMP_Text text;
     public TMP_Text text2;
-    public Button btnLink;
 
     private string title;
     private string mess;
     private string mess2;
     private string okLabel;
     private string cancelLabel;
-    private string link;
-    private string linkText;
     private bool confirm;
     private Action<bool> callback;
 
@@ -41,8 +38,8 @@ public class WindowInfo : CommonWindow
     }
 
     /// <summary>
-    /// text2 is a second line under the message (hidden when empty). link, when set, adds a
-    /// button labelled linkText (or the link itself) that opens it in the browser.
+    /// text2 is a second line under the message (hidden when empty). Some callers pass an empty
+    /// link and link text as well.
     /// </summary>
     public static WindowInfo show(string title, string text, string text2, string btnOk, string btnCancel, Action<bool> callback, string pref = "WindowInfo", string link = "", string linkText = "")
     {
@@ -52,8 +49,6 @@ public class WindowInfo : CommonWindow
         window.mess2 = text2;
         window.okLabel = btnOk;
         window.cancelLabel = btnCancel;
-        window.link = link;
-        window.linkText = linkText;
         window.confirm = true;
         window.callback = callback;
         window.onShow(true, false);
@@ -95,14 +90,6 @@ public class WindowInfo : CommonWindow
         {
             btn_cancel.gameObject.SetActive(confirm);
             setLabel(btn_cancel, cancelLabel);
-        }
-
-        if (btnLink != null)
-        {
-            btnLink.gameObject.SetActive(!string.IsNullOrEmpty(link));
-            setLabel(btnLink, string.IsNullOrEmpty(linkText) ? link : linkText);
-            btnLink.onClick.RemoveAllListeners();
-            btnLink.onClick.AddListener(() => Application.OpenURL(link));
         }
 
         keyEnterAction = onOk;

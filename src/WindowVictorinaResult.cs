@@ -39,9 +39,11 @@ public class WindowVictorinaResult : CommonWindow
     public override void init()
     {
         base.init();
+        // The request is asynchronous, so the quiz lookup below normally completes before the
+        // response is handled.
+        onVictResult();
         if(Main.User.victorins.victorinas.ContainsKey(victId))
             victorina = Main.User.victorins.victorinas[victId];
-        onVictResult();
     }
 
     private void onVictResult()

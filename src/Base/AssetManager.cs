@@ -12,11 +12,9 @@ namespace Base
 	{
 		public const string WINDOWS_FOLDER = "Windows/";
 
-		private readonly Main main;
-
+		// Main creates it with itself; every member is static.
 		public AssetManager(Main _main)
 		{
-			main = _main;
 		}
 
 		public static GameObject getPrefab(string path, Transform parent)

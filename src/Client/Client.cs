@@ -41,7 +41,7 @@ namespace Client
             public EventWaitHandle handle;
         }
 
-        void Start()
+        void Awake()
         {
             ConnectButton_Click();
         }

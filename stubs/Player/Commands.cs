@@ -43,6 +43,8 @@ namespace Player
             // The date picker's wheels: the last of their steps (hours 0-23, minutes 0-55 by 5).
             Placeholder.setNumber("WindowSelectDay.hoursCnt", 23);
             Placeholder.setNumber("WindowSelectDay.minCnt", 11);
+            // The news editor's choice of widget: toggles named after the widgets' prefabs (Objects/News1, News2).
+            Placeholder.setChildren("WindowEditNews.btnWidget", typeof(Toggle), "1", "2");
             root = Placeholder.createRoot(type);
             // The scene's sound player, which no script holds in a field (they reach it as SoundController.Instance).
             var sound = Assembly.Load("App").GetType("SoundController");

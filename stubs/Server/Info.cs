@@ -1,3 +1,4 @@
+// Part of the backend stand-in (see Backend.cs).
 // The tables of the info reply (at login and start) and of the poll (getnewchat): each area adds a part
 // that puts its tables into the reply, all that the caller may see, or only what changed since the last poll.
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+// Part of the backend stand-in (see Backend.cs).
 // The attendance journal and the gradebook of a discipline chat (jobs G4-G7, H1): lesson columns and
 // control sheets (getpars, editpar, which with a chat and no params closes the chat's open sheets), the marks
 // and comments a teacher enters from an authorised device (editpardata, editparlist), a student's own

@@ -1,3 +1,4 @@
+// Part of the backend stand-in (see Backend.cs).
 // Materials, library and documents (jobs F1-F7): a material is a task of type "content" (Tasks.cs keeps the
 // tasks and sends them in the info reply and the poll) whose result holds what it gives: an uploaded file,
 // a file uploaded before (a content), a link or an e-library book. Here: the uploaded files (uploadcontent;

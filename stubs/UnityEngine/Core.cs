@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; } = 1f / 30f;
-        public static float unscaledDeltaTime { get { return deltaTime; } }
         public static float timeScale { get; set; } = 1f;
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
@@ -28,7 +27,6 @@ namespace UnityEngine
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
     public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, Android, IPhonePlayer, WebGLPlayer, WindowsEditor }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -51,19 +49,12 @@ namespace UnityEngine
                 return p;
             }
         }
-        public static string temporaryCachePath { get { return persistentDataPath; } }
         public static string dataPath { get { return AppContext.BaseDirectory; } }
-        public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
         public static string version { get; set; } = "1.0";
         public static string productName { get { return "App"; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
         public static bool runInBackground { get; set; }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.Russian; } }
 
         /// <summary>There is no browser: the URL is printed.</summary>
         public static void OpenURL(string url) { Console.WriteLine("OpenURL " + url); }
@@ -90,7 +81,6 @@ namespace UnityEngine
         }
     }
 
-    public enum SystemLanguage { English, Russian, Unknown }
 
     public static class Debug
     {
@@ -196,7 +186,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) { return false; }
         public static Vector3 mousePosition { get { return Vector3.zero; } }
         public static Touch[] touches { get { return new Touch[0]; } }
-        public static int touchCount { get { return 0; } }
         public static Touch GetTouch(int index) { return touches[index]; }
     }
 
@@ -205,7 +194,6 @@ namespace UnityEngine
         public static int width { get; set; } = 1280;
         public static int height { get; set; } = 800;
         public static bool fullScreen { get; set; }
-        public static float dpi { get { return 96; } }
         public static Rect safeArea { get { return new Rect(0, 0, width, height); } }
     }
 
@@ -225,7 +213,6 @@ namespace UnityEngine
         }
         public static DeviceType deviceType { get { return DeviceType.Desktop; } }
         public static GraphicsDeviceType graphicsDeviceType { get { return GraphicsDeviceType.Null; } }
-        public static string deviceModel { get { return "PC"; } }
     }
 
     public static class QualitySettings

@@ -88,6 +88,11 @@ namespace UnityEngine
         static readonly Dictionary<string, float> prefabNumbers = new Dictionary<string, float>();
 
         public static void setNumber(string field, float number) { prefabNumbers[field] = number; }
+        /// <summary>Children that a prefab holds under a serialized field's object, by "Type.field": their names and the
+        /// component each carries (the toggles of a radio group); the host that loads the prefabs tells them (setChildren).</summary>
+        static readonly Dictionary<string, Tuple<Type, string[]>> prefabChildren = new Dictionary<string, Tuple<Type, string[]>>();
+
+        public static void setChildren(string field, Type type, params string[] names) { prefabChildren[field] = Tuple.Create(type, names); }
 
         /// <summary>The fields that the scripts fill themselves with an object they get or make (x = ...GetComponent,
         /// AddComponent, Instantiate) or are handed (x = an argument, e.g. the selected row): the scene leaves those
@@ -184,6 +189,8 @@ namespace UnityEngine
                     var t = concrete.TryGetValue(ft, out var cc) ? cc : ft;
                     if (t.IsAbstract) continue;
                     var child = create(f.Name, inHolder.Contains(f) ? create(f.Name + "Holder", comp.transform, depth + 1).transform : comp.transform, depth + 1);
+                    if (prefabChildren.TryGetValue(f.DeclaringType.Name + "." + f.Name, out var kids))
+                        foreach (var name in kids.Item2) create(name, child.transform, depth + 2).AddComponent(kids.Item1);
                     if (t == typeof(GameObject)) f.SetValue(comp, child);
                     else f.SetValue(comp, child.GetComponent(t));
                 }

@@ -39,7 +39,6 @@ namespace TMPro
         public TMP_SpriteAsset spriteAsset { get; set; }
         public float preferredHeight { get { return text.Split('\n').Length * fontSize * 1.2f; } }
         public float preferredWidth { get { return text.Split('\n').Max(l => l.Length) * fontSize * 0.6f; } }
-        public bool isTextOverflowing { get { return false; } }
         public void SetText(string value) { text = value; }
         public void ForceMeshUpdate() { }
         public Vector2 GetPreferredValues(string value) { return new Vector2(value.Length * fontSize * 0.6f, fontSize * 1.2f); }

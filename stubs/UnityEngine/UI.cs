@@ -18,7 +18,6 @@ namespace UnityEngine.Events
         protected readonly List<Delegate> listeners = new List<Delegate>();
         public void RemoveAllListeners() { listeners.Clear(); }
         public int GetPersistentEventCount() { return 0; }
-        public int listenerCount { get { return listeners.Count; } }
     }
 
     [Serializable]
@@ -138,7 +137,6 @@ namespace UnityEngine.UI
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         public Sprite sprite { get; set; }
-        public Sprite overrideSprite { get { return sprite; } set { sprite = value; } }
         public Type type { get; set; }
         public FillMethod fillMethod { get; set; }
         public float fillAmount { get; set; } = 1f;

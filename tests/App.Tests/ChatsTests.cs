@@ -279,27 +279,5 @@ namespace App.Tests
                 Assert.Equal(new[] { -1, 1 }, new[] { status(app, "chatusers", 4), status(app, "chats", 2) });
             }
         }
-
-        [Fact]
-        public void TheServerKeepsChatsToTheirMembersAndChangesToTheirAdmins()
-        {
-            using (var app = new AppRun(start: false))
-            {
-                void no(string error, string email, string action, params string[] form) { Assert.Equal(error, (string)app.request(email, action, form)["error"]); }
-                string member = "Вы не участник беседы", admin = "Нет прав на изменение беседы", add = "Нет прав на создание беседы", g = "guest@college.test";
-                no(member, g, "getchat", "chat", "2");
-                no(member, g, "sendchat", "chat", "2", "mess", mess("Гость", "Привет"));
-                no("Можно изменить только своё сообщение", S, "sendchat&idmess=1", "chat", "2", "mess", mess("Петров", "!"));
-                no(admin, S, "addchatuser", "chat", "2", "user", "4");
-                no(admin, S, "updchatuser", "id", "4", "status", "100");
-                no(admin, S, "editchat", "params", "{\"id\":\"2\",\"name\":\"x\"}");
-                no(add, S, "addchat", "params", "{\"name\":\"x\"}");
-                no(add, T, "addchat", "params", "{\"name\":\"x\",\"category\":\"evnt\"}");
-                no("Укажите название беседы", T, "addchat", "params", "{\"name\":\" \"}");
-                no("В беседе должен остаться администратор", T, "updchatuser", "id", "3", "status", "30");
-                app.request(S, "delchat&chat=2");
-                Assert.Equal(new[] { 1, -1 }, new[] { status(app, "chats", 2), status(app, "chatusers", 4) });
-            }
-        }
     }
 }

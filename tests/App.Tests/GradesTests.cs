@@ -1,10 +1,9 @@
 using System.Text.RegularExpressions;
-using Logic;
 using Xunit;
 
 namespace App.Tests
 {
-    // Grades from 1C (jobs H2-H5): the 1C control sheet of a discipline, a student's grades table,
+    // Grades from 1C (jobs H3-H5; the 1C control sheet, H2, is in JournalTests): a student's grades table,
     // the grade charts, rewards for marks.
     public class GradesTests
     {
@@ -122,42 +121,6 @@ namespace App.Tests
                 var shown = app.show();
                 Assert.Contains(line1 + "prTK1/onGet [button]", shown);
                 Assert.DoesNotContain("prMark", shown);
-            }
-        }
-
-        [Fact]
-        public void TheTeacherComparesTheGradebookWithThe1CMarksOfTheGroup()
-        {
-            using (var app = new AppRun())
-            {
-                app.login("teacher@college.test", "teacher1");
-                app.act("click hud/btnShowDisc");
-                app.act("click ChatsList/Chat/btnClick");
-                app.act("click TaskPanel/chatMenu/btnBalls");
-                app.see("WindowBalls/header \"Ведомость: Программирование\"");
-                // As WindowBalls.btn1C opens it for the gradebook's selected group.
-                WindowBalls1C.show(Main.User.chats.All["1"], "1-ИС");
-                var shown = app.see("WindowBalls1C/userScroll/content/ParControlUser[3]/Mark \"4\"");
-                Assert.Contains("WindowBalls1C/header \"Ведомость 1С: Программирование\"", shown);
-                Assert.Contains("ParControlUser[1]/user/UserName \"Кузнецов Олег Игоревич\"", shown);
-                Assert.Contains("ParControlUser[1]/Exam \"Удовл\"", shown);
-                Assert.Contains("ParControlUser[2]/user/UserName \"Петров Пётр Петрович\"", shown);
-                Assert.Contains("ParControlUser[2]/SI \"82.5\"", shown);
-                Assert.Contains("ParControlUser[3]/user/UserName \"Сидорова Анна Сергеевна\"", shown);
-                Assert.DoesNotContain("ParControlUser[4]", shown);
-            }
-        }
-
-        [Fact]
-        public void AStudentIsNotGivenTheGroupsSheet()
-        {
-            using (var app = new AppRun())
-            {
-                app.login("student@college.test", "student1");
-                WindowBalls1C.show(Main.User.chats.All["1"], "1-ИС");
-                app.see("WindowBalls1C/header \"Ведомость 1С: Программирование\"");
-                app.idle();
-                Assert.DoesNotContain("ParControlUser", app.show());
             }
         }
     }

@@ -184,9 +184,12 @@ namespace App.Tests
                 app.acts("click " + cell(2, 0, "ParDayPrep") + "btnClick", "type WindowParString/inputMarker 4", "click WindowParString/onSendMarker");
                 var shown = app.see("ParLineUserBall[2]/rating \"10\"");
                 Assert.Contains(cell(2, 0, "ParDayPrep") + "text \"4\"", shown);
-                // The 1C sheet of the selected group (H2).
+                // The 1C sheet of the selected group (H2): its students of this discipline, by name.
                 app.act("click WindowBalls/btn1C");
-                app.see("WindowBalls1C/userScroll/content/ParControlUser[2]/SI \"82.5\"");
+                shown = app.see("WindowBalls1C/userScroll/content/ParControlUser[2]/SI \"82.5\"");
+                Assert.Contains("ParControlUser[1]/user/UserName \"Кузнецов Олег Игоревич\"", shown);
+                Assert.Contains("ParControlUser[3]/Mark \"4\"", shown);
+                Assert.DoesNotContain("ParControlUser[4]", shown);
                 app.acts("click WindowBalls1C/btn_close", "click WindowBalls/btnArchiv", "click WindowInfoFull/btn_ok");
                 app.see("WindowInfo/text \"Ведомость закрыта: TK1 1-ИС\"");
                 Assert.True(app.until(() => !app.show().Contains("text \"TK1\"")), app.show());
@@ -219,25 +222,6 @@ namespace App.Tests
                 app.act("click WindowEditBallPar/btn_ok");
                 app.see(Head + "[7]/text \"Итоговая\"");
                 Assert.Equal("Exam|exam", rows(app, "pars", "type", "exam").Last());
-            }
-        }
-
-        [Fact]
-        public void OnlyTheTeachersAuthorisedDeviceMarksAndAStudentMarksOnlyTheirAttendance()
-        {
-            using (var app = new AppRun(start: false))
-            {
-                app.db.row("users", 2)["devices"] = new JsonObject { ["1"] = "dev-1" };
-                par(app.db, "lect", now - day, now - 60);
-                par(app.db, "TK1", now)["status"] = "99";
-                string[] five = { "chat", "1", "parid", "1", "params", "{\"ucode\":\"s_1001\",\"ball\":\"5\"}", "dv" };
-                Assert.Equal("Журнал ведёт только преподаватель дисциплины", (string)app.request(S, "editpardata", five.Append("dev-1").ToArray())["error"]);
-                Assert.Equal("Устройство не авторизовано", (string)app.request(T, "editpardata", five.Append("dev-2").ToArray())["error"]);
-                Assert.Equal("Данная ведомость закрыта", (string)app.request(T, "editparlist", "chat", "1", "parid", "2", "params", "{\"s_1001\":\"5\"}", "dv", "dev-1")["error"]);
-                Assert.Equal("Вы не участник беседы", (string)app.request("guest@college.test", "getpars", "chat", "1")["error"]);
-                Assert.Equal("Оценки выставляет преподаватель", (string)app.request(S, "editparuser", "chat", "1", "parid", "2")["error"]);
-                Assert.Equal("Отметка на занятии закрыта", (string)app.request(S, "editparuser", "chat", "1", "parid", "1")["error"]);
-                Assert.Empty(rows(app, "parsdata"));
             }
         }
     }

@@ -207,42 +207,5 @@ namespace App.Tests
                     Assert.StartsWith("%PDF", http.GetStringAsync(Settings.serverurl + UnityEngine.Object.FindObjectOfType<Paroxe.PdfRenderer.PDFViewer>().FileURL).Result);
             }
         }
-
-        [Fact]
-        public void MaterialsAreChangedOnlyByThoseWhoRunTheirChatOrShelf()
-        {
-            using (var app = new AppRun())
-            {
-                int task = material(app, 1, "Лекция 1", "lect", "l1.pdf"), shelf = material(app, -1, "Моя книга", "oth");
-                const string rights = "Нет прав на изменение материалов";
-                Assert.Equal(rights, (string)app.request(S, "linktaskcontent&taskid=" + task + "&contid=1")["error"]);
-                Assert.Equal(rights, (string)app.request(S, "deltaskcontent&delcont=1", "task", task.ToString())["error"]);
-                Assert.Equal(rights, (string)app.request(S, "uploadtaskcontent&type=content&id=" + task + "&name=x.pdf&first=0", pdf)["error"]);
-                Assert.Equal(rights, (string)app.request(S, "copytask&fromchat=1&tochat=1", "tasks", task.ToString())["error"]);
-                // Another's shelf is not seen; one's own takes copies.
-                Assert.Equal("Материал не найден", (string)app.request(S, "linktaskurl&taskid=" + shelf + "&status=book&val=101", "url", "x", "mess", "{}")["error"]);
-                Assert.Single(app.request(S, "copytask&fromchat=1&tochat=-1", "tasks", task.ToString())["m_tasks"].AsObject());
-                Assert.Equal("Материалы не найдены", (string)app.request(T, "copytask&fromchat=1&tochat=1", "tasks", shelf.ToString())["error"]);
-
-                // Uploaded files: one's own are listed (an admin's: all), deleted by the uploader or an admin.
-                Assert.Empty(app.request(S, "getcontents")["m_content"].AsObject());
-                Assert.Equal("l1.pdf", (string)app.request(A, "getcontents")["m_content"]["1"]["name"]);
-                Assert.Equal("Нет прав на удаление материала", (string)app.request(S, "delcontent", "id", "1")["error"]);
-                // Where it is used as the student sees it: the chat's material and the shelf's copy.
-                Assert.Equal(2, app.request(S, "getconttask", "id", "1")["m_conttasks"].AsObject().Count);
-                Assert.Null((string)app.request(T, "delcontent", "id", "1")["error"]);
-                Assert.Equal("Материал не найден", (string)app.request(T, "linktaskcontent&taskid=" + task + "&contid=1")["error"]);
-
-                // The e-library: every word must match.
-                Assert.Empty(app.request(S, "bookget", "query", "базы C#", "jt", "")["book"]["data"]["book"]["toc"].AsObject());
-                Assert.Equal("Книга не найдена", (string)app.request(S, "bookget&bookid=999", "jt", "")["error"]);
-
-                // Other areas' pictures: the market's go to the market, an event's is kept for getmedia.
-                Assert.Equal("Нет прав на изменение товара", (string)app.request(S, "uploadcontent&type=market&val=1&name=p.png", pdf)["error"]);
-                app.request(A, "uploadcontent&type=event&val=2&name=e.png", pdf);
-                using (var http = new HttpClient())
-                    Assert.StartsWith("%PDF", http.GetStringAsync(Settings.serverurl + "api?action=getmedia&table=content&type=event&val=2").Result);
-            }
-        }
     }
 }

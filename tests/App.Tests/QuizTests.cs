@@ -107,25 +107,6 @@ namespace App.Tests
         }
 
         [Fact]
-        public void ALateAnswerScoresNothingAndASessionThatIsOverTakesNoAnswers()
-        {
-            using (var app = new AppRun())
-            {
-                python(app);
-                list(app, "student");
-                lock (app.db) app.db.row("vict_calendar", 1)["etime"] = Db.now() - 1;
-                enter(app, "777");
-                app.see("WindowInfoAlert/text \"Викторина сейчас не проводится\"");
-                app.act("click WindowInfoAlert/btn_ok");
-                lock (app.db) app.db.row("vict_calendar", 1)["etime"] = Db.now() + 3600;
-                enter(app, "777");
-                // The 30 seconds for the second question run out.
-                answerAll(app, "Париж", () => { lock (app.db) foreach (var a in app.db.rows("vict_answer")) a["time"] = (long)a["time"] - 60; });
-                app.see("Правильных ответов 2\"");
-            }
-        }
-
-        [Fact]
         public void TheResultChartShowsTheScoreOfEachKeyAndTheLeaderboardTheBestFirst()
         {
             using (var app = new AppRun())

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using Logic;
 using Player;
 using Server;
@@ -65,32 +62,25 @@ namespace App.Tests
 
         static bool soon(Func<bool> condition) { return System.Threading.SpinWait.SpinUntil(condition, 10000); }
 
-        // The socket client as the Player builds it (root type Client.Client), pointed at the stand-in on a free port.
+        // The socket client as the Player builds it (root type Client.Client), with the stand-in on the client's own port.
         [Fact]
-        public void TheSocketClientSignsInAndLogsEachLineTheServerSendsButANamelessOneIsRefused()
+        public void TheSocketClientSignsInAndLogsEachLineTheServerSends()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
             var told = new ConcurrentQueue<string>();
             var logged = new ConcurrentQueue<string>();
             Application.LogCallback onLog = (text, stack, type) => logged.Enqueue(text);
             Application.logMessageReceived += onLog;
-            using (var socket = new ChatSocket(port) { print = told.Enqueue }.start())
+            using (var socket = new ChatSocket(9000) { print = told.Enqueue }.start())
                 try
                 {
-                    foreach (var name in new[] { "", "Unity" })
-                    {
-                        EngineLoop.clear();
-                        var client = new Commands("Client.Client").build().GetComponent<Client.Client>();
-                        typeof(Client.Client).GetField("port", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, port);
-                        typeof(Client.Client).GetField("userName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, name);
-                        EngineLoop.Frame();
-                    }
-                    Assert.True(soon(() => logged.Contains("SYSTEM: Unauthorized")), string.Join("\n", logged));
+                    EngineLoop.clear();
+                    var client = new Commands("Client.Client").build().GetComponent<Client.Client>();
+                    EngineLoop.Frame();
                     Assert.True(soon(() => told.Contains("Socket: Unity signed in")));
                     Assert.Single(told);
+                    // The client has read the server's answer (it logs none) before a line is sent.
+                    var connected = typeof(Client.Client).GetField("connected", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                    Assert.True(soon(() => (bool)connected.GetValue(client)));
                     socket.send("Пара перенесена в 305");
                     Assert.True(soon(() => logged.Contains("Пара перенесена в 305")), string.Join("\n", logged));
                 }

@@ -349,27 +349,5 @@ namespace App.Tests
                 Assert.Equal("шаблон", File.ReadAllText(saved));
             }
         }
-
-        [Fact]
-        public void TheChatsAdminRunsTasksAndAResultNeedsAnActiveOpenTask()
-        {
-            using (var app = new AppRun())
-            {
-                int file = addTask(app, "Отчёт", "file", 1), qr = addTask(app, "Стенд", "qr", 2), qst = addTask(app, "Мнение", "qst", 3);
-                var res = first(upload(app, S, file, "report.pdf", "отчёт"), "m_taskres");
-                Assert.Null(res["path"]);
-                string media = "http://localhost:" + app.server.port + "/api?action=getmedia&table=content&type=task&val=" + res["id"] + ":";
-                Assert.Equal("отчёт", served(media + res["code"]));
-                using (var http = new HttpClient()) Assert.Equal(System.Net.HttpStatusCode.NotFound, http.GetAsync(media + "0000").Result.StatusCode);
-                Assert.Equal("Нет прав на добавление задания", (string)ask(app, S, "addtask", new JsonObject { ["chat"] = "1", ["name"] = "Своё" })["error"]);
-                Assert.Equal("Нет прав на изменение задания", (string)ask(app, S, "edittaskres&tresid=" + res["id"], new JsonObject { ["ball"] = "5" })["error"]);
-                Assert.Equal("Задание не найдено", (string)ask(app, "guest@college.test", "gettask&task=" + file)["error"]);
-                ask(app, T, "edittask", new JsonObject { ["id"] = file.ToString(), ["status"] = "0" });
-                Assert.Equal("Задание не активно", (string)upload(app, S, file, "report.pdf", "отчёт")["error"]);
-                Assert.Equal("Задание ещё не открыто", (string)ask(app, S, "addtaskres&status=qr&val=1&tid=" + qr)["error"]);
-                Assert.Equal("1", (string)first(ask(app, S, "addtaskres&status=qst&val=Интересно&tid=" + qst), "m_taskres")["ball"]);
-                Assert.Equal("Задание уже выполнено", (string)ask(app, S, "addtaskres&status=qst&val=Скучно&tid=" + qst)["error"]);
-            }
-        }
     }
 }

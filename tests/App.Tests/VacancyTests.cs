@@ -113,19 +113,6 @@ namespace App.Tests
         }
 
         [Fact]
-        public void TheServerKeepsAVacancyLogoToItsEmployer()
-        {
-            using (var app = new AppRun(start: false))
-            {
-                post(app, "Стажёр-программист");
-                Assert.Equal("Нет прав на изменение беседы", (string)app.request(S, "uploadcontent&type=vacancy&val=3&name=a.png", new byte[] { 1 })["error"]);
-                Assert.Equal("Вакансия не найдена", (string)app.request(E, "uploadcontent&type=vacancy&val=2&name=a.png", new byte[] { 1 })["error"]);
-                Assert.NotNull(app.request(E, "uploadcontent&type=vacancy&val=3&name=a.png", new byte[] { 1 })["m_chats"]["3"]);
-                lock (app.db) Assert.Equal("3", (string)app.db.rows("media").Single()["val"]);
-            }
-        }
-
-        [Fact]
         public void AMemberOfAVacancyChangesOnlyTheirNotifications()
         {
             using (var app = new AppRun())

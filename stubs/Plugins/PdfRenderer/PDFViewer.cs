@@ -15,9 +15,6 @@ namespace Paroxe.PdfRenderer
         public byte[] Bytes;
         public string Password = "";
         public int CurrentPageIndex;
-        [SerializeField] bool loaded;
-
-        public bool IsLoaded { get { return loaded; } }
 
         /// <summary>
         /// The document's file name, never null: the file part of FilePath, or of FileURL after its last '/'
@@ -53,7 +50,7 @@ namespace Paroxe.PdfRenderer
             Bytes = bytes;
         }
 
-        public void UnloadDocument() { load(FileSourceType.None, "", 0); loaded = false; }
+        public void UnloadDocument() { load(FileSourceType.None, "", 0); }
 
         void load(FileSourceType source, string password, int pageIndex)
         {
@@ -62,7 +59,6 @@ namespace Paroxe.PdfRenderer
             Bytes = null;
             Password = password ?? "";
             CurrentPageIndex = pageIndex;
-            loaded = true;
         }
     }
 }

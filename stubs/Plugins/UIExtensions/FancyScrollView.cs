@@ -17,7 +17,6 @@ namespace UnityEngine.UI.Extensions
         public IList<TItemData> Items { get { return ItemsSource; } }
         public float Position { get { return currentPosition; } }
         /// <summary>The item at the current position (the nearest index), -1 when there are no items.</summary>
-        public int SelectedIndex { get { return ItemsSource.Count == 0 ? -1 : Mathf.Clamp(Mathf.RoundToInt(currentPosition), 0, ItemsSource.Count - 1); } }
 
         /// <summary>Called once, before the first contents are set.</summary>
         protected virtual void Initialize() { }
