@@ -81,7 +81,6 @@ namespace UnityEngine
         }
     }
 
-
     public static class Debug
     {
         public static void Log(object message) { Application.log(message + "", "", LogType.Log); }

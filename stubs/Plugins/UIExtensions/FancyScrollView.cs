@@ -16,7 +16,6 @@ namespace UnityEngine.UI.Extensions
 
         public IList<TItemData> Items { get { return ItemsSource; } }
         public float Position { get { return currentPosition; } }
-        /// <summary>The item at the current position (the nearest index), -1 when there are no items.</summary>
 
         /// <summary>Called once, before the first contents are set.</summary>
         protected virtual void Initialize() { }
