@@ -14,18 +14,18 @@ namespace App.Tests
     // 60 s) and 3 "Обед" (50 coins), both seller@'s.
     public class MarketTests
     {
-        static JsonObject offer(Db db, string header, int coins, string group, int cnt = 5, string status = "1", int seller = 5)
+        static JsonObject offer(Db db, string header, int coins, string group, int cnt = 5, string status = "1")
         {
             lock (db) return db.insert("market", new JsonObject
             {
                 ["coins"] = coins, ["rub"] = 0, ["type"] = "2", ["group"] = group, ["status"] = status, ["uniq"] = 1, ["uniqsaled"] = 999, ["cnt"] = cnt,
-                ["order"] = 1, ["header"] = header, ["text"] = header + " в столовой", ["adress"] = "1 этаж", ["url"] = "", ["time"] = 0, ["seller"] = seller
+                ["order"] = 1, ["header"] = header, ["text"] = header + " в столовой", ["adress"] = "1 этаж", ["url"] = "", ["time"] = 0, ["seller"] = 5
             });
         }
 
-        static JsonObject bought(Db db, int uid, JsonObject offer, string code, long selled = 0, long tm = 0)
+        static JsonObject bought(Db db, int uid, JsonObject offer, string code, long selled = 0)
         {
-            lock (db) return db.insert("items", new JsonObject { ["uid"] = uid, ["itid"] = offer["id"].DeepClone(), ["cnt"] = 1, ["tm"] = tm, ["selled"] = selled, ["code"] = code });
+            lock (db) return db.insert("items", new JsonObject { ["uid"] = uid, ["itid"] = offer["id"].DeepClone(), ["cnt"] = 1, ["tm"] = 0, ["selled"] = selled, ["code"] = code });
         }
 
         static AppRun market(string email, string pass, Action<Db> data, string folder = null)
