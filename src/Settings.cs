@@ -19,8 +19,7 @@ public static class Settings
     public static string _serverurl = "http://localhost:8080/";
 
     /// <summary>
-    /// Protocol of the server address. setServerUrl takes it from the url; Model switches it to
-    /// plain "http://" when data.json cannot be had otherwise.
+    /// Protocol of the server address. setServerUrl takes it from the url.
     /// </summary>
     public static string http = "http://";
 

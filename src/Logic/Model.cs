@@ -86,11 +86,10 @@ namespace Logic {
                 onGetData(JSONNode.Parse((string)data));
                 deferred.resolve(null);
             }, error => {
-                // Standalone builds retry once over plain http before using the saved copy; other
-                // builds go straight to the saved copy.
+                // Standalone builds retry once, over the same protocol, before using the saved copy;
+                // other builds go straight to the saved copy.
                 if (Main.BUILD_STANDALONE) {
-                    WindowLoading.setText("переключение протокола");
-                    Settings.http = "http://";
+                    WindowLoading.setText("повторная загрузка конфигурации");
 					Queries.getJsonData("data.json").Then(data => {
 						onGetData(JSONNode.Parse((string)data));
 						BaseUtils.SaveData(data, local_file, false, false);

@@ -28,6 +28,18 @@ namespace App.Tests
         }
     
         [Fact]
+        public void AFailedSecureConfigRequestIsRetriedWithoutDroppingToPlainHttp()
+        {
+            using (var app = new AppRun(start: false))
+            {
+                Settings.setServerUrl("https://localhost:" + app.server.port + "/");
+                app.start();
+                app.see("WindowLoading/textload \"повторная загрузка конфигурации\"");
+                Assert.StartsWith("https://", Settings.asseturl);
+            }
+        }
+
+        [Fact]
         public void ANewerServerVersionOffersTheUpdateAndDownloadsThePackage()
         {
             var unpacked = Path.Combine(Directory.GetCurrentDirectory(), "tmp", "update.bat");
