@@ -131,7 +131,7 @@ public class ShowMainPanel : MonoBehaviour
                     {
                         if (res)
                         {
-                            var link = "http://ur.university.example/user/login?";
+                            var link = "https://ur.university.example/user/login?";
                             if (data["iname"] != null)
                             {
                                 link += "login=" + data["iname"].Value;
@@ -162,7 +162,7 @@ public class ShowMainPanel : MonoBehaviour
             {
                 if (res)
                 {
-                    Application.OpenURL("http://fzvo.university.example/user?pulse=1&code=" + Main.User.code + "&uauth=" + Main.User.fzvo);
+                    Application.OpenURL("https://fzvo.university.example/user?pulse=1&code=" + Main.User.code + "&uauth=" + Main.User.fzvo);
                 }
             });
         });

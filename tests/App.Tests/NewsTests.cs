@@ -125,15 +125,21 @@ namespace App.Tests
             using (var app = new AppRun(start: false))
             {
                 app.db.row("users", 3)["bumerang"] = "b-token";
+                app.db.row("users", 3)["fakult"] = "ФЗВО";
+                app.db.row("users", 3)["fzvo"] = "f-token";
                 app.start();
                 app.login("student@college.test", "student1");
                 app.act("click MainPanel/btnImpulse");
                 app.see("WindowInfoGoUrl/text \"Логин: petrov\\nПароль: 1c-petrov\"");
-                Assert.Contains("OpenURL http://ur.university.example/user/login?login=petrov&pass=1c-petrov", app.printed("click WindowInfoGoUrl/btn_ok"));
+                Assert.Contains("OpenURL https://ur.university.example/user/login?login=petrov&pass=1c-petrov", app.printed("click WindowInfoGoUrl/btn_ok"));
                 Assert.True(app.until(() => !app.show().Contains("WindowInfoGoUrl")), app.show());
                 app.act("click MainPanel/btnBumerang");
                 app.see("WindowInfoGoUrl/header \"Бумеранг\"");
                 Assert.Contains("OpenURL http://bumerang.university.example/index.cfm?pulse=b-token", app.printed("click WindowInfoGoUrl/btn_ok"));
+                Assert.True(app.until(() => !app.show().Contains("WindowInfoGoUrl")), app.show());
+                app.act("click MainPanel/btnFzvo");
+                app.see("WindowInfoGoUrl/header \"Сайт ФЗВО\"");
+                Assert.Matches("OpenURL https://fzvo.university.example/user\\?pulse=1&code=.+&uauth=f-token", app.printed("click WindowInfoGoUrl/btn_ok"));
 
                 lock (app.db) app.db.row("users", 3)["code"] = "ЗК-9999";
                 app.act("click MainPanel/btnImpulse");
