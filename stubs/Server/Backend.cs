@@ -53,6 +53,8 @@ namespace Server
         public Action<string> print = Console.WriteLine;
         /// <summary>Technical works: every request is answered 503.</summary>
         public bool works;
+        /// <summary>Actions answered with an error, as when the service behind them is down.</summary>
+        public readonly HashSet<string> failing = new HashSet<string>();
 
         public Backend(int port, string seedFile)
         {
@@ -135,6 +137,7 @@ namespace Server
             byte[] body;
             using (var ms = new MemoryStream()) { req.InputStream.CopyTo(ms); body = ms.ToArray(); }
             var call = new Call(this, HttpUtility.ParseQueryString(req.Url.Query), body, req.ContentType);
+            if (failing.Contains(call.action)) return new JsonObject { ["error"] = "Сервис недоступен" };
             if (!handlers.TryGetValue(call.action + ":" + call["type"], out var handler) && !handlers.TryGetValue(call.action, out handler)) return new JsonObject { ["error"] = "Unknown action " + call.action };
             try
             {

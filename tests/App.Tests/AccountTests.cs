@@ -85,6 +85,17 @@ namespace App.Tests
                 app.see("hud/userName \"Петров Пётр Петрович\"");
                 Assert.DoesNotContain("WindowLogin", app.show());
             }
+            // The lists' refresh is due (a list is missing); the start goes on when a part of it fails.
+            foreach (var action in new[] { "getusers", "get1group" })
+                using (var app = new AppRun(start: false, dataFolder: data))
+                {
+                    app.db.row("users", 3)["auth"] = auth;
+                    app.server.failing.Add(action);
+                    BaseUtils.DeleteFile(Settings.globalusersFile);
+                    app.start();
+                    app.see("hud/userName \"Петров Пётр Петрович\"");
+                    Assert.True(app.until(() => !app.show().Contains("WindowLoading")), action + "\n" + app.show());
+                }
             using (var app = new AppRun(dataFolder: data))
             {
                 app.see("/email [input]");

@@ -198,11 +198,17 @@ namespace Base.DataLoader
 							}
 						},
 						(string e) => {
+							if (callback != null) {
+								callback ();
+							}
 						}
 					);
 				},
 				(string data) => {
 					Debug.LogException (new Exception (data));
+					if (callback != null) {
+						callback ();
+					}
 				}
 			);
 		}
