@@ -254,6 +254,13 @@ public class WindowLoadApp : CommonWindow
             yield return null;
         }
 
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            TextDebug.text = Translate.getText("Ошибка загрузки файла");
+            InputDebug.text = Translate.getText("Ошибка загрузки файла");
+            progress.gameObject.SetActive(false);
+            yield break;
+        }
         byte[] results = www.bytes;
         TextDebug.text = Translate.getText("Файл загружен");
         InputDebug.text = Translate.getText("Файл загружен");

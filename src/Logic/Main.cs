@@ -562,8 +562,12 @@ namespace Logic
                 WindowLoading.updateProgress(www.progress);
                 yield return null;
             }
-            // The bytes are written to disk even if the request failed, because the result's error
-            // state is never checked.
+            // A failed request writes nothing and skips the callback; the loading window is closed.
+            if (!string.IsNullOrEmpty(www.error))
+            {
+                WindowLoading.hide("WindowLoading");
+                yield break;
+            }
             byte[] results = www.bytes;
             try
             {

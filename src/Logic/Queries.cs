@@ -607,8 +607,8 @@ namespace Logic
 				complete (localFileName, PDFViewer.FileSourceType.FilePath);
 				return;
 			}
-			// The loading window is shown before the download and hidden only in the completion
-			// callback; if loadFileFromServer never calls back, it stays on screen.
+			// The loading window is shown before the download and hidden in the completion callback,
+			// or by the download itself when it fails.
 			WindowLoading.show ("WindowLoading");
 			Main.Instance.loadFileFromServer (mediaUrl, localFileName, delegate() {
 				WindowLoading.hide("WindowLoading");

@@ -48,6 +48,10 @@ namespace App.Tests
                 app.db.config["verwin"] = Settings.version + 1;
                 app.start();
                 app.see("WindowLoadApp/btn_ok [button]");
+                app.server.works = true;
+                app.act("click WindowLoadApp/btn_ok");
+                app.see("WindowLoadApp/InputDebug [input] \"Ошибка загрузки файла\"");
+                app.server.works = false;
                 app.act("click WindowLoadApp/btn_ok");
                 Assert.True(app.until(() => File.Exists(unpacked)), app.show());
                 app.see("WindowLoadApp/InputDebug [input] \"Распаковка файла\"");

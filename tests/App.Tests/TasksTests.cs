@@ -347,6 +347,11 @@ namespace App.Tests
                 app.act("file " + saved);
                 Assert.Contains("OpenURL " + saved, app.printed("click " + row(app, "Шаблон", "ContentName") + "/btnLoadFile", app.idle));
                 Assert.Equal("шаблон", File.ReadAllText(saved));
+                // A failed download saves nothing and opens nothing.
+                lock (app.db) app.db.files.Clear();
+                app.act("file " + saved);
+                Assert.DoesNotContain("OpenURL", app.printed("click " + row(app, "Шаблон", "ContentName") + "/btnLoadFile", app.idle));
+                Assert.Equal("шаблон", File.ReadAllText(saved));
             }
         }
     }
