@@ -93,9 +93,8 @@ namespace Logic
                                                 // The group key joins course and group with '-', for
                                                 // example course 2 and group 3 give "2-3".
                                                 addUser(code, name, course + "-" + group, subgroup, AllTypes.ROLE_STUDENT);                                                
-                                                // Dictionary.Add throws on a duplicate code in the
-                                                // payload, which stops parsing of the rest.
-                                                allusers.Add(code, Main.User.allUsers[code].toStr());
+                                                // A code listed twice keeps its last entry.
+                                                allusers[code] = Main.User.allUsers[code].toStr();
                                             }
                                         }
                                     }
@@ -128,7 +127,7 @@ namespace Logic
                     // Teachers get an empty group, so all of them end up together under the "" key
                     // of groupUsers.
                     addUser(code, name, "", "", AllTypes.ROLE_PREPOD);                    
-                    allusers.Add(code, Main.User.allUsers[code].toStr());
+                    allusers[code] = Main.User.allUsers[code].toStr();
                 }
             }
 

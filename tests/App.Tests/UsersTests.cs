@@ -39,11 +39,16 @@ namespace App.Tests
         [Fact]
         public void ATeacherBrowsesTheStudentsOfAGroupWithThoseNotRegistered()
         {
-            using (var app = new AppRun())
+            using (var app = new AppRun(start: false))
             {
+                // A student and a teacher each listed twice.
+                app.db.dir("groups")["Курсы"][0]["Группы"][0]["Подгруппы"][0]["Студенты"].AsArray().Add(new JsonObject { ["НЗК"] = "1001", ["ФИО"] = "Петров Пётр Петрович" });
+                app.db.dir("preps")["Преподаватели"].AsArray().Insert(0, new JsonObject { ["Код"] = "П-002", ["Наименование"] = "Смирнова Ольга Викторовна" });
+                app.start();
                 app.login("teacher@college.test", "teacher1");
                 app.act("click MainPanel/btnStudents");
                 var shown = app.see("GlobalUserFind/UserName \"Петров Пётр Петрович\"");
+                Assert.Contains("hud/btnCalendar [button]", shown);
                 Assert.DoesNotContain("UserStatus \"Преподаватель\"", shown);
                 app.act("click WindowFindUser/btnSelectGroup");
                 app.see("WindowChatGroups/groupScroll/ShowGroup[2]/Name \"1-ИС\"");
