@@ -443,9 +443,8 @@ namespace Logic
                 }
             }
 
-            // GetKey is true on every frame the key is held, so holding Escape repeats the cancel
-            // or main-menu action each frame.
-            if (Input.GetKey(KeyCode.Escape))
+            // GetKeyDown is true only on the frame the key goes down, so a held Escape acts once.
+            if (Input.GetKeyDown(KeyCode.Escape))
             {
                 if (CommonWindow.curentOpenedWindow != null)
                 {
