@@ -177,11 +177,11 @@ public class WindowLink1C : CommonWindow
 
         if (curType == AllTypes.REG_STUDENT_1C_LOGIN || curType == AllTypes.REG_PREPOD_1C_LOGIN)
         {
-            btn_ok.interactable = false;
             close_callback = null;
 
             if (login.text == "" || pass.text == "")
                 return;
+            btn_ok.interactable = false;
 
             Queries.Link1CLogin(login.text, pass.text, curType + "", (data) =>
             {
@@ -220,11 +220,11 @@ public class WindowLink1C : CommonWindow
         }
         else if (curType == AllTypes.REG_STUDENT_1C_EMAIL || curType == AllTypes.REG_PREPOD_1C_EMAIL)
         {
-            btn_ok.interactable = false;
             close_callback = null;
 
             if (name.text == "" || code.text == "" || email.text == "")
                 return;
+            btn_ok.interactable = false;
 
             Queries.Link1CEmail(name.text, email.text, code.text, curType + "", (data) =>
             {

@@ -138,6 +138,7 @@ namespace App.Tests
                 app.act("click WindowLink1C/btnStudent");
                 app.act("click WindowLink1C/btnSt1Login");
                 app.act("type WindowLink1C/login morozova");
+                app.act("click WindowLink1C/btn_ok");
                 app.act("type WindowLink1C/pass wrong");
                 app.act("click WindowLink1C/btn_ok");
                 app.see("WindowLink1C/mess \"Неверный логин или пароль 1С\"");
@@ -161,6 +162,7 @@ namespace App.Tests
                 app.act("click WindowLink1C/btnPr1Email");
                 app.act("type WindowLink1C/name Смирнова Ольга Викторовна");
                 app.act("type WindowLink1C/code П-002");
+                app.act("click WindowLink1C/btn_ok");
                 app.act("type WindowLink1C/email smirnova@college.test");
                 app.act("click WindowLink1C/btn_ok");
                 app.see("WindowLink1C/mess \"Логин и пароль 1С отправлены на smirnova@college.test\"");
