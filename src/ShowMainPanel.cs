@@ -438,7 +438,7 @@ public class ShowMainPanel : MonoBehaviour
 
     public void updateNews()
     {
-        foreach (KeyValuePair<string, NewsData> keyPair in Main.User.news.All.OrderBy(x => x.Value.pos).ToDictionary(x => x.Key, y => y.Value))
+        foreach (KeyValuePair<string, NewsData> keyPair in Main.User.news.All.OrderBy(x => BaseUtils.toInt(x.Value.pos)).ToDictionary(x => x.Key, y => y.Value))
         {
             if (keyPair.Value.status == AllTypes.NEWS_OFF)
             {

@@ -47,9 +47,8 @@ public class WindowAllNews : CommonWindow
     {
         // Old rows are removed first so a refresh doesn't duplicate them.
         BaseUtils.RemoveAllChildren(NewsList.transform);
-        // The key is the text status + "00" + pos, compared as strings: status 1, pos 5 gives
-        // "1005".
-        foreach (var pair in Logic.Main.User.news.All.OrderBy(x => x.Value.status + "00" + x.Value.pos).ToDictionary(x => x.Key, y => y.Value))
+        // Ordered by the text status, then by the position as a number.
+        foreach (var pair in Logic.Main.User.news.All.OrderBy(x => x.Value.status).ThenBy(x => BaseUtils.toInt(x.Value.pos)).ToDictionary(x => x.Key, y => y.Value))
         {
             Transform parent = NewsList.transform;
             // A null or empty widget falls back to the prefab Objects/News1.

@@ -13,12 +13,12 @@ namespace App.Tests
     {
         static readonly HttpClient http = new HttpClient();
 
-        static JsonObject news(string header, string group, string status, string popup = "0", string url = "")
+        static JsonObject news(string header, string group, string status, string popup = "0", string url = "", string pos = "1")
         {
             return new JsonObject
             {
                 ["uid"] = 1, ["time"] = 1, ["header"] = header, ["text"] = header + ": коротко", ["fulltext"] = header + ": полностью",
-                ["url"] = url, ["group"] = group, ["status"] = status, ["pos"] = "1", ["widget"] = "1", ["popup"] = popup
+                ["url"] = url, ["group"] = group, ["status"] = status, ["pos"] = pos, ["widget"] = "1", ["popup"] = popup
             };
         }
 
@@ -97,6 +97,20 @@ namespace App.Tests
                 Assert.Equal("0", (string)app.db.row("news", 1)["status"]);
             }
             File.Delete(picture);
+        }
+
+        [Fact]
+        public void NewsAreOrderedByTheirPositionsAsNumbers()
+        {
+            using (var app = new AppRun(start: false))
+            {
+                foreach (var pos in new[] { "10", "5" }) app.db.insert("news", news("Позиция " + pos, "*", "1", "0", "", pos));
+                app.start();
+                app.login("admin@college.test", "admin1");
+                Assert.Contains("NewsTop/News1[1]/Header \"Позиция 5\"", app.see("NewsTop/News1[2]/Header"));
+                app.act("click MainPanel/btnAddNews");
+                app.see("WindowAllNews/NewsList/News1[1]/Header \"Позиция 5\"");
+            }
         }
 
         [Fact]
