@@ -176,7 +176,7 @@ namespace Assets.Scripts.Logic
         }
         public static PlanSubject fromJson(string json)
         {
-            JSONNode data = JSONNode.Parse(json);
+            JSONNode data = json;
             return new PlanSubject(data, true);
         }
         /// <summary>
