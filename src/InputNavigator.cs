@@ -25,7 +25,7 @@ public class InputNavigator : MonoBehaviour
             CurrentSelectableIndex++;
             // The index is never reset and modulo wraps it; an empty list throws
             // DivideByZeroException.
-            EventSystem.SetSelectedGameObject(Selectables[CurrentSelectableIndex % Selectables.Count()], new BaseEventData(EventSystem));
+            EventSystem.SetSelectedGameObject(Selectables[(CurrentSelectableIndex % Selectables.Count() + Selectables.Count()) % Selectables.Count()], new BaseEventData(EventSystem));
         }
 
         if (Input.GetKeyDown(KeyCode.LeftArrow))
