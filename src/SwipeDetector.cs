@@ -31,12 +31,13 @@ public class SwipeDetector : MonoBehaviour
 
     void Update()
     {
-        // While a window is open or the pointer is off that layer, both points reset and no event
-        // fires.
+        // While a window is open or the pointer is off that layer, both points and the press reset
+        // and no event fires.
         if (CommonWindow.IsAnyWindowOpen() || !IsPointerOverUIElement())
         {
             fingerDown = Vector2.zero;
             fingerUp = Vector2.zero;
+            mouseDown = false;
 
             return;
         }
