@@ -100,6 +100,9 @@ namespace Assets.Scripts.Show.UI {
                 curWidth = Mathf.Max(minWidth, current.rect.width);
                 curHeight = current.rect.height;
             }
+            if (baseScreenWidth) {
+                curWidth = Screen.width;
+            }
 
             float newWidth = gridlayout.cellSize.x;
             if (cntWidth > 0) {
