@@ -307,7 +307,7 @@ namespace Client
             }
             else
             {
-                send.ContinueWith((antecendent) => BeginWrite(msg));
+                send = send.ContinueWith((antecendent) => BeginWrite(msg));
             }
         }
 
