@@ -18,12 +18,10 @@ namespace Logic {
 				foreach (KeyValuePair<string, JSONNode> row in data[Model.NEWS_TABLE]) {
 					try {
 						if (row.Key != "") {
-                            // Existing entries are looked up by the numeric form of the key, but
-                            // new entries are stored under the raw key; both agree only for plain
-                            // integer keys.
+                            // Entries are looked up and stored by the numeric form of the key.
                             string id = BaseUtils.toInt(row.Key).ToString();
 							if (All.ContainsKey(id)) All[id].update(row.Value);
-							else All.Add(row.Key, new NewsData(row.Value));
+							else All.Add(id, new NewsData(row.Value));
 							isNews = true;
 						}
 					} catch {
