@@ -616,12 +616,11 @@ namespace Logic
 			});
 		}
 
-		public static void clearMedia (string id, string table, string type, string val, string ext)
+		public static void clearMedia (string id, string table, string type, string val, string ver, string ext)
 		{
 			string mediaUrl = getMediaUrl (id, table, type, val);
-			// This name is built without the ver part used by loadMedia, so it only matches files
-			// saved under the shorter table_id pattern.
-			string localFileName = BaseUtils.FullFileName ("media/" + table + "_" + id, "." + ext);
+			// The name is built as loadMedia builds it, ver included.
+			string localFileName = BaseUtils.FullFileName ("media/" + table + "_" + id + "_" + ver, "." + ext);
 			if (BaseUtils.FileExists (localFileName)) {
 				BaseUtils.DeleteFile (localFileName);
 			}
