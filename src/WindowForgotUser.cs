@@ -73,8 +73,9 @@ public class WindowForgotUser : CommonWindow
             },
             (data) =>
             {
-                // The error path sets only the message, so btn_ok stays disabled.
+                // The error path shows the message and enables btn_ok again.
                 mess.text = data;
+                btn_ok.interactable = true;
             }
         );
 
