@@ -403,9 +403,9 @@ public class ShowParsPanel : MonoBehaviour
                         // / lessons. Example: 10 lessons, 2 entries counted as absent and one
                         // "1/2" give 5 × (10 − 2.5) / 10 = 3.75, written as "3.8". A comma decimal
                         // separator from the current culture is turned into a dot so the value
-                        // compares with stored marks as text. With no lessons in the period, sum
-                        // is zero and the float division yields NaN instead of throwing.
-                        markers.Add(s, (5 * (sum - nv) / sum).ToString("0.0").Replace(",", "."));
+                        // compares with stored marks as text. With no lessons in the period there
+                        // is nothing to grade from, so no mark is set.
+                        if (sum > 0) markers.Add(s, (5 * (sum - nv) / sum).ToString("0.0").Replace(",", "."));
                     }
                     //set to server pars if markers != curmarkers
                     Dictionary<string, string> setMarkers = new Dictionary<string, string>();

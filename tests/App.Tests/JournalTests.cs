@@ -154,6 +154,15 @@ namespace App.Tests
                 Assert.Contains(cell(2, 4) + "text \"5.0\"", shown);
                 Assert.Equal(new[] { "4|s_1001|2.5", "4|s_1002|5.0" }, rows(app, "parsdata", "par", "ucode", "ball").Where(r => r.StartsWith("4|")).OrderBy(r => r));
             }
+            // No lesson in the period: no mark to set.
+            using (var app = run(true, db => par(db, "TK1", now)))
+            {
+                open(app, T, "btnPars", 2);
+                app.acts("click " + Head + "[1]/btnSet", "click WindowInfo/btn_ok");
+                app.idle();
+                Assert.Empty(rows(app, "parsdata"));
+                Assert.DoesNotContain("NaN", app.show());
+            }
         }
 
         [Fact]
