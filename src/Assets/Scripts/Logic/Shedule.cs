@@ -23,8 +23,8 @@ namespace Assets.Scripts.Logic
         }
 
         /// <summary>
-        /// Teacher and group lessons go into one shared day map, so the group file written second
-        /// also contains the teacher lessons parsed first.
+        /// Teacher and group lessons are saved apart; only a group table under the teacher's own
+        /// code (a tutor's) adds to the teacher lessons parsed first.
         /// </summary>
         public void update(JSONNode data)
         {
@@ -58,8 +58,8 @@ namespace Assets.Scripts.Logic
                             }
                         }
                     }
-                    // This is called even when "data" is missing, and in that case it wipes the
-                    // teacher's folder and leaves it empty.
+                    // This is called even when "data" is missing; the code is then empty and
+                    // nothing is saved.
                     saveShedle(prepcode, mySheduleDays);
                 }
             }
@@ -83,6 +83,7 @@ namespace Assets.Scripts.Logic
                             // codes.
                             groupcode = arr["tutor"];
                         }
+                        if (groupcode != prepcode) mySheduleDays = new Dictionary<string, SheduleDay>();
                         foreach (var item in arr["data"])
                         {
                             ShedulePar par = new ShedulePar(item.Value);
@@ -165,10 +166,11 @@ namespace Assets.Scripts.Logic
         }
         /// <summary>
         /// The folder is deleted before writing, so days missing from the new data disappear rather
-        /// than lingering as stale files.
+        /// than lingering as stale files. An empty code names no folder, so nothing is deleted.
         /// </summary>
         public void saveShedle(string Code, Dictionary<string, SheduleDay> mySheduleDays)
         {
+            if (Code == "") return;
             // приводим название к латинице
             Code = CodeToLat(Code);
             // удаляем папку с расписанием
