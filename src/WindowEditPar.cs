@@ -208,7 +208,7 @@ public class WindowEditPar : CommonWindow
                     }, (err) => { });
                 }
             }
-            if (droplistKey.Count > 0)
+            if (chatPar == null && droplistKey.Count > 0)
                 time = Model.getDayOfControl(group, droplistKey[type.value]);
         }
         else

@@ -205,6 +205,17 @@ namespace App.Tests
                 Assert.Equal("TK1|99|Программирование", rows(app, "pars", "type", "status", "disc").Single());
                 Assert.Equal("s_1001|4", rows(app, "parsdata", "ucode", "ball").Single());
             }
+            // An open sheet edited keeps its date.
+            long t = now - 10 * day;
+            using (var app = run(true, db => par(db, "TK1", t)))
+            {
+                open(app, T, "btnBalls");
+                app.act("click " + Head + "[1]/btnClick");
+                app.see("WindowEditBallPar/Calendartime \"" + DateTimeOffset.FromUnixTimeSeconds(t).LocalDateTime.ToString("dd.MM.yyyy"));
+                app.act("click WindowEditBallPar/btn_ok");
+                app.idle();
+                Assert.Equal(t.ToString(), rows(app, "pars", "time").Single());
+            }
         }
 
         [Fact]
