@@ -339,10 +339,10 @@ public class ShowRitmPanel : MonoBehaviour
             RITMDiscipline CurItem;
 
             // A "Сем" value of 0 or above terms_count gives an index outside the array. The match
-            // is by substring, so a name that contains another subject's name joins that row.
-            if (terms_marks[(int)ritmData["Оценки"][Cur]["Сем"] - 1].Exists((RITMDiscipline x) => { return x.Disciplina.Contains(ritmData["Оценки"][Cur]["Дис"]); })) //Если дисциплина есть в списке 
+            // is by the whole name.
+            if (terms_marks[(int)ritmData["Оценки"][Cur]["Сем"] - 1].Exists((RITMDiscipline x) => { return x.Disciplina == (string)ritmData["Оценки"][Cur]["Дис"]; })) //Если дисциплина есть в списке 
             {
-                CurItem = terms_marks[(int)ritmData["Оценки"][Cur]["Сем"] - 1].Find((RITMDiscipline x) => { return x.Disciplina.Contains(ritmData["Оценки"][Cur]["Дис"]); });
+                CurItem = terms_marks[(int)ritmData["Оценки"][Cur]["Сем"] - 1].Find((RITMDiscipline x) => { return x.Disciplina == (string)ritmData["Оценки"][Cur]["Дис"]; });
             }
             else //Если дисциплины нет в списке
             {

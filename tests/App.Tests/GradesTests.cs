@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -39,6 +40,17 @@ namespace App.Tests
                     Assert.Contains(line1 + cell, shown);
                 Assert.Contains("prefab_Line[2]/Disciplina \"Математика\"", shown);
                 Assert.Contains("prefab_Line[2]/TK2 \"2\"", shown);
+            }
+            // A subject whose name holds another's has a row of its own.
+            using (var app = new AppRun(start: false))
+            {
+                app.db.dir("marks").AsArray().Insert(0, new JsonObject { ["НЗК"] = "1001", ["Сем"] = 1, ["Дис"] = "Программирование мобильных приложений", ["Вид"] = "ТК1", ["О"] = "3", ["Оч"] = "" });
+                app.start();
+                app.login("student@college.test", "student1");
+                app.act("click hud/btnRitm");
+                var shown = cells(app, "prefab_Line[2]/Disciplina \"Программирование\"");
+                Assert.Contains(line1 + "TK1 \"3\"", shown);
+                Assert.Contains("prefab_Line[2]/TK1 \"5\"", shown);
             }
         }
 
