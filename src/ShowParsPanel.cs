@@ -232,10 +232,10 @@ public class ShowParsPanel : MonoBehaviour
         {
             if (selectedGroup != null)
             {
-                // A lesson with an empty group is shown for every group. Otherwise it must match
-                // the selected group. In subgroup mode, a lesson that has a subgroup must equal
-                // the group name, a space, and the subgroup number.
-                if (par.Value.group != "" && ((selectedGroup != null && selectedGroup.group != par.Value.group) || (selectedGroup != null && selectedGroup.group != "" && showSubgr && par.Value.subgr != "" && selectedGroup.group + " " + selectedGroup.subgroup != par.Value.group)))
+                // A lesson with an empty group is shown for every group. Otherwise its group, the
+                // part before a space, must match the selected group. In subgroup mode, a lesson
+                // that has a subgroup must equal the group name, a space, and the subgroup number.
+                if (par.Value.group != "" && ((selectedGroup != null && selectedGroup.group != par.Value.group.Split(" ")[0]) || (selectedGroup != null && selectedGroup.group != "" && showSubgr && par.Value.subgr != "" && selectedGroup.group + " " + selectedGroup.subgroup != par.Value.group)))
                 {
                     continue;
                 }

@@ -78,6 +78,14 @@ namespace App.Tests
                 Assert.True(app.until(() => !app.show().Contains("Циклы")), app.show());
                 Assert.Equal("99", rows(app, "pars", "status").Single());
             }
+            // The first subgroup's lab is a column of that subgroup only.
+            using (var app = run(false, db => par(db, "labs", now, 0, "Циклы")["group"] = "1-ИС 1"))
+            {
+                open(app, T, "btnPars", 2);
+                app.see(Head + "[1]/text \"Циклы\"");
+                app.act("click groupScroll/content/SimpleGroup[3]/btnClick");
+                Assert.DoesNotContain("Циклы", app.show());
+            }
         }
 
         [Fact]
