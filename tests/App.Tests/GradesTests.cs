@@ -91,12 +91,21 @@ namespace App.Tests
                 openRitm(app);
                 app.act("click RitmPanel/btnGrades");
                 // Series: the group's best, the group's worst, the student's own average.
-                app.see("WindowGrades/graph/lineChart [chart \"Общая успеваемость\" x: 1 сем ТК1, 1 сем ПК1, 1 сем ТК2, 1 сем ПК2, 1 сем ИТОГ; "
+                app.see("WindowGrades/graph/lineChart [chart \"Общая успеваемость за 1 курс\" x: 1 сем ТК1, 1 сем ПК1, 1 сем ТК2, 1 сем ПК2, 1 сем ИТОГ; "
                     + "serie0: 0/4.5, 1/5, 2/5, 3/0, 4/5; serie1: 0/3, 1/4, 2/3, 3/0, 4/3; serie2: 0/4, 1/4, 2/3, 3/0, 4/5]");
                 app.act("click WindowGrades/btn_close");
                 app.act("click " + line1 + "btnShowGraph");
                 app.see("WindowGrades/graph/lineChart [chart \"Успеваемость по \\nПрограммирование\" x: 1 сем ТК1, 1 сем ПК1, 1 сем ТК2, 1 сем ИТОГ; "
                     + "serie0: 0/5, 1/5, 2/5, 3/5; serie1: 0/3, 1/4, 2/4, 3/3; serie2: 0/5, 1/4, 2/4, 3/5]");
+            }
+            // In the third semester the chart is of the second course, up to the current semester.
+            using (var app = new AppRun(start: false))
+            {
+                app.db.row("users", 3)["sem"] = 3;
+                app.start();
+                app.login("student@college.test", "student1");
+                app.acts("click hud/btnRitm", "click RitmPanel/btnGrades");
+                app.see("lineChart [chart \"Общая успеваемость за 2 курс\" x: 3 сем ТК1, 3 сем ПК1, 3 сем ТК2, 3 сем ПК2, 3 сем ИТОГ;");
             }
         }
 
