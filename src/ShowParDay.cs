@@ -385,6 +385,9 @@ public class ShowParDay : MonoBehaviour
             }
         }, ( string data)=>
         {
+            // Not saved: the input shows the stored mark again and the user is told.
+            if (inputMark != null) inputMark.text = paruser != null ? paruser.ball : "";
+            WindowInfo.showInfo("Ошибка", "Оценка не сохранена\n" + data, "Ok");
 		});
 	}
 

@@ -118,6 +118,11 @@ namespace App.Tests
                 app.wait(6);
                 app.act("click " + cell(2, 0) + "btnClick");
                 app.see("WindowParString/selectedUserText \"Сидорова Анна Сергеевна\"");
+                // Deleted meanwhile on another device: the mark is refused and the teacher told so.
+                lock (app.db) app.db.rows("pars").Single()["status"] = "-1";
+                app.acts("type WindowParString/inputMarker 4", "click WindowParString/onSendMarker");
+                app.see("WindowInfo/text \"Оценка не сохранена\\nЗанятие не найдено\"");
+                Assert.DoesNotContain(cell(2, 0) + "text", app.show());
             }
         }
 
