@@ -27,7 +27,7 @@ namespace SimpleJSON {
         public Color val0;
 
         /// <summary>
-        /// Never reset, so calling init a second time on the same row adds to the previous total.
+        /// Computed anew by each init call, so a row initialised again shows only its own total.
         /// </summary>
         private float si = 0;
         public void init(string ucode, RITMDiscipline line)
@@ -52,7 +52,7 @@ namespace SimpleJSON {
             {
                 // Weights: each TK counts 2.5, each PK counts 15. With TK1=4, TK2=5, PK1=4 the sum
                 // so far is 22.5 + 60 = 82.5; with every mark at 5 the total is 200.
-                si += (BaseUtils.toFloat(TK1.text) + BaseUtils.toFloat(TK2.text)) * 2.5f;
+                si = (BaseUtils.toFloat(TK1.text) + BaseUtils.toFloat(TK2.text)) * 2.5f;
                 si += BaseUtils.toFloat(PK1.text) * 15;
                 si += (BaseUtils.toFloat(TK3.text) + BaseUtils.toFloat(TK4.text)) * 2.5f;
                 si += BaseUtils.toFloat(PK2.text) * 15;

@@ -33,8 +33,7 @@ namespace SimpleJSON {
         public Button btnShowGraph;
 
         /// <summary>
-        /// Never reset, so reusing this row with a second initialization call adds to the previous
-        /// SI.
+        /// Computed anew by each initialization call, so a reused row shows only its own SI.
         /// </summary>
         private float si = 0;
         public void initialization(RITMDiscipline line, int _semestr, bool odd)
@@ -59,7 +58,7 @@ namespace SimpleJSON {
             // As in ShowControlLine, only TK1, PK1, TK2 and PK2 decide whether SI is written.
             if (TK1.text != "" || PK1.text != "" || TK2.text != "" || PK2.text != "")
             {
-                si += (BaseUtils.toFloat(TK1.text)+ BaseUtils.toFloat(TK2.text) ) *2.5f;
+                si = (BaseUtils.toFloat(TK1.text)+ BaseUtils.toFloat(TK2.text) ) *2.5f;
                 si+= BaseUtils.toFloat(PK1.text)*15;
                 si += (BaseUtils.toFloat(TK3.text) + BaseUtils.toFloat(TK4.text))*2.5f;
                 si+= BaseUtils.toFloat(PK2.text)*15;
