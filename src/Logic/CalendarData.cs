@@ -29,8 +29,7 @@ namespace Logic
         {
             groupList = new List<string>();
             update(data);
-            // date is set only in the constructor, so a later update that changes stime leaves
-            // date stale.
+            // update sets date with stime; here it is also set when the data has no stime.
             date = BaseUtils.TimestampToDate(stime);
         }
 
@@ -40,7 +39,10 @@ namespace Logic
         /// </summary>
         public void update(JSONNode data)
         {
-            id = (string)data["id"];
+            if (data["id"] != null)
+            {
+                id = (string)data["id"];
+            }
             if (data["uid"] != null)
             {
                 uid = (int)data["uid"];
@@ -71,6 +73,7 @@ namespace Logic
             if (data["stime"] != null)
             {
                 stime = (int)data["stime"];
+                date = BaseUtils.TimestampToDate(stime);
             }
 
             if (data["dtime"] != null)
