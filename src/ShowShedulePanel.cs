@@ -145,7 +145,8 @@ public class ShowShedulePanel : MonoBehaviour
 
         selectGroup.initItems(list);
         // sheduleCode is set only when the user's own group or teacher code is in the list;
-        // otherwise it is null and this line throws.
+        // otherwise it keeps the last choice, or is an empty item (a struct) that asks for the
+        // schedule by date alone.
         selectGroup.inputField.text = sheduleCode.text;
 
         getSedule(false);
