@@ -56,11 +56,15 @@ public class ShowParLine : MonoBehaviour
         if (statsText != null)
         {
             statsText.text = stats;
-            // An empty stats string hides the label. Nothing here shows it again, so a reused row
-            // stays hidden.
+            // An empty stats string hides the label and any other shows it, so a reused row
+            // shows its new stats.
             if (statsText.text == "")
             {
                 statsText.gameObject.SetActive(false);
+            }
+            else
+            {
+                statsText.gameObject.SetActive(true);
             }
         }
 
