@@ -45,6 +45,7 @@ public class ShowBallsPanel: MonoBehaviour {
 			Main.User.update(data, false);
 			initialize();
 		}, (mess) => {
+			WindowInfo.showInfo("Ошибка", "Ошибка получения данных", "Ok", "WindowInfoAlert");
 		});
 		userScroll.onValueChanged.RemoveAllListeners ();
 		userScroll.onValueChanged.AddListener (OnUserScroll);

@@ -36,13 +36,14 @@ public class ShowParsPanel : MonoBehaviour
     {
         this.chatData = chat;
         // The group list is built only after the server reply has updated the user data. A failed
-        // request leaves the panel empty.
+        // request leaves the panel empty and says so.
         Queries.getPars(chat.id, (data) =>
         {
             Main.User.update(data, false);
             initialize();
         }, (mess) =>
         {
+            WindowInfo.showInfo("Ошибка", "Ошибка получения данных", "Ok", "WindowInfoAlert");
         });
         userScroll.onValueChanged.RemoveAllListeners();
         userScroll.onValueChanged.AddListener(OnUserScroll);

@@ -116,6 +116,7 @@ public class WindowParsStats : CommonWindow {
                     drawPars();
                 },
                 delegate (string mess) {
+                    WindowInfo.showInfo("Ошибка", "Ошибка получения данных", "Ok", "WindowInfoAlert");
                 });
         } else {
             drawPars();
