@@ -787,6 +787,7 @@ public class Hud : MonoBehaviour {
 			LeftPanel.gameObject.SetActive(false);
 			RightPanel.gameObject.SetActive(false);
 			curRitmPanel?.gameObject.SetActive(false);
+			delMarketPanel();
 			curMainPanel?.gameObject.SetActive(false);
 		}
 
@@ -810,7 +811,7 @@ public class Hud : MonoBehaviour {
             Queries.getMarket(data => {
 
                 Main.User.update(data);
-                curMarketPanel.init();
+                if (curMarketPanel != null) curMarketPanel.init();
             }, 
 
             data => {

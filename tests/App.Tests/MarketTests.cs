@@ -70,6 +70,13 @@ namespace App.Tests
                 app.act("click MarketPanel/groupContent/MarketGroup[5]/btnClick");
                 shown = app.see("marketContent/MarketItem/Header \"Премиум на 30 дней\"");
                 Assert.DoesNotContain("Кофе", shown);
+                // The schedule takes the market's place, and so does the home panel chosen before the market's reply came.
+                app.act("click hud/btnCalendar");
+                Assert.DoesNotContain("MarketPanel", app.see("ShedulePanel/"));
+                lock (app.db) app.acts("click hud/btnMarket", "click hud/btnMain");
+                app.idle();
+                Assert.Empty(app.logs);
+                Assert.DoesNotContain("MarketPanel", app.show());
             }
         }
 
