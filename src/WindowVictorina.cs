@@ -190,9 +190,8 @@ public class WindowVictorina : CommonWindow
 			if (!(item.Key == "") && item.Value != null)
 			{
 				VictQuestion victQuestion = new VictQuestion(item.Value);
-				// Add throws if the same key arrives again, such as a question repeated in a later
-				// answer reply.
-				questions.Add(victQuestion.getKey(), victQuestion);
+				// A question repeated in a later answer reply replaces the stored one.
+				questions[victQuestion.getKey()] = victQuestion;
 			}
 		}
 	}

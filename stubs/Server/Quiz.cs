@@ -24,7 +24,7 @@ namespace Server
         public static void register()
         {
             Backend.on("victget", victGet);
-            Backend.on("victquestion", c => next(c, session(c, c["code"]), true));
+            Backend.on("victquestion", c => next(c, session(c, c["code"])));
             Backend.on("victsend", victSend);
             Backend.on("victresult", victResult);
             Backend.on("victtop", victTop);
@@ -118,9 +118,8 @@ namespace Server
             return c.db.rows("vict_question").Where(q => num(q["vict"]) == vict).OrderBy(q => num(q["num"])).ToList();
         }
 
-        /// <summary>The caller's answers in the session and the question after the last answered one (sent
-        /// only with a new answer or at the start, so the app gets each question once).</summary>
-        static JsonObject next(Call c, Session s, bool withQuestion)
+        /// <summary>The caller's answers in the session and the question after the last answered one.</summary>
+        static JsonObject next(Call c, Session s)
         {
             if (s.warning != null) return new JsonObject { ["warning"] = s.warning };
             var given = answers(c, s, c.myId);
@@ -128,7 +127,7 @@ namespace Server
                 given.Add(c.db.insert("vict_answer", new JsonObject { ["uid"] = c.myId, ["vict"] = s.quiz["id"].DeepClone(), ["num"] = 0, ["time"] = Db.now(), [s.key] = s.id }));
             var reply = new JsonObject { ["m_vict_answer"] = Db.keyed(given, a => new JsonObject { ["id"] = a["id"].DeepClone(), ["uid"] = a["uid"].DeepClone(), ["vict"] = a["vict"].DeepClone(), ["num"] = a["num"].DeepClone(), ["time"] = a["time"].DeepClone() }) };
             var q = questions(c, num(s.quiz["id"])).FirstOrDefault(x => num(x["num"]) == num(given.Last()["num"]) + 1);
-            if (q != null && withQuestion) reply["m_vict_question"] = Db.keyed(new[] { q }, questionView);
+            if (q != null) reply["m_vict_question"] = Db.keyed(new[] { q }, questionView);
             return reply;
         }
 
@@ -141,7 +140,7 @@ namespace Server
             var given = answers(c, s, c.myId);
             var last = given.LastOrDefault();
             var q = questions(c, num(s.quiz["id"])).FirstOrDefault(x => num(x["num"]) == c.num("num"));
-            if (last == null || q == null || c.num("num") != num(last["num"]) + 1) return next(c, s, false);
+            if (last == null || q == null || c.num("num") != num(last["num"]) + 1) return next(c, s);
             long now = Db.now();
             bool late = num(q["etime"]) > 0 && now - num(last["time"]) > num(q["etime"]);
             c.db.insert("vict_answer", new JsonObject
@@ -159,7 +158,7 @@ namespace Server
                 res["result"] = result(s.quiz, answers(c, s, c.myId)).ToJsonString();
                 c.db.touch(res);
             }
-            return next(c, s, true);
+            return next(c, s);
         }
 
         static bool keyed(JsonObject v) { return str(v["params"]).StartsWith("{") && JsonNode.Parse(str(v["params"])).AsObject().Count > 0; }

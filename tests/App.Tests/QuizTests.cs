@@ -62,7 +62,8 @@ namespace App.Tests
         {
             app.see("Question \"2+2?\"");
             app.act("click Answer 1/btn");
-            app.act("click VictorinaQuestion/btnNext");
+            // Next pressed twice before the reply: the repeated answer's reply brings the next question again.
+            lock (app.db) app.acts("click VictorinaQuestion/btnNext", "click VictorinaQuestion/btnNext");
             app.see("Question \"Столица Франции\"");
             thinking?.Invoke();
             app.act("type answerInput " + capital);
@@ -103,6 +104,7 @@ namespace App.Tests
                 answerAll(app, "Лондон");
                 app.see("WindowVictorinaResult/victorinaChart/textResult \"Вы ответили на все вопросы\\n Правильных ответов 2\"");
                 Assert.Equal(new[] { "2", "Лондон", "1,2,3" }, app.db.rows("vict_answer").Where(a => (int)a["num"] > 0).Select(a => (string)a["answer"]));
+                Assert.Empty(app.logs);
             }
         }
 
