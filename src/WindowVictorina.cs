@@ -241,7 +241,7 @@ public class WindowVictorina : CommonWindow
 				windowEnterCode.item_header.text = "Для входа необходимо ввести код";
 			}
 		}
-		else if (curVictCalendar.icode == 0)
+		else
 		{
 			onVictStart();
 		}

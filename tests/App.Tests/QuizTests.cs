@@ -100,7 +100,12 @@ namespace App.Tests
                 enter(app, "123");
                 app.see("WindowInfoAlert/text \"Неверный код\"");
                 app.act("click WindowInfoAlert/btn_ok");
+                // The server is closed for a moment when the right code is sent: the code is kept for the next try.
+                app.server.works = true;
                 enter(app, "777");
+                app.see("WindowTechnicalWork/btn_ok");
+                app.server.works = false;
+                app.acts("click WindowTechnicalWork/btn_ok", "click VictorinaItem/btnEnter");
                 answerAll(app, "Лондон");
                 app.see("WindowVictorinaResult/victorinaChart/textResult \"Вы ответили на все вопросы\\n Правильных ответов 2\"");
                 Assert.Equal(new[] { "2", "Лондон", "1,2,3" }, app.db.rows("vict_answer").Where(a => (int)a["num"] > 0).Select(a => (string)a["answer"]));
