@@ -82,6 +82,7 @@ public class ShowVictorinaQuestion : MonoBehaviour {
 			// but media.init still gets the current url.
 			if (BaseUtils.toInt(question.img) > 0) {
 				image.url = Queries.getMediaUrl(question.img, "content", "questions", question.id.ToString());
+				image.gameObject.SetActive(true);
 			} else {
 				image.gameObject.SetActive(false);
 			}
@@ -91,12 +92,15 @@ public class ShowVictorinaQuestion : MonoBehaviour {
 		int cnt = question.cntAnswer;
 
 		showAnswers.Clear();
+		answerPanel.gameObject.SetActive(true);
 		if (question.type == AllTypes.VICTORINA_WRITE) {
 			answerPanel.gameObject.SetActive(false);
 			answerPanel2.gameObject.SetActive(true);
 			btnNext.interactable = true;
 			answerInput.text = "";
 		} else if (question.type == AllTypes.VICTORINA_EQUAL) {
+			BaseUtils.RemoveAllChildren(answerEqual1.transform);
+			BaseUtils.RemoveAllChildren(answerEqual2.transform);
 			answerContent.gameObject.SetActive(false);
 			answerPanel2.gameObject.SetActive(false);
 			answerEqual1.gameObject.SetActive(true);

@@ -96,6 +96,10 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 python(app);
+                // Two matching questions follow, the second with a picture.
+                lock (app.db)
+                    foreach (var (num, text, img, answers) in new[] { (4, "Пары", "", new[] { "кот|мяу", "пёс|гав" }), (5, "Ещё пары", "1", new[] { "утка|кря", "коза|мэ" }) })
+                        app.db.insert("vict_question", new JsonObject { ["vict"] = 1, ["num"] = num, ["type"] = "соответствие", ["question"] = text, ["img"] = img, ["etime"] = 0, ["right"] = "", ["answers"] = new JsonArray(answers.Select(a => (JsonNode)a).ToArray()) });
                 list(app, "student");
                 enter(app, "123");
                 app.see("WindowInfoAlert/text \"Неверный код\"");
@@ -107,8 +111,20 @@ namespace App.Tests
                 app.server.works = false;
                 app.acts("click WindowTechnicalWork/btn_ok", "click VictorinaItem/btnEnter");
                 answerAll(app, "Лондон");
-                app.see("WindowVictorinaResult/victorinaChart/textResult \"Вы ответили на все вопросы\\n Правильных ответов 2\"");
-                Assert.Equal(new[] { "2", "Лондон", "1,2,3" }, app.db.rows("vict_answer").Where(a => (int)a["num"] > 0).Select(a => (string)a["answer"]));
+                string btn(string text) { var l = app.see("/text \"" + text + "\"").Split('\n').First(x => x.Contains("/text \"" + text + "\"")); return "click " + l.Substring(0, l.IndexOf("/text ")) + "/btn"; }
+                void pair(string left, string right) { app.acts(btn(left), btn(right)); }
+                app.see("Question \"Пары\"");
+                pair("кот", "мяу");
+                pair("пёс", "гав");
+                app.act("click VictorinaQuestion/btnNext");
+                var shown = app.see("Question \"Ещё пары\"");
+                Assert.DoesNotContain("кот", shown);
+                Assert.Contains("VictorinaQuestion/image/btnClick", shown);
+                pair("утка", "кря");
+                pair("коза", "мэ");
+                app.act("click VictorinaQuestion/btnNext");
+                app.see("WindowVictorinaResult/victorinaChart/textResult \"Вы ответили на все вопросы\\n Правильных ответов 4\"");
+                Assert.Equal(new[] { "2", "Лондон", "1,2,3", "1,1", "1,1" }, app.db.rows("vict_answer").Where(a => (int)a["num"] > 0).Select(a => (string)a["answer"]));
                 Assert.Empty(app.logs);
             }
         }
