@@ -62,16 +62,16 @@ public class WindowTopHistory : CommonWindow
         foreach (DropDownItem item in AllTypes.FAKULT)
         {
             ShowMenuGroup group = Base.AssetManager.getPrefab("Objects/MarketGroup", fakultContent.transform).GetComponent<ShowMenuGroup>();
-            // The empty-key faculty entry is selected by default and its key and text are
-            // replaced, so filtering uses that replaced key.
+            // The empty-key faculty entry is selected by default and shown with its own key and
+            // text, so filtering uses that key; the shared faculty list stays as it is.
+            DropDownItem groupItem = item;
             if (item.key == "")
             {
                 group.Select();
                 selected = group;
-                item.key = "OBTARO";
-                item.text = "OBTARO";
+                groupItem = new DropDownItem("OBTARO", "OBTARO");
             }
-            group.init(item, selectGroup);
+            group.init(groupItem, selectGroup);
         }
         onUpdateTop();
     }

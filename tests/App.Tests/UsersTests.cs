@@ -173,6 +173,8 @@ namespace App.Tests
             {
                 var guest = app.db.row("users", 4);
                 guest["role"] = "stud"; guest["coins"] = 300; guest["fakult"] = "ИВТФ";
+                foreach (var (uid, prize) in new[] { (4, "1 место (OBTARO)"), (3, "1 место (ИВТФ)") })
+                    app.db.insert("prizedrop", new JsonObject { ["uid"] = uid, ["from"] = 0, ["prize"] = prize, ["text"] = "", ["coins"] = 0, ["money"] = 0, ["status"] = 1, ["tm"] = 0, ["type"] = "top", ["img"] = "top1" });
                 app.start();
                 app.login("student@college.test", "student1");
                 app.act("click hud/btnTop");
@@ -188,11 +190,14 @@ namespace App.Tests
                 app.see("UserTop/UserName");
                 app.act("key Escape");
                 Assert.True(app.until(() => !app.show().Contains("WindowTopUser")), app.show());
-                // The prize history opens under the top's window name.
-                app.act("click MainPanel/btnTop");
-                app.see("WindowTopUser/btn_close");
-                app.act("click WindowTopUser/btn_close");
-                Assert.True(app.until(() => !app.show().Contains("WindowTopUser")), app.show());
+                // The prize history opens under the top's window name, each time with the overall contest chosen.
+                for (int i = 0; i < 2; i++)
+                {
+                    app.act("click MainPanel/btnTop");
+                    Assert.DoesNotContain("UserTopHistory/UserName \"Петров", app.see("UserTopHistory/UserName \"Гость Гостевой\""));
+                    app.act("click WindowTopUser/btn_close");
+                    Assert.True(app.until(() => !app.show().Contains("WindowTopUser")), app.show());
+                }
             }
         }
 
