@@ -49,6 +49,8 @@ public class ShowMarketItem : MonoBehaviour {
 
 		if( btnBuy != null)
 		{
+			// The uniq badge is hidden below, so buying is restored with it.
+			btnBuy.interactable = true;
 			// Cells are reused, so old listeners are removed before adding; otherwise one click
 			// would fire every earlier item's handler.
 			btnBuy.onClick.RemoveAllListeners();
@@ -93,6 +95,7 @@ public class ShowMarketItem : MonoBehaviour {
 
 			if( btnLink != null)
 			{
+				btnLink.enabled = true;
 				btnLink.onClick.RemoveAllListeners();
 				btnLink.onClick.AddListener(()=>
 				{
