@@ -196,11 +196,10 @@ public class WindowEditMarket : CommonWindow
         var itStat = AllTypes.ITEM_STATUS[itemStatus.value];
         var itGroup = AllTypes.MARKET_GROUP[itemGroup.value];
 
-        // Negative stock becomes 1, not 0; for example -5 is sent as cnt=1. Zero passes through as
-        // is.
+        // Negative stock becomes 0; for example -5 is sent as cnt=0.
         var cnt = count.text.toInt();
         if (cnt < 0)
-            cnt = 1;
+            cnt = 0;
 
         // Both branches send the same fields; an edit only adds the id. Every field is sent each
         // time, even when unchanged.

@@ -233,6 +233,7 @@ public class WindowMarketSeller : CommonWindow {
                 refresh();
             },
             delegate (string mess) {
+                tab = "market";
             });
     }
 }
