@@ -157,7 +157,7 @@ public class WindowFindUser : CommonWindow
             {
                 groupList.Add(gr);
             }
-            if (groupScroll != null && showgroup)
+            if (gr != "" && groupScroll != null && showgroup)
             {
                 itemGroup = AssetManager.getPrefab("Objects/SimpleGroup", groupScroll.content.transform).GetComponent<ShowMenuGroup>();
                 itemGroup.init(gr, "", gr, onGroupSelect);

@@ -89,8 +89,6 @@ public class WindowTopHistory : CommonWindow
 
     public void onUpdateTop()
     {
-        // A fresh dictionary per request keeps results from earlier filters from mixing in.
-        topList = new Dictionary<int, TopHystoryUser>();
         int cnt = 100;
         // Fetches up to 100 history entries unfiltered; the faculty filter is applied locally in
         // showUsers.
@@ -99,6 +97,8 @@ public class WindowTopHistory : CommonWindow
             {
                 if (data != null)
                 {
+                    // A fresh dictionary per reply keeps results from earlier requests from mixing in.
+                    topList = new Dictionary<int, TopHystoryUser>();
                     if (data[Model.USER_TOP_HISTORY] != null)
                     {
                         JSONNode top = JSONNode.Parse(GZip.GZipDecompressString(data[Model.USER_TOP_HISTORY].Value));

@@ -182,7 +182,7 @@ public class WindowUserSett : CommonWindow
 						Main.Hud.Refresh();
 					}, delegate
 					{
-						// On upload failure the select button stays non-interactable.
+						btnSelectIcon.interactable = true;
 						WindowInfo.showInfo(Translate.getText("Сообщение"), Translate.getText("Ошибка загрузки фала"), Translate.getText("Ok"));
 					});
 				}
@@ -209,6 +209,7 @@ public class WindowUserSett : CommonWindow
 						});
 					}, delegate
 					{
+						btnSelectIcon.interactable = true;
 						WindowInfo.showInfo(Translate.getText("Сообщение"), Translate.getText("Ошибка загрузки фала"), Translate.getText("Ok"));
 					});
 				}

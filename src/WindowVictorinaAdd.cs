@@ -92,7 +92,7 @@ public class WindowVictorinaAdd : CommonWindow
         }
         else
         {
-            btnAddImage.gameObject.SetActive(true);
+            btnAddImage.gameObject.SetActive(false);
             // A new quiz starts with the current user as the first host; the second and third host
             // slots are not initialised here.
             groupList = new List<string>();
