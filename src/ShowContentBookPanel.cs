@@ -140,7 +140,9 @@ public class ShowContentBookPanel : MonoBehaviour
             {
                 if (contentList.ContainsKey(k.Value.id))
                 {
-                    contentList[k.Value.id].onUpdate();
+                    // A deleted material's card has destroyed itself.
+                    if (contentList[k.Value.id] != null)
+                        contentList[k.Value.id].onUpdate();
                 }
                 else
                 {

@@ -24,7 +24,7 @@ public class WindowFindContent : CommonWindow
     private Dictionary<string, string> filter;
     private bool closeAfterSelect;
     private bool showSelect = true;
-    private Dictionary<int, Content> listContent;
+    private Dictionary<int, Content> listContent = new Dictionary<int, Content>();
 
 
 
@@ -67,7 +67,7 @@ public class WindowFindContent : CommonWindow
 
     public void onUpdateContent()
     {
-        // listContent stays null until this reply arrives; showContent before then would throw.
+        // listContent stays empty until this reply arrives, so a search before then shows nothing.
         Queries.getAllContents((data) =>
         {
             listContent = new Dictionary<int, Content>();

@@ -59,11 +59,14 @@ public class WindowLibrary : CommonWindow {
 	public void onFindBook(string _val = "") {
 		WindowLoading.show("WindowLoading_Progress");
 		// Old results are cleared before the request, so nothing stale is shown while loading.
-		listBook = new Dictionary<int, BookLan>();
+		var books = listBook = new Dictionary<int, BookLan>();
 		BaseUtils.RemoveAllChildren(BookScroll.transform);
 
 		Queries.getBook(_val, "", "", (data) => {
 			WindowLoading.hide();
+			// The answer to a search that a newer one has replaced is dropped.
+			if (books != listBook)
+				return;
 
 			// If any level of the path down to toc is missing, showBook still runs and the list
 			// stays empty.

@@ -155,8 +155,10 @@ namespace App.Tests
             {
                 material(app, 1, "Лекция 1", "lect", "lecture.pdf");
                 app.login(T, "teacher1");
-                app.act("click MainPanel/btnContent");
+                // A search before the list's answer comes shows nothing until it comes.
+                lock (app.db) app.acts("click MainPanel/btnContent", "click WindowFindContent/search");
                 var shown = app.see("WindowFindContent/contScroll/Content/name \"lecture.pdf\"");
+                Assert.Empty(app.logs);
                 Assert.Contains("Content/view \"0\"", shown);
                 Assert.DoesNotContain("Content/onSelect", shown);
                 app.act("click Content/btnLoadFile");
@@ -177,8 +179,12 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 app.login(T, "teacher1");
-                app.acts("click MainPanel/btnLibrary", "click WindowLibraryBook/curContentPanel/btnAddContent", "type WindowLibrary/searchField базы", "click WindowLibrary/search");
-                var shown = app.see("BookLan/titleText \"Базы данных\"");
+                app.acts("click MainPanel/btnLibrary", "click WindowLibraryBook/curContentPanel/btnAddContent");
+                // A second search before the first one's answer comes shows only its own books.
+                lock (app.db) app.acts("type WindowLibrary/searchField алгоритмы", "click WindowLibrary/search", "type WindowLibrary/searchField базы", "click WindowLibrary/search");
+                app.see("BookLan/titleText \"Базы данных\"");
+                app.idle();
+                var shown = app.show();
                 Assert.Contains("BookLan/descText \"Орлов Д. С. Базы данных: учебник. — М.: Юрайт, 2020. — 198 с.\"", shown);
                 Assert.DoesNotContain("Алгоритмы", shown);
                 app.act("click BookLan/btnClick");
@@ -190,6 +196,15 @@ namespace App.Tests
                 Assert.Equal("-1 / 2 book 103", fields(app, "tasks", 1, "chat") + " / " + fields(app, "taskres", 1, "uid", "status", "val"));
                 app.act("click ContentBookChat/btnLoadFile");
                 app.see("WindowViewUrl/urlText \"https://library.college.test/reader/book/103\"");
+                // Taken off the shelf, then another book put on it shows at once.
+                app.acts("click WindowViewUrl/btn_close", "click ContentBookChat/btnSett");
+                app.see("WindowEditBookContent/name [input] \"Базы данных\"");
+                app.acts("click WindowEditBookContent/btnDelTask", "click WindowInfo/btn_ok");
+                Assert.True(app.until(() => !app.show().Contains("ContentBookChat")));
+                app.acts("click WindowLibraryBook/curContentPanel/btnAddContent", "type WindowLibrary/searchField алгоритмы", "click WindowLibrary/search");
+                app.acts("click " + app.row("titleText \"Алгоритмы и структуры данных\"") + "/btnSelect", "click WindowEditBookContent/btn_ok");
+                app.see("ContentBookChat/ContentName \"Алгоритмы и структуры данных\"");
+                Assert.Empty(app.logs);
             }
         }
 
