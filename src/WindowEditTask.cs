@@ -109,7 +109,7 @@ public class WindowEditTask : CommonWindow
 			{
 				// For QR tasks the image button opens the stored picture instead of picking a
 				// logo, so the logo picker is never reached for that category.
-				if (chatTask.category == AllTypes.TASK_RES_QR)
+				if (chatTask != null && chatTask.category == AllTypes.TASK_RES_QR)
 				{
 					onLoadClick();
 					return;

@@ -131,6 +131,7 @@ namespace App.Tests
                     app.act("click TaskPanel/btnAddTask");
                     app.act("type WindowEditTask/name " + names[i]);
                     app.act("select WindowEditTask/TaskType " + i);
+                    if (i == 0) app.acts("click WindowEditTask/btnImage", "click WindowGetImage/imgList/7/btnClick");
                     if (i == 2) app.act("type WindowEditTask/resultHolder/result Париж");
                     if (i == 4)
                     {
@@ -146,6 +147,7 @@ namespace App.Tests
                 {
                     var tasks = app.db.rows("tasks").ToList();
                     Assert.Equal(new[] { "file", "qr", "qst", "entr", "tst" }, tasks.Select(t => (string)t["category"]));
+                    Assert.Equal(7, (int)tasks[0]["img"]);
                     Assert.Equal("Париж", (string)tasks[2]["result"]);
                     Assert.Equal(vict.ToString(), (string)JsonNode.Parse((string)tasks[4]["data"])["tst"]);
                 }
