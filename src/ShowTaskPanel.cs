@@ -94,8 +94,8 @@ public class ShowTaskPanel : MonoBehaviour
             btnAddTask.gameObject.SetActive(Settings.roleAction("task_add") || status == AllTypes.CHATUSER_ADMIN);
         }
 
-        // maxNum starts again from zero on each refresh, but existing rows do not raise it, so
-        // after the first build only new non-chain or completed tasks move it forward.
+        // maxNum starts again from zero on each refresh; shown non-chain or completed tasks raise
+        // it, as new ones do, so the next chain task is added once the one before is complete.
         maxNum = 0;
 
         foreach (var task in chat.Tasks)
@@ -106,6 +106,8 @@ public class ShowTaskPanel : MonoBehaviour
                 if (taskList.ContainsKey(task.Value.id))
                 {
                     taskList[task.Value.id].onUpdate();
+                    if ((complete || !task.Value.isChain()) && maxNum < task.Value.num)
+                        maxNum = task.Value.num;
                 } 
                 else if(!task.Value.isChain() || status == AllTypes.CHATUSER_ADMIN)
                 {
