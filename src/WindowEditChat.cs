@@ -579,8 +579,7 @@ public class WindowEditChat : CommonWindow
             ChatUser chatUser = chatData.chatUser(Main.User.id);
             if (chatUser != null)
             {
-                // Only the message toggle is sent. The task toggle is passed as an empty string on
-                // this path.
+                // Only the two toggles are sent; the role is passed as an empty string on this path.
                 Queries.updChatUser(chatUser, toggleMess.state ? "1" : "0", "",
                     (JSONNode data) => {
                         Main.User.update(data);

@@ -318,8 +318,7 @@ public class WindowEditVacancy : CommonWindow
             ChatUser user = chatData.chatUser(Main.User.id);
             if (user != null)
             {
-                // A non-admin can only update their message toggle; the task-message toggle is not
-                // sent.
+                // A non-admin can only update their message and task-message toggles.
                 Queries.updChatUser(user, toggleMess.state ? "1" : "0",  "",
                 (SimpleJSON.JSONNode data) => {
                     Main.User.update(data);
@@ -331,7 +330,7 @@ public class WindowEditVacancy : CommonWindow
                 (string data) => {
                     btn_ok.interactable = true;
                 }
-                      );
+                      , toggleMessTask.state ? "1" : "0");
             }
             else
             {

@@ -717,7 +717,7 @@ namespace Logic
 
 		// Обновить данные chatuser
 
-		public static void updChatUser (ChatUser chatuser, string mess, string status, Action<JSONNode> complete, Action<string> error)
+		public static void updChatUser (ChatUser chatuser, string mess, string status, Action<JSONNode> complete, Action<string> error, string messTask = "")
 		{
 			Dictionary<string, string> urlPars = new Dictionary<string, string> {
 				{ "action", "updchatuser" }
@@ -729,6 +729,9 @@ namespace Logic
 			};
 			if (mess != "") {
 				headPars ["mess"] = mess;
+			}
+			if (messTask != "") {
+				headPars ["mtask"] = messTask;
 			}
 			if (status != "") {
 				headPars ["status"] = status;

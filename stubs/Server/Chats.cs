@@ -281,7 +281,7 @@ namespace Server
             return new JsonObject { ["m_chats"] = keyed(new[] { chat }), ["m_chatusers"] = keyed(my == null ? new JsonObject[0] : new[] { my }) };
         }
 
-        // A member's role (chat admins only), or one's own notification setting (mess).
+        // A member's role (chat admins only), or one's own notification settings (mess, mtask).
         static JsonObject updChatUser(Call c)
         {
             var row = c.db.row("chatusers", c.num("id"));
@@ -299,6 +299,7 @@ namespace Server
             {
                 if (num(row["user"]) != c.myId) throw new Refusal("Нет прав на изменение беседы");
                 row["mess"] = c.num("mess");
+                if (c.has("mtask")) row["mtask"] = c.num("mtask");
             }
             return new JsonObject { ["m_chatusers"] = keyed(new[] { c.db.touch(row) }) };
         }

@@ -207,8 +207,9 @@ namespace App.Tests
                 var shown = app.see("WindowEditChat/txtStatus \"в этой беседе (#2) ваш статус Студент\"");
                 Assert.Contains("WindowEditChat/txtChatStatus \"Статус : Активен с регистрацией\"", shown);
                 Assert.DoesNotContain("btnDelete", shown);
-                app.acts("click WindowEditChat/toggleMess/btnToggle", "click WindowEditChat/btn_ok");
+                app.acts("click WindowEditChat/toggleMess/btnToggle", "click WindowEditChat/toggleMessTask/btnToggle", "click WindowEditChat/btn_ok");
                 Assert.True(app.until(() => (int)rows(app, "chatusers")[3]["mess"] == 0), app.show());
+                Assert.Equal(0, (int)rows(app, "chatusers")[3]["mtask"]);
                 Assert.Equal("Беседа группы 1-ИС", (string)rows(app, "chats")[1]["desc"]);
             }
         }

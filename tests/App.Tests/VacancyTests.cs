@@ -122,8 +122,9 @@ namespace App.Tests
                 app.login(S, "student1");
                 app.acts("click MainPanel/btnVacancy", "click ChatVacancy/btnClick", "click MessPanel/chatMenu/btnSett");
                 app.see("WindowEditVacancy/txtStatus \"в этой беседе (#3) ваш статус Студент\"");
-                app.acts("click WindowEditVacancy/toggleMess/btnToggle", "click WindowEditVacancy/btn_ok");
+                app.acts("click WindowEditVacancy/toggleMess/btnToggle", "click WindowEditVacancy/toggleMessTask/btnToggle", "click WindowEditVacancy/btn_ok");
                 Assert.True(app.until(() => { lock (app.db) return (int)app.db.rows("chatusers").Last()["mess"] == 0; }), app.show());
+                lock (app.db) Assert.Equal(0, (int)app.db.rows("chatusers").Last()["mtask"]);
                 Assert.Equal("Стажёр-программист", (string)app.chat(3)["name"]);
             }
         }
