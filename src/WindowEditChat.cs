@@ -471,6 +471,15 @@ public class WindowEditChat : CommonWindow
                     args.Add("year", BaseUtils.toInt(yearProfile.text).ToString());
                 }
 
+                // An event's size fields go into its JSON data under csz and tsz, as an edit sends them.
+                if (category == AllTypes.CATEGORY_CHAT_EVENT)
+                {
+                    JSONNode js = JSONNode.Parse("{}");
+                    js["csz"] = contSize.text;
+                    js["tsz"] = taskSize.text;
+                    args.Add("data", js.ToString());
+                }
+
                 Queries.addChat(args,
                     toggleMess.state ? "1" : "0",
                     toggleMessTask.state ? "1" : "0",
@@ -589,7 +598,7 @@ public class WindowEditChat : CommonWindow
                     },
                     (string data) => {
                         btn_ok.interactable = true;
-                    });
+                    }, toggleMessTask.state ? "1" : "0");
             }
             else
             {

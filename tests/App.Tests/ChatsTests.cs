@@ -198,6 +198,19 @@ namespace App.Tests
         }
 
         [Fact]
+        public void AnAdminCreatesAnEventWithItsPanelSizes()
+        {
+            using (var app = new AppRun())
+            {
+                app.login("admin@college.test", "admin1");
+                app.acts("click MainPanel/btnEvents", "click EventsPanel/btnAddChat", "type WindowEditChat/name День открытых дверей",
+                    "type WindowEditChat/contSize 300", "type WindowEditChat/taskSize 200", "click WindowEditChat/btn_ok");
+                app.acts("click ChatEvent/btnClick", "click ContentEventPanel/chatMenu/btnSett");
+                Assert.Contains("WindowEditChat/taskSize [input] \"200\"", app.see("WindowEditChat/contSize [input] \"300\""));
+            }
+        }
+
+        [Fact]
         public void AMemberChangesOnlyTheirOwnNotifications()
         {
             using (var app = new AppRun())
