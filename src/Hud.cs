@@ -635,12 +635,12 @@ public class Hud : MonoBehaviour {
 
 		if (CurCategoryChats == AllTypes.CATEGORY_CHAT_EVENT) {
 			btnChat.gameObject.SetActive(showChat);
-			btnContent.gameObject.SetActive(showChat);
-			btnTasks.gameObject.SetActive(showChat);
+			btnContent.gameObject.SetActive(showChat && Settings.roleAction("cont_view"));
+			btnTasks.gameObject.SetActive(showChat && Settings.roleAction("task_view"));
 		} else {
 			btnChat.gameObject.SetActive(showChat);
-			btnContent.gameObject.SetActive(showChat);
-			btnTasks.gameObject.SetActive(showChat);
+			btnContent.gameObject.SetActive(showChat && Settings.roleAction("cont_view"));
+			btnTasks.gameObject.SetActive(showChat && Settings.roleAction("task_view"));
 		}
 
 		btnPars.gameObject.SetActive(showChat);

@@ -46,8 +46,8 @@ public class ShowChatMenu : MonoBehaviour
         {
             btnContent.onClick.RemoveAllListeners();
             btnContent.onClick.AddListener(Logic.Main.Hud.onContentClick);
-            // Role check hides the button here, but the setVisible call at the end of Start can
-            // switch it back on for event and other chats.
+            // Role check hides the button here, and setVisible at the end of Start checks the
+            // role again for event and other chats.
             btnContent.gameObject.SetActive(Settings.roleAction("cont_view"));
         }
         if (btnTask != null)
@@ -164,11 +164,11 @@ public class ShowChatMenu : MonoBehaviour
             }
             if (btnContent != null)
             {
-                btnContent.gameObject.SetActive(true);
+                btnContent.gameObject.SetActive(Settings.roleAction("cont_view"));
             }
             if (btnTask != null)
             {
-                btnTask.gameObject.SetActive(true);
+                btnTask.gameObject.SetActive(Settings.roleAction("task_view"));
             }
             if (btnSett != null)
             {
@@ -219,11 +219,11 @@ public class ShowChatMenu : MonoBehaviour
             }
             if (btnContent != null)
             {
-                btnContent.gameObject.SetActive(true);
+                btnContent.gameObject.SetActive(Settings.roleAction("cont_view"));
             }
             if (btnTask != null)
             {
-                btnTask.gameObject.SetActive(true);
+                btnTask.gameObject.SetActive(Settings.roleAction("task_view"));
             }
             if (btnSett != null)
             {

@@ -87,6 +87,19 @@ namespace App.Tests
         }
 
         [Fact]
+        public void AMemberSeesOnlyTheTabsTheirRoleAllows()
+        {
+            using (var app = new AppRun())
+            {
+                app.request(T, "addchatuser", "chat", "2", "user", "6");
+                openChat(app, "employer@college.test", CH);
+                var shown = app.see("MessPanel/chatMenu/btnTask [button]");
+                Assert.Contains("hud/btnTasks [button]", shown);
+                Assert.DoesNotContain("btnContent", shown);
+            }
+        }
+
+        [Fact]
         public void AMessageWithEmojiIsSentEditedAndSeenByTheOtherMember()
         {
             using (var app = new AppRun())
