@@ -68,6 +68,7 @@ public class ShowChatUser : MonoBehaviour
         // the chat.
         if (myStatus == AllTypes.CHATUSER_ADMIN || (chatUser!=null && chatUser.user==Main.User.id))
         {
+            onDelete?.gameObject.SetActive(true);
             onDelete?.onClick.RemoveAllListeners();
             onDelete?.onClick.AddListener(()=>{
                 // The button is disabled first so that repeated taps cannot send the removal twice
@@ -79,6 +80,7 @@ public class ShowChatUser : MonoBehaviour
             });
             if (onAddCallback != null)
             {
+                onAdd?.gameObject.SetActive(true);
                 onAdd?.onClick.RemoveAllListeners();
                 onAdd?.onClick.AddListener(()=>{
                     onAdd.interactable=false;
@@ -99,6 +101,9 @@ public class ShowChatUser : MonoBehaviour
         // Only chat admins get the role buttons; everyone else has them hidden.
         if (myStatus == AllTypes.CHATUSER_ADMIN)
         {
+            onSetAdmin?.gameObject.SetActive(true);
+            onSetStudent?.gameObject.SetActive(true);
+            onSetGuest?.gameObject.SetActive(true);
             onSetAdmin?.onClick.RemoveAllListeners();
             onSetAdmin?.onClick.AddListener(()=>{
                 onSetAdmin.interactable=false;
@@ -148,13 +153,18 @@ public class ShowChatUser : MonoBehaviour
                 hideMenu();
             });
         }
-        // The menu button is hidden unless there is a membership and the viewer is an admin.
-        if (chatUser==null || myStatus != AllTypes.CHATUSER_ADMIN)
+        // The menu button is hidden unless there is a membership and the viewer is an admin or
+        // the member (who leaves through it).
+        if (chatUser==null || (myStatus != AllTypes.CHATUSER_ADMIN && chatUser.user!=Main.User.id))
         {
             if (onMenu != null)
             {
                 onMenu.gameObject.SetActive(false);
             }
+        }
+        else
+        {
+            onMenu?.gameObject.SetActive(true);
         }
         
         // Starting hidden keeps the menu from staying reparented or visible from an earlier use of
@@ -220,6 +230,10 @@ public class ShowChatUser : MonoBehaviour
     {
         if (menu != null)
         {
+            // Actions disabled by an earlier tap (a removal not confirmed, a role set) are offered
+            // again.
+            foreach (Button b in new Button[] { onDelete, onSetAdmin, onSetStudent, onSetGuest })
+                if (b != null) b.interactable = true;
             menu.gameObject.SetActive(true);
             // The menu is moved under the window root so that it draws above the scrolled list
             // instead of being clipped by it.

@@ -152,7 +152,7 @@ namespace App.Tests
                 app.act("click MessPanel/btnChatUsers");
                 var shown = app.see("WindowChatUsers/userScroll/ChatUser[1]/UserName \"Иванов Иван Иванович\"");
                 Assert.DoesNotContain("btnAddUser", shown);
-                Assert.DoesNotContain("/onMenu [button]", shown);
+                Assert.DoesNotContain("ChatUser[1]/onMenu [button]", shown);
                 app.acts("click ChatUser[1]/onSelect", "click WindowUserInfo/btnSend");
                 app.see("MessPanel/chatMenu/chatName \"Личная беседа : Иванов Иван Иванович\"");
                 app.acts("type MessPanel/messText Здравствуйте, Иван Иванович", "click MessPanel/btnSend");
@@ -258,6 +258,7 @@ namespace App.Tests
                 app.acts("click " + guest + "/onMenu", "click " + guest + "/onSetGuest");
                 app.see(guest + "/UserStatus \"Гость\"");
                 var student = app.row("UserName \"Петров Пётр Петрович\"");
+                app.acts("click " + student + "/onMenu", "click " + student + "/onDelete", "click WindowInfo/btn_cancel");
                 app.acts("click " + student + "/onMenu", "click " + student + "/onDelete", "click WindowInfo/btn_ok");
                 Assert.True(app.until(() => !app.show().Contains("UserName \"Петров")), app.show());
                 Assert.Equal(new[] { 100, -1, 50 }, rows(app, "chatusers").Where(u => (int)u["chat"] == 2).Select(u => (int)u["status"]));
@@ -299,7 +300,8 @@ namespace App.Tests
             {
                 openChat(app, S, CH);
                 app.act("click MessPanel/btnChatUsers");
-                app.act("click " + app.row("UserName \"Петров Пётр Петрович\"") + "/onDelete");
+                var me = app.row("UserName \"Петров Пётр Петрович\"");
+                app.acts("click " + me + "/onMenu", "click " + me + "/onDelete");
                 app.see("WindowInfo/header \"Покинуть чат\"");
                 app.act("click WindowInfo/btn_ok");
                 Assert.True(app.until(() => !app.show().Contains("Кураторский")), app.show());
