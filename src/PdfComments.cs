@@ -22,8 +22,8 @@ public class PdfComment : MonoBehaviour
     public GameObject button_zametka; //объект кнопки комментариия
 
     /// <summary>
-    /// 1 means saved comments are still to be loaded. It drops to 0 only inside the restore loop,
-    /// so it stays 1 while the saved list is empty.
+    /// 1 means saved comments are still to be loaded. It drops to 0 once Update has looked for the
+    /// document's saved file, so the file is read once, even when its list is empty.
     /// </summary>
     private int check = 1; // переменная для того чтобы проверить загружать ли комментарии из xml файла.
 
@@ -78,7 +78,8 @@ public class PdfComment : MonoBehaviour
         uiObj.transform.localScale = new Vector3(1f, 1f, 1f);
         Debug.Log("X" + uiObj.transform.position.x.ToString() + "Y" + uiObj.transform.position.y.ToString());
         Button b = uiObj.GetComponent<Button>();
-        b.onClick.AddListener(() => onEditComment(uiObj.transform.position, classinput.comment, uiObj));
+        // The reopened comment leaves the list; ending the edit adds it again with its new text.
+        b.onClick.AddListener(() => { classcollection.listcollection.Remove(classinput); onEditComment(uiObj.transform.position, classinput.comment, uiObj); });
         Debug.Log("endinputedit end");
     }
 
@@ -170,10 +171,13 @@ public class PdfComment : MonoBehaviour
     //так же отслеживаем нажатие курсора на "+"(кнопка добавления комментариеев), создаем при необходимости поле ввода комментария.
     void Update()
     {
-        // check is not reset here. Loading for the new name still depends on its current value.
+        // Another document starts with its own comments: the list is emptied and its saved file
+        // is loaded.
         if (namefile != PDFViewer.FileName)
         {
             namefile = PDFViewer.FileName;
+            check = 1;
+            classcollection.listcollection = new List<ClassInput>();
         }
 
         bool exists;
@@ -213,6 +217,7 @@ public class PdfComment : MonoBehaviour
 
 
         }
+        check = 0;
 
 
         //отслеживаем нажатие курсора на "+"(кнопка добавления комментариеев), создаем при необходимости поле ввода комментария.
