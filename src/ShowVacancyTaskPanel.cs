@@ -74,11 +74,11 @@ public class ShowVacancyTaskPanel : ShowTaskPanel
         // Admins can add the resume task only while the chat has no tasks at all.
         btnAddResumeTask.gameObject.SetActive(tuser == AllTypes.CHATUSER_ADMIN && chat.Tasks.Count == 0);
 
+        BaseUtils.RemoveAllChildren(TasksList.transform);
+
         foreach (var t in chat.Tasks)
         {
             if (t.Value.name == "Резюме") resumeTask = t.Value.id;
-
-            BaseUtils.RemoveAllChildren(TasksList.transform);
 
             foreach (var res in t.Value.TaskRes)
             {

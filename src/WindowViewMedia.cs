@@ -37,10 +37,9 @@ public class WindowViewMedia : CommonWindow
     {
         if (Logic.Main.useCache)
             return;
-        if (isWindowOpen(pref))
+        if (isWindowOpen(isVideo(url) ? "WindowViewVideo" : pref))
             return;
-        // Video URLs switch to a separate video prefab; the open check above still uses the
-        // original name.
+        // Video URLs switch to a separate video prefab, whose name the open check above uses.
         if(isVideo(url))
             pref = "WindowViewVideo";
         GameObject prefab = AssetManager.getWindowPrefab(pref, Logic.Main.SystemWindowParent);

@@ -518,8 +518,8 @@ namespace Logic
 
             if (userStatus() == AllTypes.CHATUSER_ADMIN)
             {
-                // For admins lastTask.time is compared with updtime, which mixes the two fields.
-                if (lastTask == null || (lastTask != null && lastTask.time < task.updtime))
+                // For admins the last task is the one edited last (updtime).
+                if (lastTask == null || (lastTask != null && lastTask.updtime < task.updtime))
                 {
                     lastTask = task;
                 }
