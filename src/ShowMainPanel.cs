@@ -175,7 +175,7 @@ public class ShowMainPanel : MonoBehaviour
             {
                 if (res)
                 {
-                    Application.OpenURL("http://bumerang.university.example/index.cfm?pulse=" + Main.User.bumerang);
+                    Application.OpenURL("https://bumerang.university.example/index.cfm?pulse=" + Main.User.bumerang);
                 }
             });
         });

@@ -149,7 +149,7 @@ namespace App.Tests
                 Assert.True(app.until(() => !app.show().Contains("WindowInfoGoUrl")), app.show());
                 app.act("click MainPanel/btnBumerang");
                 app.see("WindowInfoGoUrl/header \"Бумеранг\"");
-                Assert.Contains("OpenURL http://bumerang.university.example/index.cfm?pulse=b-token", app.printed("click WindowInfoGoUrl/btn_ok"));
+                Assert.Contains("OpenURL https://bumerang.university.example/index.cfm?pulse=b-token", app.printed("click WindowInfoGoUrl/btn_ok"));
                 Assert.True(app.until(() => !app.show().Contains("WindowInfoGoUrl")), app.show());
                 app.act("click MainPanel/btnFzvo");
                 app.see("WindowInfoGoUrl/header \"Сайт ФЗВО\"");
