@@ -33,16 +33,16 @@ public class WindowLogin : CommonWindow {
     /// expected to bring it into view.
     /// </summary>
     public static void show(string _email = "", Action callback = null, string pref = "WindowLogin") {
-        var gameObject = AssetManager.getWindowPrefab(pref, Main.WindowParent);
-        var component = gameObject.GetComponent<RectTransform>();
-        component.localPosition = new Vector3(0f, 1000f, 0f);
-        component.localScale = new Vector3(1f, 1f, 1f);
-        var component2 = gameObject.GetComponent<WindowLogin>();
-        component2.addBack(gameObject);
-        WindowsArray.Add(component2);
-        component2.callback = callback;
-        component2._email = _email;
-        component2.onShow();
+        var go = AssetManager.getWindowPrefab(pref, Main.WindowParent);
+        var rect = go.GetComponent<RectTransform>();
+        rect.localPosition = new Vector3(0f, 1000f, 0f);
+        rect.localScale = new Vector3(1f, 1f, 1f);
+        var window = go.GetComponent<WindowLogin>();
+        window.addBack(go);
+        WindowsArray.Add(window);
+        window.callback = callback;
+        window._email = _email;
+        window.onShow();
     }
 
     public override void init() {

@@ -21,12 +21,12 @@ public class WindowNoInternet : CommonWindow {
             return;
         }
 
-        var gameObject = AssetManager.getWindowPrefab(pref, Main.SystemWindowParent);
-        gameObject.GetComponent<RectTransform>().localScale = new Vector3(1f, 1f, 1f);
-        var component = gameObject.GetComponent<WindowNoInternet>();
-        component.name = pref;
-        WindowsArray.Add(component);
-        component.onShow(animate: false);
+        var go = AssetManager.getWindowPrefab(pref, Main.SystemWindowParent);
+        go.GetComponent<RectTransform>().localScale = new Vector3(1f, 1f, 1f);
+        var window = go.GetComponent<WindowNoInternet>();
+        window.name = pref;
+        WindowsArray.Add(window);
+        window.onShow(animate: false);
     }
     public override void init() {
        base.init();

@@ -39,14 +39,14 @@ public class WindowSettings : CommonWindow
         if (isWindowOpen(pref))
             return;
 
-        GameObject windowLvlup = Base.AssetManager.getWindowPrefab(pref, Main.WindowParent);
-        RectTransform rt = windowLvlup.GetComponent<RectTransform>();
+        GameObject windowObj = Base.AssetManager.getWindowPrefab(pref, Main.WindowParent);
+        RectTransform rt = windowObj.GetComponent<RectTransform>();
         // Spawned 1000 units above centre, presumably so the show animation moves it into place.
         rt.localPosition = new Vector3(0, 1000, 0);
         rt.localScale = new Vector3(1, 1, 1);
 
-        WindowSettings win = windowLvlup.GetComponent<WindowSettings>();
-        win.addBack(windowLvlup);
+        WindowSettings win = windowObj.GetComponent<WindowSettings>();
+        win.addBack(windowObj);
         win.name = pref;
         WindowsArray.Add(win);
 

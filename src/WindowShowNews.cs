@@ -28,14 +28,14 @@ public class WindowShowNews : CommonWindow
         if (isWindowOpen(pref))
             return;
 
-        GameObject windowLvlup = Base.AssetManager.getWindowPrefab(pref, Main.WindowParent);
-        RectTransform rt = windowLvlup.GetComponent<RectTransform>();
+        GameObject windowObj = Base.AssetManager.getWindowPrefab(pref, Main.WindowParent);
+        RectTransform rt = windowObj.GetComponent<RectTransform>();
         rt.localPosition = new Vector3(0, 1000, 0);
         rt.localScale = new Vector3(1, 1, 1);
 
-        WindowShowNews win = windowLvlup.GetComponent<WindowShowNews>();
+        WindowShowNews win = windowObj.GetComponent<WindowShowNews>();
         win.name = pref;
-        win.addBack(windowLvlup);
+        win.addBack(windowObj);
         WindowsArray.Add(win);
         win.callback = callback;
         win.newsData = newsData;

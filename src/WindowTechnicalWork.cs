@@ -22,14 +22,14 @@ public class WindowTechnicalWork : CommonWindow
         if (isWindowOpen(pref))
             return;
 
-        GameObject windowLvlup = Base.AssetManager.getWindowPrefab(pref, Main.SystemWindowParent);
-        RectTransform rt = windowLvlup.GetComponent<RectTransform>();
+        GameObject windowObj = Base.AssetManager.getWindowPrefab(pref, Main.SystemWindowParent);
+        RectTransform rt = windowObj.GetComponent<RectTransform>();
         rt.localPosition = new Vector3(0, 0, 0);
         rt.localScale = new Vector3(1, 1, 1);
 
-        WindowTechnicalWork win = windowLvlup.GetComponent<WindowTechnicalWork>();
+        WindowTechnicalWork win = windowObj.GetComponent<WindowTechnicalWork>();
         win.name = pref;
-        win.addBack(windowLvlup);
+        win.addBack(windowObj);
         WindowsArray.Add(win);
 
         win.onShow();

@@ -21,13 +21,13 @@ public class WindowTutor1 : CommonWindow
     /// </summary>
     public static void show(System.Action callback = null, string pref = "WindowTutor1")
     {
-        GameObject windowLvlup = Base.AssetManager.getWindowPrefab(pref, Main.WindowParent);
-        RectTransform rt = windowLvlup.GetComponent<RectTransform>();
+        GameObject windowObj = Base.AssetManager.getWindowPrefab(pref, Main.WindowParent);
+        RectTransform rt = windowObj.GetComponent<RectTransform>();
         rt.localPosition = new Vector3(0, 1000, 0);
         rt.localScale = new Vector3(1, 1, 1);
 
-        WindowTutor1 win = windowLvlup.GetComponent<WindowTutor1>();
-        win.addBack(windowLvlup);
+        WindowTutor1 win = windowObj.GetComponent<WindowTutor1>();
+        win.addBack(windowObj);
         WindowsArray.Add(win);
 
         win.onShow(true);
