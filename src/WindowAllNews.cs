@@ -57,8 +57,8 @@ public class WindowAllNews : CommonWindow
             {
                 widget = pair.Value.widget;
             }
-            GameObject ball = Base.AssetManager.getPrefab("Objects/News" + widget, parent);
-            ShowNews showNews = ball.GetComponent<ShowNews>();
+            GameObject row = Base.AssetManager.getPrefab("Objects/News" + widget, parent);
+            ShowNews showNews = row.GetComponent<ShowNews>();
             showNews.init(pair.Value);
         }
     }

@@ -95,8 +95,7 @@ public class WindowEditNews : CommonWindow
 
         if (newsStatus != null)
         {
-            int df = AllTypes.initDropdown(AllTypes.NEWS_STATUS, newsStatus, _newsStatus);
-            newsStatus.value = df;
+            newsStatus.value = AllTypes.initDropdown(AllTypes.NEWS_STATUS, newsStatus, _newsStatus);
         }
 
         btnAddGroup.onClick.RemoveAllListeners();

@@ -221,13 +221,13 @@ public class WindowLoadApp : CommonWindow
 
     public void loadFileFromServer(string fromUrl, string savePath, Action callback)
     {
-        object[] array = new object[3]
+        object[] args = new object[3]
        {
             fromUrl,
             savePath,
             callback
        };
-        StartCoroutine("downLoadFromServer", array);
+        StartCoroutine("downLoadFromServer", args);
     }
 
     private IEnumerator downLoadFromServer(object[] parms)
@@ -294,8 +294,7 @@ public class WindowLoadApp : CommonWindow
     {
         var clazz = AndroidJNI.FindClass("android/os/Build$VERSION");
         var fieldID = AndroidJNI.GetStaticFieldID(clazz, "SDK_INT", "I");
-        var sdkLevel = AndroidJNI.GetStaticIntField(clazz, fieldID);
-        return sdkLevel;
+        return AndroidJNI.GetStaticIntField(clazz, fieldID);
     }
 
     bool installApp24(string apkPath)

@@ -121,17 +121,17 @@ public class WindowSelectDay : CommonWindow
         float a = 1f / hoursCnt;
         // The hour list is ordered top-down, so position 1 is hour 0. With hoursCnt 23, hour 5
         // gives (23-5)/23.
-        int val = Mathf.RoundToInt(hoursCnt) - curHour;
+        int step = Mathf.RoundToInt(hoursCnt) - curHour;
 
-        hours.verticalNormalizedPosition = val * a;
+        hours.verticalNormalizedPosition = step * a;
 
 
         a = 1f / minCnt;
         // Minutes move in 5-minute steps, and integer division drops the rest. For example, 37
         // becomes step 7, so the wheel shows 35.
-        val = Mathf.RoundToInt(minCnt) - curMin / 5;
+        step = Mathf.RoundToInt(minCnt) - curMin / 5;
 
-        mins.verticalNormalizedPosition = (val) * a;
+        mins.verticalNormalizedPosition = (step) * a;
 
     }
 
@@ -201,10 +201,10 @@ public class WindowSelectDay : CommonWindow
             // The scroll position is rounded to the nearest step, and the step is turned back into
             // an hour counted from the top. Example: with hoursCnt 23, position 0.5 gives step 12
             // and hour 11.
-            int val = Mathf.RoundToInt(hours.verticalNormalizedPosition / a);
-            curHour = Mathf.RoundToInt(hoursCnt) - val;
+            int step = Mathf.RoundToInt(hours.verticalNormalizedPosition / a);
+            curHour = Mathf.RoundToInt(hoursCnt) - step;
 
-            hours.verticalNormalizedPosition = (val) * a;
+            hours.verticalNormalizedPosition = (step) * a;
         }
     }
 
@@ -213,12 +213,12 @@ public class WindowSelectDay : CommonWindow
         if (Mathf.Abs(mins.velocity.y) < 2) {
 
             float a = 1f / minCnt;
-            int val = Mathf.RoundToInt(mins.verticalNormalizedPosition / a);
+            int step = Mathf.RoundToInt(mins.verticalNormalizedPosition / a);
             // Turns the snapped step back into minutes at 5 minutes per step. Example: with minCnt
             // 11, step 4 gives 35.
-            curMin = 5 * ( Mathf.RoundToInt(minCnt) - val );
+            curMin = 5 * ( Mathf.RoundToInt(minCnt) - step );
 
-            mins.verticalNormalizedPosition = (val) * a;
+            mins.verticalNormalizedPosition = (step) * a;
         }
     }
 

@@ -40,10 +40,10 @@ namespace Base
 				Debug.LogError("Prefab not found: " + path);
 				return null;
 			}
-			GameObject obj = Object.Instantiate(prefab, parent, worldPositionStays);
+			GameObject instance = Object.Instantiate(prefab, parent, worldPositionStays);
 			// Unity adds "(Clone)"; the name is kept so isWindowOpen and Find see the prefab name.
-			obj.name = prefab.name;
-			return obj;
+			instance.name = prefab.name;
+			return instance;
 		}
 	}
 }

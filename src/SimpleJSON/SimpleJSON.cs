@@ -187,7 +187,7 @@ namespace SimpleJSON
                 else
                     aSB.Append(" : ");
 
-                ((JSONNode)k.Value).WriteToStringBuilder(aSB, aIndent + aIndentInc, aIndentInc, aMode);
+                k.Value.WriteToStringBuilder(aSB, aIndent + aIndentInc, aIndentInc, aMode);
             }
             
             // The closing brace gets its own line at the parent's indent, which lines it up with

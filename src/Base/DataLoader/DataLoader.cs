@@ -20,7 +20,6 @@ namespace Base.DataLoader
 
 		protected RSG.IPromise<object> startLoad ()
 		{
-			var deff = new CSharpDeferred.Deferred ();
 			// Order matters: later steps read the login and Main.User state that the earlier steps
 			// set.
 			var res = CSharpDeferred.Deferred.Sequence
@@ -134,9 +133,9 @@ namespace Base.DataLoader
 				bool load = false;
 				// "1c_group" holds the last refresh time in Unix seconds. For example, 86400 gives
 				// 1970-01-02.
-				int g = Main.User.getIntPref("1c_group");
-				DateTime d = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-				d = d.AddSeconds((double)g);
+				int lastLoad = Main.User.getIntPref("1c_group");
+				DateTime lastLoadDate = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+				lastLoadDate = lastLoadDate.AddSeconds(lastLoad);
 
 				if(!BaseUtils.FileExists (Settings.allusersFile, true)){
 					load = true;
@@ -146,7 +145,7 @@ namespace Base.DataLoader
 				}
 				// Lists are refreshed from the server once per calendar day, or whenever either
 				// cache file is missing.
-				if(d.Date != DateTime.Today){
+				if(lastLoadDate.Date != DateTime.Today){
 					load = true;
 				}
 				if(load){
