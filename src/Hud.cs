@@ -559,26 +559,26 @@ public class Hud : MonoBehaviour {
 
 		if (curChatOpen.isVacancy() && curTypeRight == AllTypes.CHAT_PANEL_TASK) {
 			curTypeRight = AllTypes.CHAT_PANEL_TASK;
-			GameObject go43 = AssetManager.getPrefab("Panels/TaskVacancyPanel", RightPanel);
-			curTaskPanel = go43.GetComponent<ShowVacancyTaskPanel>();
+			GameObject go = AssetManager.getPrefab("Panels/TaskVacancyPanel", RightPanel);
+			curTaskPanel = go.GetComponent<ShowVacancyTaskPanel>();
 			if (curTaskPanel != null) {
 				curTaskPanel.show(curChatOpen);
 				switchPanel(true, true);
 			} 
-			go43.GetComponent<ShowVacancy>().init(curChatOpen);
+			go.GetComponent<ShowVacancy>().init(curChatOpen);
 
 		} else if (curChatOpen.isEvent()) {
 			curTypeRight = AllTypes.CHAT_PANEL_CONTENT;
 
-			GameObject go43 = AssetManager.getPrefab("Panels/ContentEventPanel", RightPanel);
-			curContentPanel = go43.GetComponent<ShowContentChatPanel>();
+			GameObject go = AssetManager.getPrefab("Panels/ContentEventPanel", RightPanel);
+			curContentPanel = go.GetComponent<ShowContentChatPanel>();
 			if (curContentPanel != null) {
 				curContentPanel.show( curChatOpen);
 				switchPanel(true, true);
 			}
 
-			go43 = AssetManager.getPrefab("Panels/TaskEventPanel", RightPanel);
-			curTaskPanel = go43.GetComponent<ShowTaskPanel>();
+			go = AssetManager.getPrefab("Panels/TaskEventPanel", RightPanel);
+			curTaskPanel = go.GetComponent<ShowTaskPanel>();
 			if (curTaskPanel != null) {
 				curTaskPanel.show( curChatOpen);
 				switchPanel(true, true);
@@ -586,8 +586,8 @@ public class Hud : MonoBehaviour {
 				
 		} else if (chat.notReaded || curTypeRight == AllTypes.CHAT_PANEL_MESS) {
 			curTypeRight = AllTypes.CHAT_PANEL_MESS;
-			GameObject go2 = AssetManager.getPrefab("Panels/MessPanel", RightPanel);
-			curMessPanel = go2.GetComponent<ShowMessPanel>();
+			GameObject go = AssetManager.getPrefab("Panels/MessPanel", RightPanel);
+			curMessPanel = go.GetComponent<ShowMessPanel>();
 			if (curMessPanel != null) {
 				curMessPanel.show( curChatOpen, showChat);
 				switchPanel(true, true);
@@ -605,8 +605,8 @@ public class Hud : MonoBehaviour {
 		} else if (curTypeRight == AllTypes.CHAT_PANEL_CONTENT) {
 			curTypeRight = AllTypes.CHAT_PANEL_CONTENT;
 			
-			GameObject go3 = AssetManager.getPrefab("Panels/ContentChatPanel", RightPanel);
-			curContentPanel = go3.GetComponent<ShowContentChatPanel>();
+			GameObject go = AssetManager.getPrefab("Panels/ContentChatPanel", RightPanel);
+			curContentPanel = go.GetComponent<ShowContentChatPanel>();
 			if (curContentPanel != null) {
 				curContentPanel.show( curChatOpen);
 				switchPanel(true, true);
@@ -898,33 +898,33 @@ public class Hud : MonoBehaviour {
 
 		// If the current type is not in the list, IndexOf gives -1. A left swipe then lands on
 		// mess, and a right swipe wraps to the last tab.
-		int temp = list.IndexOf(curTypeRight);
-		int last = temp;
+		int index = list.IndexOf(curTypeRight);
+		int last = index;
 
 		if (type == "swipe") {
 			// The drag offset from "anim" is reset before the switch, so the new tab starts
 			// unshifted.
 			ChatPanel.spacing = 0;
 			if (direction == "left") {
-				temp++;
-				if (temp >= list.Count) {
-					temp = 0;
+				index++;
+				if (index >= list.Count) {
+					index = 0;
 				}
 			} else if (direction == "right") {
-				temp--;
-				if (temp < 0) {
-					temp = list.Count - 1;
+				index--;
+				if (index < 0) {
+					index = list.Count - 1;
 				}
 			}
 
 
 			// With only one visible tab the index wraps back to itself, so nothing is reopened.
-			if (temp != last) {
-				if (list[temp] == "mess") {
+			if (index != last) {
+				if (list[index] == "mess") {
 					onMessClick();
-				} else if (list[temp] == "task") {
+				} else if (list[index] == "task") {
 					onTasksClick();
-				} else if (list[temp] == "content") {
+				} else if (list[index] == "content") {
 					onContentClick();
 				}
 			}

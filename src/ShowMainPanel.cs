@@ -279,7 +279,7 @@ public class ShowMainPanel : MonoBehaviour
             param.Add("showgroup", "1");
             param.Add("role", AllTypes.ROLE_STUDENT);
             param.Add("showall", "1");
-            WindowFindUser win = WindowFindUser.show(param, delegate (GlobalUser user)
+            WindowFindUser.show(param, delegate (GlobalUser user)
             {
                 GlobalUser.showInfo(user);
             });
@@ -420,18 +420,18 @@ public class ShowMainPanel : MonoBehaviour
 
             for (int cnt = 0; cnt < (int)Settings.localSett["sheddaycnt"]; cnt++)
             {
-                ShowSheduleDay data = AssetManager
+                ShowSheduleDay day = AssetManager
                                         .getPrefab("Objects/ShowSheduleMainDay", ParsScroll.content.transform)
                                         .GetComponent<ShowSheduleDay>();
 
-                SheduleDays.Add(data);
+                SheduleDays.Add(day);
             }
 
             for (int cnt = 0; cnt < (int)Settings.localSett["sheddaycnt"]; cnt++)
             {
-                ShowSheduleDay data = SheduleDays[cnt];
-                data.init(code, new DateTime(selectedDate.Year, selectedDate.Month, selectedDate.Day).AddDays(cnt), true, "Main", "dd.MM\ndddd");
-                data.setMinSize(100);
+                ShowSheduleDay day = SheduleDays[cnt];
+                day.init(code, new DateTime(selectedDate.Year, selectedDate.Month, selectedDate.Day).AddDays(cnt), true, "Main", "dd.MM\ndddd");
+                day.setMinSize(100);
             }
         }
     }

@@ -560,14 +560,14 @@ namespace Logic
         private void getcourse()
         {
             // Reads the shared instance's group, not this object's own field.
-            string[] tmp1 = Main.User.group.Split("-");
-            cource = tmp1[0];
+            string[] parts = Main.User.group.Split("-");
+            cource = parts[0];
         }
 
         public static string getCourse(string _course) {
 
-            string[] tmp1 = _course.Split("-");
-            return tmp1[0];
+            string[] parts = _course.Split("-");
+            return parts[0];
         }
 
         public void setPrefs()

@@ -347,9 +347,9 @@ namespace Logic
             }
         }
 
-        private object afterIframeInit(object obj)
+        private object afterIframeInit(object initObject)
         {            
-            JSONObject result = (JSONObject)obj;
+            JSONObject result = (JSONObject)initObject;
             dataLoader = new DataLoaderSocial(result);
             return null;
         }

@@ -191,14 +191,14 @@ namespace Logic {
                             }
 						}
                         if (data["sett"]["grtype"]["spec"] != null) {
-                            string[] mags = data["sett"]["grtype"]["spec"].Value.Split(',');
-                            foreach (string gr in mags) {
+                            string[] specs = data["sett"]["grtype"]["spec"].Value.Split(',');
+                            foreach (string gr in specs) {
                                 if (!Main.User.groupsType.ContainsKey(gr)) Main.User.groupsType.Add(gr, "s");
                             }
                         }
                         if (data["sett"]["grtype"]["asp"] != null) {
-                            string[] mags = data["sett"]["grtype"]["asp"].Value.Split(',');
-                            foreach (string gr in mags) {
+                            string[] asps = data["sett"]["grtype"]["asp"].Value.Split(',');
+                            foreach (string gr in asps) {
                                 if (!Main.User.groupsType.ContainsKey(gr)) Main.User.groupsType.Add(gr, "a");
                             }
                         }

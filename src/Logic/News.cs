@@ -34,9 +34,9 @@ namespace Logic {
 		}
         
         public void checkWindowPopup() {
-            string fav = Main.User.getStringPref("news");
-            if (fav == null) fav = "";
-            Dictionary<string, string> favorites = BaseUtils.ParseQueryString(fav);
+            string shownPref = Main.User.getStringPref("news");
+            if (shownPref == null) shownPref = "";
+            Dictionary<string, string> lastShown = BaseUtils.ParseQueryString(shownPref);
             bool isChange = false;
 
             foreach (var row in All) {
@@ -44,25 +44,25 @@ namespace Logic {
                 if (row.Value.popup <= 0) continue;
                 // Shown if never shown before or if popup hours have passed since the last show;
                 // popup 2 means 7200 seconds.
-                if (!favorites.ContainsKey(row.Value.id) || BaseUtils.toInt(favorites[row.Value.id]) + row.Value.popup*3600 < User.getTimeNow()) {
+                if (!lastShown.ContainsKey(row.Value.id) || BaseUtils.toInt(lastShown[row.Value.id]) + row.Value.popup*3600 < User.getTimeNow()) {
                     WindowShowNews.show(row.Value);
                     isChange = true;
 
                     // Stores the show time so the next popup waits a full interval.
-                    if (!favorites.ContainsKey(row.Value.id)) favorites.Add(row.Value.id, User.getTimeNow().ToString());
-                    else favorites[row.Value.id] = User.getTimeNow().ToString();
+                    if (!lastShown.ContainsKey(row.Value.id)) lastShown.Add(row.Value.id, User.getTimeNow().ToString());
+                    else lastShown[row.Value.id] = User.getTimeNow().ToString();
 				}
             }
 
             // Drops timestamps for news no longer loaded, and saves whenever anything changed.
-            Dictionary<string, string> newFav = new Dictionary<string, string>();
-            foreach (var row in favorites) {
-                if (All.ContainsKey(row.Key)) newFav.Add(row.Key, row.Value);
+            Dictionary<string, string> keptShown = new Dictionary<string, string>();
+            foreach (var row in lastShown) {
+                if (All.ContainsKey(row.Key)) keptShown.Add(row.Key, row.Value);
                 else isChange = true;
             }
 
             if (isChange) {
-                Main.User.setPref("news", BaseUtils.GetQueryString("", newFav));
+                Main.User.setPref("news", BaseUtils.GetQueryString("", keptShown));
             }
         }
     }
