@@ -128,7 +128,7 @@ namespace Logic
             { BALL_TK4,1.0f },
             { BALL_PK1,3.0f },
             { BALL_PK2,3.0f },
-            { "Exam", 6.0f },
+            { BALL_Exam, 6.0f },
         };
 
         //Список пар для приза и ввод

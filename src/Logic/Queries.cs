@@ -524,12 +524,12 @@ namespace Logic
 		// Обновляем настройки новостей
 		public static void editNews (Dictionary<string, string> pars, Action<JSONNode> complete, Action<string> error)
 		{
-			string stringParChat = BaseUtils.DictionaryToJson(pars).ToString();
+			string stringPars = BaseUtils.DictionaryToJson(pars).ToString();
 			Dictionary<string, string> urlPars = new Dictionary<string, string> {
 				{ "action", "editnews" },
 			};
 			Dictionary<string, string> headPars = new Dictionary<string, string> {
-				{ "params", stringParChat },
+				{ "params", stringPars },
 			};
 			if (error == null)
 				error = QueryError;
@@ -556,12 +556,12 @@ namespace Logic
 		// Обновляем событие в календаре
 		public static void editCalendar (Dictionary<string, string> pars, Action<JSONNode> complete, Action<string> error)
 		{
-			string stringParChat = BaseUtils.DictionaryToJson(pars).ToString();
+			string stringPars = BaseUtils.DictionaryToJson(pars).ToString();
 			Dictionary<string, string> urlPars = new Dictionary<string, string> {
 				{ "action", "editcalendar" },
 			};
 			Dictionary<string, string> headPars = new Dictionary<string, string> {
-				{ "params", stringParChat },
+				{ "params", stringPars },
 			};
 			if (error == null)
 				error = QueryError;
@@ -1194,12 +1194,12 @@ namespace Logic
 
 		public static void editTask (Dictionary<string, string> pars, Action<JSONNode> complete, Action<string> error)
 		{
-			string stringParChat = BaseUtils.DictionaryToJson(pars).ToString();
+			string stringPars = BaseUtils.DictionaryToJson(pars).ToString();
 			Dictionary<string, string> urlPars = new Dictionary<string, string> {
 				{ "action", "edittask" },
 			};
 			Dictionary<string, string> headPars = new Dictionary<string, string> {
-				{ "params", stringParChat },
+				{ "params", stringPars },
 			};
 			if (error == null)
 				error = QueryError;
@@ -1736,7 +1736,7 @@ namespace Logic
 
 		// Взять сообщение о призах
 
-		public static void getPrize (string m, int num, Action<JSONNode> complete, Action<string> error)
+		public static void getPrize (string prize, int num, Action<JSONNode> complete, Action<string> error)
 		{
 			Dictionary<string, string> urlPars = new Dictionary<string, string> 
 			{
@@ -1745,7 +1745,7 @@ namespace Logic
 			};
 			Dictionary<string, string> headpars = new Dictionary<string, string> 
 			{
-				{ "prize", m },
+				{ "prize", prize },
 			};
 
 			if (error == null)
