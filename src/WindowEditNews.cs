@@ -60,11 +60,8 @@ public class WindowEditNews : CommonWindow
             btnAddImage.onClick.AddListener(
                                             () =>
                                             {
-                                                string path = "";
-                                                string idf = newsData.id;
-                                                string folder = "news";
                                                 List<string> filter = new List<string> { "jpg", "png" };
-                                                Queries.selectFile(path, idf, folder, null, filter);
+                                                Queries.selectFile("", newsData.id, "news", null, filter);
                                                 // The cached image for this id is dropped so the
                                                 // next load gets the new file.
                                                 ImageStreaming.clearCache(Queries.getMediaUrl("", "content", "news", newsData.id));
