@@ -1,5 +1,5 @@
 // Part of the backend stand-in (see Backend.cs).
-// Accounts (jobs A2-A9, A12, A13): register, log in, info and the poll, password recovery, deleting an
+// Accounts: register, log in, info and the poll, password recovery, deleting an
 // account, linking to 1C, device authorisation, the app's error logs, the user lists.
 using System;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Part of the backend stand-in (see Backend.cs).
-// News and portals (jobs B2-B4): the news table in the info reply and the poll (m_news), an admin's edits of
+// News and portals: the news table in the info reply and the poll (m_news), an admin's edits of
 // news (editnews) and their pictures (uploadcontent of type news), and the sign-in to the Impulse portal (getimpulse).
 using System.Linq;
 using System.Text.Json.Nodes;

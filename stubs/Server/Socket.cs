@@ -1,4 +1,4 @@
-// Stand-in for the chat socket server that the socket test client (src/Client/Client.cs, job L5) signs in
+// Stand-in for the chat socket server that the socket test client (src/Client/Client.cs) signs in
 // to: a TcpListener on 127.0.0.1 (port 9000, or the Server's --socket option). A client signs in with JSON
 // {"username", "key"}: one with a name is answered {"status": "authorized"} and from then on gets each line
 // typed on the Server's console; one without is answered {"status": "unauthorized"} and let go.

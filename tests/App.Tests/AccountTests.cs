@@ -5,7 +5,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // Accounts (jobs A2-A9, A12): register, log in, restore, recover, settings, 1C, tutorial, device, poll.
+    // Accounts: register, log in, restore, recover, settings, 1C, tutorial, device, poll.
     public class AccountTests
     {
         static string mailedPassword(AppRun app) { return Regex.Match(app.mails.Last(), "password is (\\S+)").Groups[1].Value; }

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // The SimpleJSON rules every job rests on: server replies are parsed, read by key (a missing
+    // The SimpleJSON rules the app rests on: server replies are parsed, read by key (a missing
     // key reads as null and converts to the type's default) and written back as compact text.
     public class JsonTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // News and portals (jobs B2-B4).
+    // News and portals.
     public class NewsTests
     {
         static readonly HttpClient http = new HttpClient();

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // The pickers (job L4): a stock picture (WindowGetImage), a date (WindowSelectDay) and groups (WindowChatGroups),
+    // The pickers: a stock picture (WindowGetImage), a date (WindowSelectDay) and groups (WindowChatGroups),
     // each opened by the window that asks for it.
     public class PickersTests
     {

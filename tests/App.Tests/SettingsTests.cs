@@ -10,7 +10,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // Settings (job L3) and the socket test client (L5).
+    // Settings and the socket test client.
     public class SettingsTests
     {
         // A personal message from the teacher to the student.

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // Start, update, offline and error reporting (jobs A1, A10, A11, A13).
+    // Start, update, offline and error reporting.
     public class StartTests
     {
         [Fact]
