@@ -52,7 +52,7 @@ namespace Server
         /// <summary>Where the Server prints what the real service would mail or send (its console).</summary>
         public Action<string> print = Console.WriteLine;
         /// <summary>Technical works: every request is answered 503.</summary>
-        public bool works;
+        public bool technicalWorks;
         /// <summary>Actions answered with an error, as when the service behind them is down.</summary>
         public readonly HashSet<string> failing = new HashSet<string>();
 
@@ -93,7 +93,7 @@ namespace Server
             try
             {
                 var path = Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath.TrimStart('/'));
-                if (works) { res.StatusCode = 503; send(res, Encoding.UTF8.GetBytes("technical works")); return; }
+                if (technicalWorks) { res.StatusCode = 503; send(res, Encoding.UTF8.GetBytes("technical works")); return; }
                 if (path == "api") { var reply = api(ctx.Request, res); if (reply != null) answer(res, reply); }
                 else if (path.StartsWith("files/") && db.files.TryGetValue(path.Substring(6), out var bytes)) send(res, bytes);
                 else if (path == "data/data.json") send(res, Encoding.UTF8.GetBytes(db.config.ToJsonString()));

@@ -105,10 +105,10 @@ namespace App.Tests
                 app.see("WindowInfoAlert/text \"Неверный код\"");
                 app.act("click WindowInfoAlert/btn_ok");
                 // The server is closed for a moment when the right code is sent: the code is kept for the next try.
-                app.server.works = true;
+                app.server.technicalWorks = true;
                 enter(app, "777");
                 app.see("WindowTechnicalWork/btn_ok");
-                app.server.works = false;
+                app.server.technicalWorks = false;
                 app.acts("click WindowTechnicalWork/btn_ok", "click VictorinaItem/btnEnter");
                 answerAll(app, "Лондон");
                 string btn(string text) { var l = app.see("/text \"" + text + "\"").Split('\n').First(x => x.Contains("/text \"" + text + "\"")); return "click " + l.Substring(0, l.IndexOf("/text ")) + "/btn"; }

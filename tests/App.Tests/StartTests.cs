@@ -48,10 +48,10 @@ namespace App.Tests
                 app.db.config["verwin"] = Settings.version + 1;
                 app.start();
                 app.see("WindowLoadApp/btn_ok [button]");
-                app.server.works = true;
+                app.server.technicalWorks = true;
                 app.act("click WindowLoadApp/btn_ok");
                 app.see("WindowLoadApp/InputDebug [input] \"Ошибка загрузки файла\"");
-                app.server.works = false;
+                app.server.technicalWorks = false;
                 app.act("click WindowLoadApp/btn_ok");
                 Assert.True(app.until(() => File.Exists(unpacked)), app.show());
                 app.see("WindowLoadApp/InputDebug [input] \"Распаковка файла\"");
@@ -89,7 +89,7 @@ namespace App.Tests
             using (var app = new AppRun())
             {
                 app.login("student@college.test", "student1");
-                app.server.works = true;
+                app.server.technicalWorks = true;
                 app.see("WindowTechnicalWork/btnCache [button]", 20);
             }
         }
