@@ -1,5 +1,5 @@
 // Part of the backend stand-in (see Backend.cs).
-// The market (jobs J1-J6): the offers (table "market", sent as m_market), the items users bought with
+// The market: the offers (table "market", sent as m_market), the items users bought with
 // coins (table "items", sent as m_items: each with the code the customer shows), the seller's figures,
 // the editor of offers and their pictures, and the seller's redeeming of a code.
 using System;

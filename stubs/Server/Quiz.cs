@@ -1,5 +1,5 @@
 // Part of the backend stand-in (see Backend.cs).
-// Quizzes (jobs I1-I4, the quiz of a test task E6): the quizzes a user may see and their sessions on the
+// Quizzes (also the quiz of a test task): the quizzes a user may see and their sessions on the
 // calendar, taking a quiz one question at a time (with the session's code, or from a task), the result,
 // the leaderboard, and editing quizzes, sessions, the pictures of quizzes and questions (uploadcontent, kept in
 // "media" for getmedia) and uploading questions from xlsx.

@@ -1,5 +1,5 @@
 // Part of the backend stand-in (see Backend.cs).
-// Users, prizes and profile (jobs K1-K5): a user's profile (infouser) and rating (ratinguser, ratingget), the
+// Users, prizes and profile: a user's profile (infouser) and rating (ratinguser, ratingget), the
 // changes of one's profile and an admin's change of a role (upduser), the prizes a teacher sends to a student from
 // his free stars and pulsiki (addprizedrop, table "prizedrop", sent as m_prize_drop) and the student's claim of
 // them (getprizedrop), the daily bonus, the top by coins (top) and the monthly top prizes (tophistory).

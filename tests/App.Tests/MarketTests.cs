@@ -9,7 +9,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // The market (jobs J1-J6): browse, buy, a bought code, the seller's figures, the editor, redeeming codes.
+    // The market: browse, buy, a bought code, the seller's figures, the editor, redeeming codes.
     // The seed's offers: 1 "Премиум на 30 дней" (100 coins, the admin's), 2 "Кофе" (20 coins, its code lives
     // 60 s) and 3 "Обед" (50 coins), both seller@'s.
     public class MarketTests

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // Quizzes (jobs I1-I4): the list, taking a quiz with its code, the result and the leaderboard, administering.
+    // Quizzes: the list, taking a quiz with its code, the result and the leaderboard, administering.
     public class QuizTests
     {
         // A quiz of the admin's (and uid2's) with a session and three questions, the second with 30 seconds to answer.

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // Users, prizes and profile (jobs K1-K5): find a user, the profile, rating and roles, prizes and the daily
+    // Users, prizes and profile: find a user, the profile, rating and roles, prizes and the daily
     // bonus, the top and its monthly prizes, one's own profile.
     public class UsersTests
     {
