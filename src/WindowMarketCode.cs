@@ -24,16 +24,16 @@ public class WindowMarketCode : CommonWindow {
         if (isWindowOpen(pref)) {
             return;
         }
-        var gameObject = AssetManager.getWindowPrefab(pref, Main.WindowParent);
-        var component = gameObject.GetComponent<RectTransform>();
-        component.localPosition = new Vector3(0f, 0f, 0f);
-        component.localScale = new Vector3(1f, 1f, 1f);
-        var component2 = gameObject.GetComponent<WindowMarketCode>();
-        component2.name = pref;
-        component2.addBack(gameObject);
-        component2.close_callback = _close;
-        WindowsArray.Add(component2);
-        component2.onShow(animate: false);
+        var go = AssetManager.getWindowPrefab(pref, Main.WindowParent);
+        var rect = go.GetComponent<RectTransform>();
+        rect.localPosition = new Vector3(0f, 0f, 0f);
+        rect.localScale = new Vector3(1f, 1f, 1f);
+        var win = go.GetComponent<WindowMarketCode>();
+        win.name = pref;
+        win.addBack(go);
+        win.close_callback = _close;
+        WindowsArray.Add(win);
+        win.onShow(animate: false);
     }
 
     public override void init() {
@@ -68,8 +68,8 @@ public class WindowMarketCode : CommonWindow {
                     mess.text = data["code"];
                     // code_id picks the local item whose header and text are shown; an unknown id
                     // leaves them as they were.
-                    int num = data["code_id"];
-                    var marketItem = Main.User.items.getItem(num);
+                    int itemId = data["code_id"];
+                    var marketItem = Main.User.items.getItem(itemId);
 
                     if (marketItem != null) {
                         item_header.text = marketItem.header;

@@ -61,16 +61,16 @@ public class WindowMarketSeller : CommonWindow {
         if (isWindowOpen(pref)) {
             return;
         }
-        var gameObject = AssetManager.getWindowPrefab(pref, Main.WindowParent);
-        var component = gameObject.GetComponent<RectTransform>();
-        component.localPosition = new Vector3(0f, 0f, 0f);
-        component.localScale = new Vector3(1f, 1f, 1f);
-        var component2 = gameObject.GetComponent<WindowMarketSeller>();
-        component2.name = pref;
-        component2.addBack(gameObject);
-        component2.close_callback = _close;
-        WindowsArray.Add(component2);
-        component2.onShow(animate: false);
+        var go = AssetManager.getWindowPrefab(pref, Main.WindowParent);
+        var rect = go.GetComponent<RectTransform>();
+        rect.localPosition = new Vector3(0f, 0f, 0f);
+        rect.localScale = new Vector3(1f, 1f, 1f);
+        var win = go.GetComponent<WindowMarketSeller>();
+        win.name = pref;
+        win.addBack(go);
+        win.close_callback = _close;
+        WindowsArray.Add(win);
+        win.onShow(animate: false);
     }
 
     public override void init() {
@@ -112,12 +112,12 @@ public class WindowMarketSeller : CommonWindow {
             listContent.gameObject.SetActive(value: true);
             statsContent.gameObject.SetActive(value: false);
 
-            foreach (var item2 in market) {
+            foreach (var marketEntry in market) {
                 // Admins see every item, other users only the ones where they are the seller.
-                if (Main.User.isAdmin || Main.User.id == item2.Value.seller) {
+                if (Main.User.isAdmin || Main.User.id == marketEntry.Value.seller) {
                     AssetManager.getPrefab("Objects/MarketItem", listContent.content.transform)
                         .GetComponent<ShowMarketItem>()
-                        .init(item2.Value, buyEnabled: false, refresh);
+                        .init(marketEntry.Value, buyEnabled: false, refresh);
                 }
             }
         }
@@ -155,27 +155,27 @@ public class WindowMarketSeller : CommonWindow {
 
                 if (data != null) {
                     if (data[Model.MARKET_SELLER] != null) {
-                        string arg = ITEM_SELLER;
+                        string status = ITEM_SELLER;
 
-                        foreach (var item5 in data[Model.MARKET_SELLER]) {
+                        foreach (var onSaleEntry in data[Model.MARKET_SELLER]) {
                             // Entries with an empty key are skipped, since they carry no item id.
-                            if (item5.Key != "") {
-                                int num = BaseUtils.toInt(item5.Key);
+                            if (onSaleEntry.Key != "") {
+                                int itemId = BaseUtils.toInt(onSaleEntry.Key);
                                 // The key joins status and id, so one item id can have a separate
                                 // entry for each status, e.g. "продано12" and "в продаже12".
-                                string key = ITEM_SELLER + num;
+                                string key = ITEM_SELLER + itemId;
 
                                 // A repeated id within one status overwrites the earlier entry
                                 // instead of adding a second one.
                                 if (itemSeller.ContainsKey(key)) {
-                                    itemSeller[key].id = num;
-                                    itemSeller[key].type = arg;
-                                    itemSeller[key].cnt = item5.Value["sum"];
+                                    itemSeller[key].id = itemId;
+                                    itemSeller[key].type = status;
+                                    itemSeller[key].cnt = onSaleEntry.Value["sum"];
                                 } else {
                                     itemSeller.Add(key, new sellerStats {
-                                        id = num,
-                                        type = arg,
-                                        cnt = item5.Value["sum"]
+                                        id = itemId,
+                                        type = status,
+                                        cnt = onSaleEntry.Value["sum"]
                                     });
                                 }
                             }
@@ -183,22 +183,22 @@ public class WindowMarketSeller : CommonWindow {
                     }
 
                     if (data["m_selled"] != null) {
-                        string arg = ITEM_SELLED;
+                        string status = ITEM_SELLED;
 
-                        foreach (var item6 in data["m_selled"]) {
-                            if (item6.Key != "") {
-                                int num2 = BaseUtils.toInt(item6.Key);
-                                string key2 = ITEM_SELLED + num2;
+                        foreach (var soldEntry in data["m_selled"]) {
+                            if (soldEntry.Key != "") {
+                                int itemId = BaseUtils.toInt(soldEntry.Key);
+                                string key = ITEM_SELLED + itemId;
 
-                                if (itemSeller.ContainsKey(key2)) {
-                                    itemSeller[key2].id = num2;
-                                    itemSeller[key2].type = arg;
-                                    itemSeller[key2].cnt = item6.Value["sum"];
+                                if (itemSeller.ContainsKey(key)) {
+                                    itemSeller[key].id = itemId;
+                                    itemSeller[key].type = status;
+                                    itemSeller[key].cnt = soldEntry.Value["sum"];
                                 } else {
-                                    itemSeller.Add(key2, new sellerStats {
-                                        id = num2,
-                                        type = arg,
-                                        cnt = item6.Value["sum"]
+                                    itemSeller.Add(key, new sellerStats {
+                                        id = itemId,
+                                        type = status,
+                                        cnt = soldEntry.Value["sum"]
                                     });
                                 }
                             }
@@ -206,22 +206,22 @@ public class WindowMarketSeller : CommonWindow {
                     }
 
                     if (data["m_seltime"] != null) {
-                        string arg = ITEM_SELTIME;
+                        string status = ITEM_SELTIME;
 
-                        foreach (var item7 in data["m_seltime"]) {
-                            if (item7.Key != "") {
-                                int num3 = BaseUtils.toInt(item7.Key);
-                                string key3 = ITEM_SELTIME + num3;
+                        foreach (var expiredEntry in data["m_seltime"]) {
+                            if (expiredEntry.Key != "") {
+                                int itemId = BaseUtils.toInt(expiredEntry.Key);
+                                string key = ITEM_SELTIME + itemId;
 
-                                if (itemSeller.ContainsKey(key3)) {
-                                    itemSeller[key3].id = num3;
-                                    itemSeller[key3].type = arg;
-                                    itemSeller[key3].cnt = item7.Value["sum"];
+                                if (itemSeller.ContainsKey(key)) {
+                                    itemSeller[key].id = itemId;
+                                    itemSeller[key].type = status;
+                                    itemSeller[key].cnt = expiredEntry.Value["sum"];
                                 } else {
-                                    itemSeller.Add(key3, new sellerStats {
-                                        id = num3,
-                                        type = arg,
-                                        cnt = item7.Value["sum"]
+                                    itemSeller.Add(key, new sellerStats {
+                                        id = itemId,
+                                        type = status,
+                                        cnt = expiredEntry.Value["sum"]
                                     });
                                 }
                             }
