@@ -77,11 +77,11 @@ public class WindowUserSett : CommonWindow
 	public static void show(Action callback = null, string pref = "WindowUserSett")
 	{
 		GameObject windowPrefab = AssetManager.getWindowPrefab(pref, Main.WindowParent);
-		RectTransform component = windowPrefab.GetComponent<RectTransform>();
+		RectTransform rect = windowPrefab.GetComponent<RectTransform>();
 		// Starts 1000 units above centre, presumably for onShow to move it in; the quiz window
 		// instead starts at the origin.
-		component.localPosition = new Vector3(0f, 1000f, 0f);
-		component.localScale = new Vector3(1f, 1f, 1f);
+		rect.localPosition = new Vector3(0f, 1000f, 0f);
+		rect.localScale = new Vector3(1f, 1f, 1f);
 		WindowUserSett windowUserSett = windowPrefab.GetComponent<WindowUserSett>();
 		windowUserSett.addBack(windowPrefab);
 		CommonWindow.WindowsArray.Add(windowUserSett);
@@ -190,14 +190,14 @@ public class WindowUserSett : CommonWindow
 				{
 					Media.onSend(path, "photo", Main.User.id.ToString(), delegate(string mediaId)
 					{
-						Dictionary<string, string> dictionary = new Dictionary<string, string>();
-						dictionary.Add("id", Main.User.id.ToString());
-						dictionary.Add("photo", mediaId);
+						Dictionary<string, string> args = new Dictionary<string, string>();
+						args.Add("id", Main.User.id.ToString());
+						args.Add("photo", mediaId);
 						// The new id is set locally before the profile update returns, so the
 						// cache clear below targets the new URL.
 						Main.User.photo = mediaId;
 						ImageStreaming.clearCache(Queries.getMediaUrl(Main.User.photo, "media", "photo", Main.User.id.ToString()));
-						Queries.UserUpd(dictionary, delegate(JSONNode data)
+						Queries.UserUpd(args, delegate(JSONNode data)
 						{
 							Main.User.update(data);
 							btnSelectIcon.interactable = true;
@@ -303,9 +303,8 @@ public class WindowUserSett : CommonWindow
 		}
 		else
 		{
-			TMP_Text tMP_Text = text1C;
 			// Role, 1C login and group appear on separate lines, e.g. "role<br>login<br>group".
-			tMP_Text.text = tMP_Text.text + "<br>" + Main.User.login1C + "<br>" + AllTypes.getGroupText(Main.User.group, Main.User.subgroup);
+			text1C.text = text1C.text + "<br>" + Main.User.login1C + "<br>" + AllTypes.getGroupText(Main.User.group, Main.User.subgroup);
 		}
 		text1C.text = Translate.getText("<b>Статус:</b><br>") + text1C.text;
 		textStatus.text = Translate.getText("пользователь #") + Main.User.id;
@@ -342,9 +341,9 @@ public class WindowUserSett : CommonWindow
 			onClose();
 			return;
 		}
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add("id", Main.User.id.ToString());
-		dictionary.Add("name", username.text);
+		Dictionary<string, string> args = new Dictionary<string, string>();
+		args.Add("id", Main.User.id.ToString());
+		args.Add("name", username.text);
 		if (Main.User.isEmployer)
 		{
 			Main.User.setDataKey("org", organization.text);
@@ -352,13 +351,13 @@ public class WindowUserSett : CommonWindow
 			Main.User.setDataKey("cont", orgContact.text);
 			// The data field is sent only when serialising it gives something different from the
 			// stored string, so unchanged employer info is not sent.
-			string text = Main.User.dataJSON.ToString();
-			if (Main.User.dataStr != text)
+			string newData = Main.User.dataJSON.ToString();
+			if (Main.User.dataStr != newData)
 			{
-				dictionary.Add("data", text);
+				args.Add("data", newData);
 			}
 		}
-		Queries.UserUpd(dictionary, delegate(JSONNode data)
+		Queries.UserUpd(args, delegate(JSONNode data)
 		{
 			Main.User.update(data);
 			Refresh();

@@ -57,17 +57,17 @@ public class WindowVictorina : CommonWindow
 	/// </summary>
 	public static WindowVictorina show(ChatTask _task = null, Action callback = null)
 	{
-		string text = "WindowVictorina";
-		if (CommonWindow.isWindowOpen(text))
+		string windowName = "WindowVictorina";
+		if (CommonWindow.isWindowOpen(windowName))
 		{
 			return null;
 		}
-		GameObject windowPrefab = AssetManager.getWindowPrefab(text, Main.WindowParent);
-		RectTransform component = windowPrefab.GetComponent<RectTransform>();
-		component.localPosition = new Vector3(0f, 0f, 0f);
-		component.localScale = new Vector3(1f, 1f, 1f);
+		GameObject windowPrefab = AssetManager.getWindowPrefab(windowName, Main.WindowParent);
+		RectTransform rect = windowPrefab.GetComponent<RectTransform>();
+		rect.localPosition = new Vector3(0f, 0f, 0f);
+		rect.localScale = new Vector3(1f, 1f, 1f);
 		WindowVictorina windowVictorina = windowPrefab.GetComponent<WindowVictorina>();
-		windowVictorina.name = text;
+		windowVictorina.name = windowName;
 		windowVictorina.victTask = _task;
 		windowVictorina.addBack(windowPrefab);
 		CommonWindow.WindowsArray.Add(windowVictorina);
@@ -142,10 +142,10 @@ public class WindowVictorina : CommonWindow
 		int result = 0;
 		if (data != null && data[Model.VICTORINA_ANSWER] != null)
 		{
-			JSONNode jSONNode = data[Model.VICTORINA_ANSWER];
-			if (jSONNode != null)
+			JSONNode answerList = data[Model.VICTORINA_ANSWER];
+			if (answerList != null)
 			{
-				foreach (KeyValuePair<string, JSONNode> item in jSONNode)
+				foreach (KeyValuePair<string, JSONNode> item in answerList)
 				{
 					if (!(item.Key == ""))
 					{
@@ -180,12 +180,12 @@ public class WindowVictorina : CommonWindow
 		{
 			return;
 		}
-		JSONNode jSONNode = data[Model.VICTORINA_QUESTIONS];
-		if (jSONNode == null)
+		JSONNode questionList = data[Model.VICTORINA_QUESTIONS];
+		if (questionList == null)
 		{
 			return;
 		}
-		foreach (KeyValuePair<string, JSONNode> item in jSONNode)
+		foreach (KeyValuePair<string, JSONNode> item in questionList)
 		{
 			if (!(item.Key == "") && item.Value != null)
 			{
