@@ -63,10 +63,9 @@ namespace Logic
                 string course = "";
                 string group = "";
                 string subgroup = "";
-                var data = groupData;
-                if (data!=null && data["Курсы"] != null)
+                if (groupData!=null && groupData["Курсы"] != null)
                 {
-                    foreach (KeyValuePair<string, JSONNode> item in data["Курсы"])
+                    foreach (KeyValuePair<string, JSONNode> item in groupData["Курсы"])
                     {
                         if (item.Value["Курс"] != null)
                         {

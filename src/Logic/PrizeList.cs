@@ -21,7 +21,7 @@ namespace Logic
         {
             if (data != null && data[Model.PRIZE_TABLE] != null)
             {
-                foreach (KeyValuePair<string, JSONNode> node in (JSONNode)(data[Model.PRIZE_TABLE]))
+                foreach (KeyValuePair<string, JSONNode> node in data[Model.PRIZE_TABLE])
                 {
                     // A bad entry is logged and skipped so the rest of the table still loads.
                     try
@@ -32,14 +32,14 @@ namespace Logic
                             // Prizes are keyed by their "prize" field, not by the table key, so an
                             // entry with an existing "prize" value updates that record instead of
                             // adding a second one.
-                            string tid = node.Value["prize"];
-                            if (this.list.ContainsKey(tid))
+                            string prizeKey = node.Value["prize"];
+                            if (this.list.ContainsKey(prizeKey))
                             {
-                                this.list[tid].update(node.Value);
+                                this.list[prizeKey].update(node.Value);
                             }
                             else
                             {
-                                this.list.Add(tid, new Assets.Scripts.Logic.UserPrize(node.Value));
+                                this.list.Add(prizeKey, new Assets.Scripts.Logic.UserPrize(node.Value));
                             }
                         }
                     }
@@ -53,7 +53,7 @@ namespace Logic
             }
             if (data != null && data[Model.PRIZE_DROP_TABLE] != null)
             {
-                foreach (KeyValuePair<string, JSONNode> node in (JSONNode)(data[Model.PRIZE_DROP_TABLE]))
+                foreach (KeyValuePair<string, JSONNode> node in data[Model.PRIZE_DROP_TABLE])
                 {
                     try
                     {
@@ -109,10 +109,10 @@ namespace Logic
         /// </summary>
         public Assets.Scripts.Logic.UserPrize getPrize(string name)
         {
-            string tid = getKeyPrize(name);
-            if (list.ContainsKey(tid))
+            string prizeKey = getKeyPrize(name);
+            if (list.ContainsKey(prizeKey))
             {
-                return list[tid];
+                return list[prizeKey];
             }
             return null;
         }
@@ -126,7 +126,7 @@ namespace Logic
             var result = new Dictionary<int, Assets.Scripts.Logic.UserPrizeDrop>();
             if (data != null && data[Model.PRIZE_USER] != null)
             {
-                foreach (KeyValuePair<string, JSONNode> node in (JSONNode)(data[Model.PRIZE_USER]))
+                foreach (KeyValuePair<string, JSONNode> node in data[Model.PRIZE_USER])
                 {
                     try
                     {
@@ -142,8 +142,7 @@ namespace Logic
                             }
                             else
                             {
-                                var item = new Assets.Scripts.Logic.UserPrizeDrop(node.Value);
-                                result.Add(id, item);
+                                result.Add(id, new Assets.Scripts.Logic.UserPrizeDrop(node.Value));
                             }
                         }
                     }

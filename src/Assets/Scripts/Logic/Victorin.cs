@@ -144,14 +144,14 @@ namespace Assets.Scripts.Logic
                     {
                         if (item.Key != "")
                         {
-                            VictCalendar newvict = new VictCalendar(item.Value);
-                            if (this.calendar.ContainsKey(newvict.id))
+                            VictCalendar newCalendar = new VictCalendar(item.Value);
+                            if (this.calendar.ContainsKey(newCalendar.id))
                             {
-                                this.calendar[newvict.id].update(item.Value);
+                                this.calendar[newCalendar.id].update(item.Value);
                             }
                             else
                             {
-                                this.calendar.Add(newvict.id, newvict);
+                                this.calendar.Add(newCalendar.id, newCalendar);
                             }
                         }
                     }
