@@ -24,18 +24,18 @@ public class WindowGetPrize : CommonWindow {
 			pref = "WindowGetPrizeTop";
 		GameObject      go           = AssetManager.getWindowPrefab(pref, Main.WindowParent, true);
 		RectTransform   rTransform   = go.GetComponent<RectTransform>();
-		WindowGetPrize winGetAchieve = go.GetComponent<WindowGetPrize>();
+		WindowGetPrize winGetPrize   = go.GetComponent<WindowGetPrize>();
 
 		rTransform.localPosition = new Vector3(0, 1000, 0);
 		rTransform.localScale    = new Vector3(1, 1, 1);
-		winGetAchieve.name       = pref;
+		winGetPrize.name         = pref;
 
-		winGetAchieve.addBack(go);
+		winGetPrize.addBack(go);
 
-		winGetAchieve.prize = _prize;
+		winGetPrize.prize = _prize;
 
-		WindowsArray.Add(winGetAchieve);
-		winGetAchieve.onShow(true);
+		WindowsArray.Add(winGetPrize);
+		winGetPrize.onShow(true);
 	}
 
 	public override void init() {

@@ -65,9 +65,9 @@ public class WindowGetUser : CommonWindow {
 			// The list leaves out the current user, anyone already in the chat, and users already
 			// listed. listUser is kept between refreshes, so a refresh only adds the new users.
 			if (usr.Value.id != Main.User.id && !chatData.Users.ContainsKey(usr.Value.id) && !listUser.ContainsKey(usr.Value.id)) {
-				ShowUser param = AssetManager.getPrefab("Objects/GlobalUserAdd", userScroll.transform).GetComponent<ShowUser>();
-				param.init(usr.Value, onOk);
-				listUser.Add(usr.Value.id, param);
+				ShowUser userRow = AssetManager.getPrefab("Objects/GlobalUserAdd", userScroll.transform).GetComponent<ShowUser>();
+				userRow.init(usr.Value, onOk);
+				listUser.Add(usr.Value.id, userRow);
 			}
 		}
 	}

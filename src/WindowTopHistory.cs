@@ -40,13 +40,13 @@ public class WindowTopHistory : CommonWindow
         if (isWindowOpen(pref))
             return null;
 
-        GameObject windowLvlup = Base.AssetManager.getWindowPrefab("WindowTopHistory", Main.WindowParent);
-        RectTransform rt = windowLvlup.GetComponent<RectTransform>();
+        GameObject windowObj = Base.AssetManager.getWindowPrefab("WindowTopHistory", Main.WindowParent);
+        RectTransform rt = windowObj.GetComponent<RectTransform>();
         rt.localPosition = new Vector3(0, 1000, 0);
         rt.localScale = new Vector3(1, 1, 1);
 
-        WindowTopHistory win = windowLvlup.GetComponent<WindowTopHistory>();
-        win.addBack(windowLvlup);
+        WindowTopHistory win = windowObj.GetComponent<WindowTopHistory>();
+        win.addBack(windowObj);
         win.name = pref;
         WindowsArray.Add(win);
         win.callback = callback;

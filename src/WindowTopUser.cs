@@ -34,13 +34,13 @@ public class WindowTopUser : CommonWindow
         if (isWindowOpen(pref))
             return null;
 
-        GameObject windowLvlup = Base.AssetManager.getWindowPrefab(pref, Main.WindowParent);
-        RectTransform rt = windowLvlup.GetComponent<RectTransform>();
+        GameObject windowObj = Base.AssetManager.getWindowPrefab(pref, Main.WindowParent);
+        RectTransform rt = windowObj.GetComponent<RectTransform>();
         rt.localPosition = new Vector3(0, 1000, 0);
         rt.localScale = new Vector3(1, 1, 1);
 
-        WindowTopUser win = windowLvlup.GetComponent<WindowTopUser>();
-        win.addBack(windowLvlup);
+        WindowTopUser win = windowObj.GetComponent<WindowTopUser>();
+        win.addBack(windowObj);
         win.name = pref;
         WindowsArray.Add(win);
         win.callback = callback;
