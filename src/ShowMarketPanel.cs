@@ -117,21 +117,21 @@ public class ShowMarketPanel : MonoBehaviour
 
     public float duration = 0.3f;
 
-    private int ItemSize = 0;
+    private int curPage = 0;
 
     void viewItem(int delta)
     {
 
-        // ItemSize is clamped to 0 or 1: from page 1, delta +1 gives 2, which is clamped back to
+        // curPage is clamped to 0 or 1: from page 1, delta +1 gives 2, which is clamped back to
         // 1.
-        ItemSize = ItemSize + delta;
+        curPage = curPage + delta;
 
-        if (ItemSize<=0)
+        if (curPage<=0)
         {
-            ItemSize = 0;
-        }else if (ItemSize>0)
+            curPage = 0;
+        }else if (curPage>0)
         {
-            ItemSize = 1;
+            curPage = 1;
         }
 
         // Started by name, so each call starts a new coroutine without stopping a running one.
@@ -142,11 +142,11 @@ public class ShowMarketPanel : MonoBehaviour
     {
         float start = mainScroll.horizontalNormalizedPosition;
         float end = mainScroll.horizontalNormalizedPosition;
-        if (ItemSize <= 0)
+        if (curPage <= 0)
         {
             end = 0;
         }
-        else if (ItemSize > 0)
+        else if (curPage > 0)
         {
             end = 1f;
         }

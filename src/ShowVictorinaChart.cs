@@ -53,7 +53,7 @@ public class ShowVictorinaChart : MonoBehaviour
         // labels.
         int val_max = 0;
         int val_sum = 0;
-        List<double> value1 = new List<double>();
+        List<double> values = new List<double>();
 
         foreach (var r in result)
         {
@@ -121,12 +121,12 @@ public class ShowVictorinaChart : MonoBehaviour
                 }
             }
 
-            value1.Add(r.Value);
+            values.Add(r.Value);
         }
 
         if (isRadar)
         {
-            chart.AddData(0, value1, "data1", null);
+            chart.AddData(0, values, "data1", null);
         }
 
         // Callers that yield on this coroutine resume one second after the chart is drawn.

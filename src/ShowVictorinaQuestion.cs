@@ -109,20 +109,20 @@ public class ShowVictorinaQuestion : MonoBehaviour {
 			// 0 marks the left column and 1 the right, so showAnswers alternates left and right:
 			// left at index 2i, right at 2i+1.
 			for (int i = 0; i <= question.cntAnswer - 1; i++) {
-				string[] vol = question.answers[i].answer.Split("|");
+				string[] halves = question.answers[i].answer.Split("|");
 
 				var answ = AssetManager.getPrefab("Objects/VictorinaAnswer", answerEqual1.transform);
 				answ.name = "Answer " + i.ToString ();
 				ShowVictorinaAnswer show = answ.GetComponent<ShowVictorinaAnswer> ();
 				showAnswers.Add(show);
-				show.init(vol[0], i + 1, onSelect);
+				show.init(halves[0], i + 1, onSelect);
 				show.selectedNum = 0;
 
 				var answ2 = AssetManager.getPrefab("Objects/VictorinaAnswer", answerEqual2.transform);
 				answ2.name = "Answer " + i.ToString();
 				show = answ2.GetComponent<ShowVictorinaAnswer>();
 				showAnswers.Add(show);
-				show.init(vol[1], i + 1, onSelect);
+				show.init(halves[1], i + 1, onSelect);
 				show.selectedNum = 1;
 			}
 
@@ -272,7 +272,7 @@ public class ShowVictorinaQuestion : MonoBehaviour {
 			// For each pair k, finds the row of left item k. The answer is "1" if the right item
 			// in that row has the text of half k, otherwise "0". Example: "1,0,1".
 			for (int k = 0; k <= question.cntAnswer - 1; k++) {
-				string[] vol = question.answers[k].answer.Split("|");
+				string[] halves = question.answers[k].answer.Split("|");
 				var ind = -1;
 				foreach (var showAnswer in showAnswers) {
 					if (showAnswer.selectedNum == 0 && k + 1 == showAnswer.num) {
@@ -282,7 +282,7 @@ public class ShowVictorinaQuestion : MonoBehaviour {
 				}
 				foreach (var showAnswer in showAnswers) {
 					if (showAnswer.selectedNum == 1 && showAnswer.transform.GetSiblingIndex () == ind) {
-						if (showAnswer.text.text == vol [1]) {
+						if (showAnswer.text.text == halves [1]) {
 							answers.Add ("1");
 						} else {
 							answers.Add ("0");

@@ -287,13 +287,13 @@ public class WindowFindUser : CommonWindow
                     break;
             }
         }
-        var count2 = 0;
+        var siblingIndex = 0;
         // Items are reordered by userSort; sortKey holds ids from the first pass and codes from
         // the second, and a clash between them throws on Add.
-        foreach (var scld in sortKey.OrderBy(x => x.Value.userSort).ToDictionary(x => x.Key, x => x.Value))
+        foreach (var sortedUser in sortKey.OrderBy(x => x.Value.userSort).ToDictionary(x => x.Key, x => x.Value))
         {
-            scld.Value.transform.SetSiblingIndex(count2);
-            count2++;
+            sortedUser.Value.transform.SetSiblingIndex(siblingIndex);
+            siblingIndex++;
         }
 
     }

@@ -182,8 +182,8 @@ public class WindowVictorinaAdd : CommonWindow
             if (victorina.uid1 != user1.getUserId()) param.Add("uid1", user1.getUserId().ToString());
             if (victorina.uid2 != user2.getUserId()) param.Add("uid2", user2.getUserId().ToString());
             if (victorina.uid3 != user3.getUserId()) param.Add("uid3", user3.getUserId().ToString());
-            string _gGroup = ChatData.groupText(groupList, "#", true);
-            if (victorina.group != _gGroup) param.Add("group", _gGroup);
+            string newGroup = ChatData.groupText(groupList, "#", true);
+            if (victorina.group != newGroup) param.Add("group", newGroup);
         }
         // Parameters are keyed by their key text, so two rows with the same key collapse into one
         // entry and the later row wins; the whole set is always sent, even when unchanged.

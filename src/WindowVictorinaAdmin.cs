@@ -68,10 +68,10 @@ public class WindowVictorinaAdmin : CommonWindow
         BaseUtils.RemoveAllChildren(calendarScroll.content.transform);
         // Sessions are filtered from the locally held calendar, so the list reflects the last data
         // merged into the user state.
-        foreach (KeyValuePair<int,VictCalendar> calend1 in Main.User.victorins.calendar)
+        foreach (KeyValuePair<int,VictCalendar> calendarEntry in Main.User.victorins.calendar)
         {
-            if (calend1.Value.vict == curVictorina.id)
-                AssetManager.getPrefab("Objects/VictorinaCalendarAdmin", calendarScroll.content.transform).GetComponent<ShowVictorinaItem>().init(curVictorina, calend1.Value, onVictorinaCalendarClick);
+            if (calendarEntry.Value.vict == curVictorina.id)
+                AssetManager.getPrefab("Objects/VictorinaCalendarAdmin", calendarScroll.content.transform).GetComponent<ShowVictorinaItem>().init(curVictorina, calendarEntry.Value, onVictorinaCalendarClick);
         }
     }
 
