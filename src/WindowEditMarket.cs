@@ -127,18 +127,15 @@ public class WindowEditMarket : CommonWindow
         }
         if (itemType != null)
         {
-            var typeVal = AllTypes.initDropdown(AllTypes.MARKET_TYPE, itemType, type);
-            itemType.value = typeVal;
+            itemType.value = AllTypes.initDropdown(AllTypes.MARKET_TYPE, itemType, type);
         }
         if (itemStatus != null)
         {
-            var statVal = AllTypes.initDropdown(AllTypes.ITEM_STATUS, itemStatus, status);
-            itemStatus.value = statVal;
+            itemStatus.value = AllTypes.initDropdown(AllTypes.ITEM_STATUS, itemStatus, status);
         }
         if (itemGroup != null)
         {
-            var groupVal = AllTypes.initDropdown(AllTypes.MARKET_GROUP, itemGroup, group);
-            itemGroup.value = groupVal;
+            itemGroup.value = AllTypes.initDropdown(AllTypes.MARKET_GROUP, itemGroup, group);
         }
         btnAddImage.interactable = Main.User.isAdmin;
         itemType.interactable = Main.User.isAdmin;

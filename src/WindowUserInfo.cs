@@ -180,12 +180,11 @@ public class WindowUserInfo : CommonWindow
         {
             // email is used here without a null check, so admin prefabs must have it assigned.
             email.gameObject.SetActive(true);
-            var role = user["role"];
+            var roleKey = user["role"];
 
             if (userRole != null)
             {
-                int indx = AllTypes.initDropdown(AllTypes.ROLE_TYPE, userRole, role);
-                userRole.value = indx;
+                userRole.value = AllTypes.initDropdown(AllTypes.ROLE_TYPE, userRole, roleKey);
             }
 
             btnAdminEdit.onClick.RemoveAllListeners();
