@@ -1,5 +1,5 @@
 // Part of the backend stand-in (see Backend.cs).
-// Grades from 1C (jobs H2-H5): a student's marks (get1c), the marks of the student's group for the charts
+// Grades from 1C: a student's marks (get1c), the marks of the student's group for the charts
 // (get1grades), a group's control marks in one discipline (get1control), and the coins claimed for marks
 // of the current semester (getprize, the m_prize table).
 using System;

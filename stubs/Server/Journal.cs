@@ -1,5 +1,5 @@
 // Part of the backend stand-in (see Backend.cs).
-// The attendance journal and the gradebook of a discipline chat (jobs G4-G7, H1): lesson columns and
+// The attendance journal and the gradebook of a discipline chat: lesson columns and
 // control sheets (getpars, editpar, which with a chat and no params closes the chat's open sheets), the marks
 // and comments a teacher enters from an authorised device (editpardata, editparlist), a student's own
 // attendance mark (editparuser), and the 1C plan's kind of exam for a group's discipline (get1coursedata).
@@ -51,7 +51,7 @@ namespace Server
             return id;
         }
 
-        /// <summary>Marks and sheets are written only from a device the user authorised (job A9).</summary>
+        /// <summary>Marks and sheets are written only from a device the user authorised.</summary>
         static void authorisedDevice(Call c)
         {
             if (c["dv"] == "" || !(c.me["devices"] is JsonObject devices) || !devices.Any(d => (string)d.Value == c["dv"]))

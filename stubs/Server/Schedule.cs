@@ -1,5 +1,5 @@
 // Part of the backend stand-in (see Backend.cs).
-// The 1C schedule, study plans and research works (jobs B1, G1-G3, L1, L2), and the calendar events.
+// The 1C schedule, study plans and research works, and the calendar events.
 // The seed's 1C directory holds a week of lessons by weekday ("День" 1 = Monday); a request gets them laid
 // on the dates of the six weeks from the day it asks for, so the schedule always follows the current week.
 using System;

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // Grades from 1C (jobs H3-H5; the 1C control sheet, H2, is in JournalTests): a student's grades table,
+    // Grades from 1C (the 1C control sheet is in JournalTests): a student's grades table,
     // the grade charts, rewards for marks.
     public class GradesTests
     {

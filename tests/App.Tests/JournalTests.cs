@@ -7,7 +7,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // The attendance journal and the gradebook of the discipline chat "Программирование" (jobs G4-G7, H1).
+    // The attendance journal and the gradebook of the discipline chat "Программирование".
     // Group 1-ИС: Кузнецов (subgroup 2), Петров (the student account, 1), Сидорова (1); the teacher is the chat's admin.
     public class JournalTests
     {
@@ -15,7 +15,7 @@ namespace App.Tests
         const long day = 86400;
         static long now { get { return Db.now(); } }
 
-        /// <summary>The app; with device, the teacher has authorised this one (A9).</summary>
+        /// <summary>The app; with device, the teacher has authorised this one.</summary>
         static AppRun run(bool device, Action<Db> seed = null)
         {
             var app = new AppRun(start: false);
@@ -206,7 +206,7 @@ namespace App.Tests
                 app.acts("click " + cell(2, 0, "ParDayPrep") + "btnClick", "type WindowParString/inputMarker 4", "click WindowParString/onSendMarker");
                 var shown = app.see("ParLineUserBall[2]/rating \"10\"");
                 Assert.Contains(cell(2, 0, "ParDayPrep") + "text \"4\"", shown);
-                // The 1C sheet of the selected group (H2): its students of this discipline, by name.
+                // The 1C sheet of the selected group: its students of this discipline, by name.
                 app.act("click WindowBalls/btn1C");
                 shown = app.see("WindowBalls1C/userScroll/content/ParControlUser[2]/SI \"82.5\"");
                 Assert.Contains("ParControlUser[1]/user/UserName \"Кузнецов Олег Игоревич\"", shown);

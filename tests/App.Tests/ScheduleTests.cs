@@ -6,7 +6,7 @@ using Xunit;
 namespace App.Tests
 {
     // The home dashboard, the 1C schedule and calendar, lessons' chats, calendar events, the study plan and
-    // research works (jobs B1, G1, G2, G3, L1, L2).
+    // research works.
     public class ScheduleTests
     {
         const string list = "ShedulePanel/ParsContainer/";
