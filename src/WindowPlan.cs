@@ -62,17 +62,17 @@ public class WindowPlan : CommonWindow
         BaseUtils.RemoveAllChildren(planContent.transform);
         showSemestr = new Dictionary<int, ShowPlanSemestr>();
 
-        foreach (var sbj in dictList) {
+        foreach (var semester in dictList) {
             // One ShowPlanSemestr is created per semester key. The subjects of that key are then
             // added to it.
-            if (!showSemestr.ContainsKey(sbj.Key)) {
+            if (!showSemestr.ContainsKey(semester.Key)) {
                 var newSem = Base.AssetManager.getPrefab("Objects/PlanSemestr", planContent.transform).GetComponent<ShowPlanSemestr>();
-                newSem.init(sbj.Key);
-                showSemestr.Add(sbj.Key, newSem);
+                newSem.init(semester.Key);
+                showSemestr.Add(semester.Key, newSem);
             }
 
-            foreach (var elem in sbj.Value) {
-                showSemestr[sbj.Key].addSubject(elem.Value);
+            foreach (var elem in semester.Value) {
+                showSemestr[semester.Key].addSubject(elem.Value);
             }
         }
     }

@@ -185,8 +185,7 @@ namespace Assets.Scripts.Logic
         /// </summary>
         public string controlName()
         {
-            string result = control.Substring(0, control.Length - 1);
-            return result;
+            return control.Substring(0, control.Length - 1);
         }
     }
 }

@@ -242,7 +242,7 @@ namespace Assets.Scripts.Logic
             List<SheduleDay> days = new List<SheduleDay>();
             // начинаем с сегодняшнего дня
             DateTime startDay = DateTime.Now;
-            for (global::System.Int32 i = 0; i < daysCount; i++)
+            for (int i = 0; i < daysCount; i++)
             {
                 // пробуем загрузить расписания для дня
                 SheduleDay myday = Shedule.loadShedle(global::Logic.Main.User.code, startDay);
@@ -549,8 +549,7 @@ namespace Assets.Scripts.Logic
             {
                 // Requires time to be non-null; it returns the text before the first ':' converted
                 // to an int.
-                string[] rtmp = time.Split(":");
-                return BaseUtils.toInt(rtmp[0]);
+                return BaseUtils.toInt(time.Split(":")[0]);
             }
         }
     }
