@@ -14,7 +14,7 @@ public class ShowGetPrize : MonoBehaviour
     public string name;
     public int num;
 
-    int val;
+    int coins;
 
     public string prize_key;
 
@@ -39,9 +39,9 @@ public class ShowGetPrize : MonoBehaviour
         // grade of 4 with a base of 5 gives 20.
         if (Logic.AllTypes.PRIZE_CNT.ContainsKey(prize_key) && grade>=3)
         {
-            val = Mathf.RoundToInt((grade+0.001f) * Logic.AllTypes.PRIZE_CNT[prize_key]);
+            coins = Mathf.RoundToInt((grade+0.001f) * Logic.AllTypes.PRIZE_CNT[prize_key]);
         }
-        if (val < 1) 
+        if (coins < 1) 
         {
             gameObject.SetActive(false);
             return;

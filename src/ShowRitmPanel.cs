@@ -285,12 +285,11 @@ public class ShowRitmPanel : MonoBehaviour
 
         List<string> disc = new List<string>();
         
-        RectTransform Line = prefab_Line;
         for (int index = 0; index < Terms_array.Length; index++)
         {
             odd_counter++;
 
-            var LineObj = GameObject.Instantiate(Line.gameObject) as GameObject;
+            var LineObj = GameObject.Instantiate(prefab_Line.gameObject);
             LineObj.transform.SetParent(content, false);
             // odd_counter alternates the row shading: odd rows pass true.
             LineObj.GetComponent<ShowRitmLine>().initialization(Terms_array[index], i_plus, Convert.ToBoolean(odd_counter % 2));
@@ -306,7 +305,7 @@ public class ShowRitmPanel : MonoBehaviour
                 // name.
                 if (disc.IndexOf(subj.Value.name) < 0)
                 {
-                    var LineObj = GameObject.Instantiate(Line.gameObject) as GameObject;
+                    var LineObj = GameObject.Instantiate(prefab_Line.gameObject);
                     LineObj.transform.SetParent(content, false);
                     var comp = LineObj.GetComponent<ShowRitmLine>();
                     RITMDiscipline rd = new RITMDiscipline()

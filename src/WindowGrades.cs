@@ -63,34 +63,34 @@ public class WindowGrades : CommonWindow {
 			return;
 		GameObject    go            = AssetManager.getWindowPrefab(pref, Main.WindowParent, true);
 		RectTransform rTransform    = go.GetComponent<RectTransform>();
-		WindowGrades   winLibrary = go.GetComponent<WindowGrades>();
+		WindowGrades   winGrades  = go.GetComponent<WindowGrades>();
 
 		rTransform.localPosition = new Vector3(0, 0, 0);
 		rTransform.localScale    = new Vector3(1, 1, 1);
-		winLibrary.name          = pref;
+		winGrades.name           = pref;
 
-		winLibrary.addBack(go);
-		winLibrary.Discipline = disc;
-		winLibrary.getGrades();
-		WindowsArray.Add(winLibrary);
-		winLibrary.onShow(false);
+		winGrades.addBack(go);
+		winGrades.Discipline = disc;
+		winGrades.getGrades();
+		WindowsArray.Add(winGrades);
+		winGrades.onShow(false);
 		if (Settings.theme == "dark") {
-			winLibrary.graph.lineChart.UpdateTheme(XCharts.Runtime.ThemeType.Dark);
+			winGrades.graph.lineChart.UpdateTheme(XCharts.Runtime.ThemeType.Dark);
 		}
 		else {
-			winLibrary.graph.lineChart.UpdateTheme(XCharts.Runtime.ThemeType.Light);
+			winGrades.graph.lineChart.UpdateTheme(XCharts.Runtime.ThemeType.Light);
 		}
 	}
 
 	public void getGrades() {
 		// The semester buttons panel is shown only when no single discipline is chosen.
 		btnsPanel.SetActive(Discipline == "");
-		var jsonGradesStr = SimpleJSON.JSON.Parse(BaseUtils.LoadData(Settings.gradesFile));
+		var savedGrades = SimpleJSON.JSON.Parse(BaseUtils.LoadData(Settings.gradesFile));
 		int getTime = Main.User.getIntPref("gradestime");
 		// Saved grades are used only when they are non-empty and the stored fetch time is within
 		// Settings.day7 of now. Otherwise the grades are fetched again.
-		if (jsonGradesStr != null && jsonGradesStr.Count > 0 && GameTimer.get() - getTime < Settings.day7) {
-			jsonGrades = jsonGradesStr;
+		if (savedGrades != null && savedGrades.Count > 0 && GameTimer.get() - getTime < Settings.day7) {
+			jsonGrades = savedGrades;
 			showGrades();
 		}
 		else {
@@ -114,8 +114,8 @@ public class WindowGrades : CommonWindow {
 	}
 
 	public void showGrades() {
-		foreach (KeyValuePair<string, JSONNode> val in jsonGrades["Оценки"]) {
-			var wType = val.Value["Вид"].ToString();
+		foreach (KeyValuePair<string, JSONNode> grade in jsonGrades["Оценки"]) {
+			var wType = grade.Value["Вид"].ToString();
 			WorkType workType;
 			// ToString on a JSON string keeps its quotes, so the first and last characters are cut
 			// off. If the parse fails, workType stays at its default, ТК1.
@@ -125,24 +125,24 @@ public class WindowGrades : CommonWindow {
 			// 4. Any other value is parsed as a number.
 			if (workType > WorkType.ПК2) {
 				workType = WorkType.ИТОГ;
-				if (balls.ContainsKey(val.Value["О"])) {
-					val_balls = balls[(string) val.Value["О"]];
+				if (balls.ContainsKey(grade.Value["О"])) {
+					val_balls = balls[(string) grade.Value["О"]];
 				}
 				else {
-					val_balls = BaseUtils.toFloat((string) val.Value["О"]);
+					val_balls = BaseUtils.toFloat((string) grade.Value["О"]);
 				}
 			}
 			else {
-				val_balls = BaseUtils.toFloat((string) val.Value["О"]);
+				val_balls = BaseUtils.toFloat((string) grade.Value["О"]);
 			}
 			var item = new StudentInfo() {
-				ID       = (int) val.Value["НЗК"], Subject = (string) val.Value["Дис"], Semester = (int) val.Value["Сем"],
-				WorkType = workType, Mark = val_balls, Mark2 = (string) val.Value["Оч"]
+				ID       = (int) grade.Value["НЗК"], Subject = (string) grade.Value["Дис"], Semester = (int) grade.Value["Сем"],
+				WorkType = workType, Mark = val_balls, Mark2 = (string) grade.Value["Оч"]
 			};
 
 			_studentsData.Add(item);
-			if ((int) val.Value["Сем"] > maxSemestr) {
-				maxSemestr = (int) val.Value["Сем"];
+			if ((int) grade.Value["Сем"] > maxSemestr) {
+				maxSemestr = (int) grade.Value["Сем"];
 			}
 		}
 		graph.GetStudentsInfo(_studentsData, Discipline);

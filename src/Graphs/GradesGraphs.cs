@@ -240,7 +240,7 @@ namespace Graphs
                 throw new ArgumentException($"Укажите НЗК студента с которого смотрите!");
             // Discipline and data must be set before this call, because SetCourse reads both.
             // Example: semester 3 or 4 gives course 2, which covers semesters 3 and 4.
-            SetCourse(((int)Main.User.sem + 1) / 2);
+            SetCourse((Main.User.sem + 1) / 2);
         }
     }
 }
