@@ -111,9 +111,9 @@ public class WindowBalls1C : CommonWindow
     }
     // Rows are created in dictionary order, then reordered by sibling index so the visible order
     // follows the student sort name.
-    var query2 = parLines.OrderBy(x => x.Value.user.userSortName).ToList();
+    var sortedLines = parLines.OrderBy(x => x.Value.user.userSortName).ToList();
     int i = 0;
-    foreach (KeyValuePair<string, ShowControlLine> item in query2)
+    foreach (KeyValuePair<string, ShowControlLine> item in sortedLines)
     {
       item.Value.gameObject.transform.SetSiblingIndex(i);
       i++;

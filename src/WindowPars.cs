@@ -25,17 +25,17 @@ public class WindowPars : CommonWindow {
             return;
         }
         
-        var gameObject = AssetManager.getWindowPrefab(pref, Main.WindowParent);
-        var component = gameObject.GetComponent<RectTransform>();
-        component.localPosition = new Vector3(0f, 0f, 0f);
-        component.localScale = new Vector3(1f, 1f, 1f);
-        var component2 = gameObject.GetComponent<WindowPars>();
-        component2.name = pref;
-        component2.addBack(gameObject);
-        component2.chat = _chat;
-        component2.group = _group;
-        WindowsArray.Add(component2);
-        component2.onShow(animate: false);
+        var windowObj = AssetManager.getWindowPrefab(pref, Main.WindowParent);
+        var rt = windowObj.GetComponent<RectTransform>();
+        rt.localPosition = new Vector3(0f, 0f, 0f);
+        rt.localScale = new Vector3(1f, 1f, 1f);
+        var newWindow = windowObj.GetComponent<WindowPars>();
+        newWindow.name = pref;
+        newWindow.addBack(windowObj);
+        newWindow.chat = _chat;
+        newWindow.group = _group;
+        WindowsArray.Add(newWindow);
+        newWindow.onShow(animate: false);
     }
 
     public override void init() {

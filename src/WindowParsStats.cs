@@ -43,16 +43,16 @@ public class WindowParsStats : CommonWindow {
             return;
         }
         
-        var gameObject = AssetManager.getWindowPrefab(pref, Main.WindowParent);
-        var component = gameObject.GetComponent<RectTransform>();
-        component.localPosition = new Vector3(0f, 0f, 0f);
-        component.localScale = new Vector3(1f, 1f, 1f);
-        var component2 = gameObject.GetComponent<WindowParsStats>();
-        component2.name = pref;
-        component2.addBack(gameObject);
-        component2.chatData = _chat;
-        WindowsArray.Add(component2);
-        component2.onShow(animate: false);
+        var windowObj = AssetManager.getWindowPrefab(pref, Main.WindowParent);
+        var rt = windowObj.GetComponent<RectTransform>();
+        rt.localPosition = new Vector3(0f, 0f, 0f);
+        rt.localScale = new Vector3(1f, 1f, 1f);
+        var newWindow = windowObj.GetComponent<WindowParsStats>();
+        newWindow.name = pref;
+        newWindow.addBack(windowObj);
+        newWindow.chatData = _chat;
+        WindowsArray.Add(newWindow);
+        newWindow.onShow(animate: false);
     }
 
     public override void init() {
@@ -69,29 +69,29 @@ public class WindowParsStats : CommonWindow {
             }
 
             // Non-admins only get buttons for their own group.
-            foreach (string item in (from x in chatData.groupList
+            foreach (string gr in (from x in chatData.groupList
                 orderby x
                 select x).ToList()) {
-                if (chatData.userStatus() != AllTypes.CHATUSER_ADMIN && Main.User.group != item) {
+                if (chatData.userStatus() != AllTypes.CHATUSER_ADMIN && Main.User.group != gr) {
                     continue;
                 }
 
                 if (showSubgr) {
-                    int num = 1;
+                    int subCount = 1;
 
                     // The subgroup count for a group comes from Main.User.groups and defaults to 1
                     // when the group is absent.
-                    if (Main.User.groups.ContainsKey(item)) {
-                        num = BaseUtils.toInt(Main.User.groups[item]);
+                    if (Main.User.groups.ContainsKey(gr)) {
+                        subCount = BaseUtils.toInt(Main.User.groups[gr]);
                     }
 
-                    for (int i = 1; i <= num; i++) {
+                    for (int i = 1; i <= subCount; i++) {
                         showMenuGroup = AssetManager.getPrefab("Objects/SimpleGroup", groupScroll.content.transform).GetComponent<ShowMenuGroup>();
-                        showMenuGroup.init(item, i.ToString(), AllTypes.getGroupText(item, i.ToString()), onGroupSelect);
+                        showMenuGroup.init(gr, i.ToString(), AllTypes.getGroupText(gr, i.ToString()), onGroupSelect);
                     }
                 } else {
                     showMenuGroup = AssetManager.getPrefab("Objects/SimpleGroup", groupScroll.content.transform).GetComponent<ShowMenuGroup>();
-                    showMenuGroup.init(item, "", item, onGroupSelect);
+                    showMenuGroup.init(gr, "", gr, onGroupSelect);
                 }
 
                 // The first button created becomes the selection; later ones do not replace it.
@@ -135,19 +135,19 @@ public class WindowParsStats : CommonWindow {
 
     private void drawPars() {
         BaseUtils.RemoveAllChildren(parsScroll.content.transform);
-        Dictionary<string, userStats> dictionary = new Dictionary<string, userStats>();
+        Dictionary<string, userStats> stats = new Dictionary<string, userStats>();
 
         // Entries are taken in time order, so each student's marks and comments are listed
         // chronologically.
-        foreach (var item in chatData.Pars.OrderBy((KeyValuePair<int, ChatPar> x) => x.Value.time).ToList()) {
-            foreach (var item2 in item.Value.parUser) {
+        foreach (var par in chatData.Pars.OrderBy((KeyValuePair<int, ChatPar> x) => x.Value.time).ToList()) {
+            foreach (var mark in par.Value.parUser) {
                 // Only entries where isBallPar is false are counted, and a student with both mark
                 // and comment empty gets no record from that entry.
-                if (!item.Value.isBallPar && !BaseUtils.isStringEmpty(item2.Value.ball + item2.Value.comment)) {
-                    string ucode = item2.Value.ucode;
+                if (!par.Value.isBallPar && !BaseUtils.isStringEmpty(mark.Value.ball + mark.Value.comment)) {
+                    string ucode = mark.Value.ucode;
 
-                    if (!dictionary.ContainsKey(ucode)) {
-                        dictionary[ucode] = new userStats {
+                    if (!stats.ContainsKey(ucode)) {
+                        stats[ucode] = new userStats {
                             balls = new List<string>(),
                             comment = new List<string>()
                         };
@@ -155,12 +155,12 @@ public class WindowParsStats : CommonWindow {
 
                     // The BALL_PLUS value is left out of both the marks list and the comments
                     // list.
-                    if (!BaseUtils.isStringEmpty(item2.Value.ball) && item2.Value.ball != AllTypes.BALL_PLUS) {
-                        dictionary[ucode].balls.Add(item2.Value.ball);
+                    if (!BaseUtils.isStringEmpty(mark.Value.ball) && mark.Value.ball != AllTypes.BALL_PLUS) {
+                        stats[ucode].balls.Add(mark.Value.ball);
                     }
 
-                    if (!BaseUtils.isStringEmpty(item2.Value.comment) && item2.Value.comment != AllTypes.BALL_PLUS) {
-                        dictionary[ucode].comment.Add(item2.Value.comment);
+                    if (!BaseUtils.isStringEmpty(mark.Value.comment) && mark.Value.comment != AllTypes.BALL_PLUS) {
+                        stats[ucode].comment.Add(mark.Value.comment);
                     }
                 }
             }
@@ -168,14 +168,14 @@ public class WindowParsStats : CommonWindow {
 
         parLines = new Dictionary<string, ShowParLine>();
 
-        foreach (var item3 in (from x in chatData.groupList
+        foreach (var gr in (from x in chatData.groupList
             orderby x
             select x).ToList()) {
-            if (!Main.User.groupUsers.ContainsKey(item3)) {
+            if (!Main.User.groupUsers.ContainsKey(gr)) {
                 continue;
             }
 
-            var list = (from x in Main.User.groupUsers[item3]
+            var sortedUsers = (from x in Main.User.groupUsers[gr]
                 orderby x.Value.name
                 select x).ToList();
 
@@ -183,68 +183,68 @@ public class WindowParsStats : CommonWindow {
             // filters below.
             int num = 1;
 
-            foreach (var item4 in list) {
+            foreach (var groupUser in sortedUsers) {
                 try {
                     // Nothing is drawn until a group is selected.
                     if (selectedGroup == null) {
                         continue;
                     }
 
-                    if (selectedGroup != null && selectedGroup.group != "" && selectedGroup.group != item4.Value.group) {
+                    if (selectedGroup != null && selectedGroup.group != "" && selectedGroup.group != groupUser.Value.group) {
                         continue;
                     }
 
                     // With subgroups shown, a student in subgroup "0" appears under every subgroup
                     // of their group.
-                    if (selectedGroup != null && selectedGroup.group != "" && showSubgr && selectedGroup.subgroup != item4.Value.subgroup && item4.Value.subgroup != "0") {
+                    if (selectedGroup != null && selectedGroup.group != "" && showSubgr && selectedGroup.subgroup != groupUser.Value.subgroup && groupUser.Value.subgroup != "0") {
                         continue;
                     }
 
-                    if (item4.Value.role != AllTypes.ROLE_STUDENT) {
+                    if (groupUser.Value.role != AllTypes.ROLE_STUDENT) {
                         continue;
                     }
 
-                    string code = item4.Value.code;
+                    string code = groupUser.Value.code;
 
                     // A student code already drawn is not drawn again, even if it appears in more
                     // than one group.
                     if (!parLines.ContainsKey(code)) {
-                        var sh = AssetManager.getPrefab("Objects/ParLineUserStats", parsScroll.content.transform).GetComponent<ShowParLine>();
+                        var parLine = AssetManager.getPrefab("Objects/ParLineUserStats", parsScroll.content.transform).GetComponent<ShowParLine>();
 
-                        sh.init(item4.Value, delegate (AllUser usr) {
+                        parLine.init(groupUser.Value, delegate (AllUser usr) {
                             if (usr != null && usr.user != null) {
                                 WindowUserInfo.show(usr.user.id);
                             }
                         });
 
-                        sh.showUser.setNum(num);
+                        parLine.showUser.setNum(num);
 
-                        if (dictionary.ContainsKey(item4.Value.code)) {
-                            float num2 = 0f;
-                            float num3 = 0f;
+                        if (stats.ContainsKey(groupUser.Value.code)) {
+                            float ballSum = 0f;
+                            float ballCount = 0f;
 
-                            foreach (string ball in dictionary[code].balls) {
+                            foreach (string ball in stats[code].balls) {
                                 if (!BaseUtils.isStringEmpty(ball)) {
                                     // Each mark counts once; a mark that toFloat cannot read still
                                     // adds 1 to the count.
-                                    num2 += BaseUtils.toFloat(ball);
-                                    num3 += 1f;
+                                    ballSum += BaseUtils.toFloat(ball);
+                                    ballCount += 1f;
                                 }
                             }
 
                             // The divisor never drops below 1, so a student with only comments
                             // gets an average of 0.0 rather than a division by zero; marks 4 and 5
                             // give "4.5".
-                            if (num3 == 0f) {
-                                num3 = 1f;
+                            if (ballCount == 0f) {
+                                ballCount = 1f;
                             }
 
-                            sh.setStats(string.Join(", ", dictionary[code].balls.ToArray()), string.Join(", ", dictionary[code].comment.ToArray()), (num2 / num3).ToString("0.0"));
+                            parLine.setStats(string.Join(", ", stats[code].balls.ToArray()), string.Join(", ", stats[code].comment.ToArray()), (ballSum / ballCount).ToString("0.0"));
                         } else {
-                            sh.setStats("", "", "");
+                            parLine.setStats("", "", "");
                         }
 
-                        parLines.Add(code, sh);
+                        parLines.Add(code, parLine);
                     }
                 } catch {
                     Debug.Log("Error");
