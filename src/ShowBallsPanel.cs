@@ -274,9 +274,9 @@ public class ShowBallsPanel: MonoBehaviour {
 	void sortLines() {
 		if (curSortPar != null) {
 			Dictionary<ShowUserBall, float> sorted = new Dictionary<ShowUserBall, float>();
-			var val = 0f;
+			var ball = 0f;
 			foreach (var pair in ballUsers) {
-				val = 0f;
+				ball = 0f;
 				var userC = pair.Value.userCode;
 				ChatParUser pu = null;
 				if (curSortPar.par.parUser.ContainsKey(userC))
@@ -284,8 +284,8 @@ public class ShowBallsPanel: MonoBehaviour {
 				if (curSortPar.par.parUser.ContainsKey("s_" + userC))
 					pu = curSortPar.par.parUser ["s_" + userC];
 				if (pu != null)
-					val = BaseUtils.toFloat (pu.ball);
-				sorted.Add (pair.Value, val);
+					ball = BaseUtils.toFloat (pu.ball);
+				sorted.Add (pair.Value, ball);
 			}
 			sorted = sorted.OrderBy (obj => obj.Value).ToDictionary (obj => obj.Key, obj => obj.Value);
 			int i = 0;
@@ -337,7 +337,7 @@ public class ShowBallsPanel: MonoBehaviour {
 			win.selectedParText.text = AllTypes.TYPE_PAR[par.par.type];
 			// validation 1 is set only for graded sheets.
 			if (par.par.isBallPar)
-				win.validation = 1;
+				win.validation = AllTypes.BALL_VALID;
 		}
 	}
 

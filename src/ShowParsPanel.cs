@@ -332,10 +332,10 @@ public class ShowParsPanel : MonoBehaviour
         // The previous control type is the entry just before this sheet's type in
         // TYPE_CONTROL_PAR. A type that is first in the list or absent from it (index 0 or −1)
         // leaves the period starting at the start of the semester.
-        int t = AllTypes.TYPE_CONTROL_PAR.IndexOf(showPar.par.type);
-        if (t > 0)
+        int typeIndex = AllTypes.TYPE_CONTROL_PAR.IndexOf(showPar.par.type);
+        if (typeIndex > 0)
         {
-            string prev = AllTypes.TYPE_CONTROL_PAR[t - 1];
+            string prev = AllTypes.TYPE_CONTROL_PAR[typeIndex - 1];
             // Lessons are scanned by ascending time, so the earliest sheet of the previous control
             // type marks the start of the period.
             foreach (var par in chatData.Pars.OrderBy(x => x.Value.time).ToList())
@@ -366,7 +366,7 @@ public class ShowParsPanel : MonoBehaviour
                     {
                         float sum = 0;
                         float nv = 0;
-                        string s = line.Value.user.code;
+                        string userCode = line.Value.user.code;
                         foreach (var par in line.Value.parsDays)
                         {
                             // Both bounds are strict, so lessons at exactly the previous control
@@ -396,7 +396,7 @@ public class ShowParsPanel : MonoBehaviour
                                     // Add throws if two line entries share the same user code,
                                     // because parLines is keyed by the role-adjusted code while
                                     // this dictionary uses the plain code.
-                                    curMarkers.Add(s, par.paruser.ball);
+                                    curMarkers.Add(userCode, par.paruser.ball);
                                 }
                             }
                         }
@@ -406,7 +406,7 @@ public class ShowParsPanel : MonoBehaviour
                         // separator from the current culture is turned into a dot so the value
                         // compares with stored marks as text. With no lessons in the period there
                         // is nothing to grade from, so no mark is set.
-                        if (sum > 0) markers.Add(s, (5 * (sum - nv) / sum).ToString("0.0").Replace(",", "."));
+                        if (sum > 0) markers.Add(userCode, (5 * (sum - nv) / sum).ToString("0.0").Replace(",", "."));
                     }
                     //set to server pars if markers != curmarkers
                     Dictionary<string, string> setMarkers = new Dictionary<string, string>();
@@ -556,7 +556,7 @@ public class ShowParsPanel : MonoBehaviour
             if (par.par.isBallPar)
             {
                 // Sheet cells open the ball editor with validation mode 1.
-                pString.validation = 1;
+                pString.validation = AllTypes.BALL_VALID;
             }
         }
     }

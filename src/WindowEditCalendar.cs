@@ -74,8 +74,7 @@ public class WindowEditCalendar : CommonWindow
     }
     if (calStatus != null)
     {
-      int ind = AllTypes.initDropdown(AllTypes.CALENDAR_STATUS, calStatus, calStatusStr);
-      calStatus.value = ind;
+      calStatus.value = AllTypes.initDropdown(AllTypes.CALENDAR_STATUS, calStatus, calStatusStr);
     }
     btnAddGroup.onClick.RemoveAllListeners();
     btnAddGroup.onClick.AddListener(AddGroup);

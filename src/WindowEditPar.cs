@@ -139,8 +139,7 @@ public class WindowEditPar : CommonWindow
 
         if (parStatus != null)
         {
-            int dd = AllTypes.initDropdown(AllTypes.BASE_STATUS, parStatus, _parStatus);
-            parStatus.value = dd;
+            parStatus.value = AllTypes.initDropdown(AllTypes.BASE_STATUS, parStatus, _parStatus);
             // Only chat admins may change the status; others still see the rest of the form.
             parStatus.gameObject.SetActive(userStatus == AllTypes.CHATUSER_ADMIN);
         }
@@ -150,7 +149,7 @@ public class WindowEditPar : CommonWindow
             int df = 0;
             type.ClearOptions();
             droplistKey = new List<string>();
-            List<TMP_Dropdown.OptionData> Messages = new List<TMP_Dropdown.OptionData>();
+            List<TMP_Dropdown.OptionData> options = new List<TMP_Dropdown.OptionData>();
             for (var i = 0; i < AllTypes.CATEGORY_BALLS.Count; i++)
             {
                 // When creating, a graded type that already has an active event for this group is
@@ -164,7 +163,7 @@ public class WindowEditPar : CommonWindow
                 {
                     var op = new TMP_Dropdown.OptionData();
                     op.text = AllTypes.CATEGORY_BALLS[i].text;
-                    Messages.Add(op);
+                    options.Add(op);
                     droplistKey.Add(AllTypes.CATEGORY_BALLS[i].key);
                     if (AllTypes.CATEGORY_BALLS[i].key == _parType)
                     {
@@ -175,15 +174,15 @@ public class WindowEditPar : CommonWindow
                     }
                 }
             }
-            type.AddOptions(Messages);
+            type.AddOptions(options);
             type.value = df;
             if (btn_ok != null)
             {
                 // Every graded type already exists for this group, so there is nothing to create.
-                if (Messages.Count == 0) btn_ok.interactable = false;
+                if (options.Count == 0) btn_ok.interactable = false;
                 // When the final exam is the only type left, the exam kind is fetched from the
                 // course plan so it can be sent with the form.
-                if (Messages.Count == 1 && Messages.First().text == AllTypes.TYPE_PAR[AllTypes.BALL_Exam])
+                if (options.Count == 1 && options.First().text == AllTypes.TYPE_PAR[AllTypes.BALL_Exam])
                 {
                     Queries.getCourseType(group, discName,
                     (data) =>
@@ -213,8 +212,7 @@ public class WindowEditPar : CommonWindow
         }
         else
         {
-            int df = AllTypes.initDropdown(AllTypes.CATEGORY_DISC, type, _parType);
-            type.value = df;
+            type.value = AllTypes.initDropdown(AllTypes.CATEGORY_DISC, type, _parType);
         }
         updateTime();
     }
@@ -244,10 +242,10 @@ public class WindowEditPar : CommonWindow
         // settings window.
         if (!Main.User.isAuthDevice)
         {
-            WindowInfo.show("Внимание", "В целях безопасности необходимо авторизировать данное устройство", "Зайдите в настройки пользователя и нажмите 'Подключить устройство'", "Подключить", "Закрыть", ((die) =>
+            WindowInfo.show("Внимание", "В целях безопасности необходимо авторизировать данное устройство", "Зайдите в настройки пользователя и нажмите 'Подключить устройство'", "Подключить", "Закрыть", ((state) =>
             {
                 Main.User.needAuthDevice = true;
-                if (die)
+                if (state)
                 {
                     CloseAllWindows();
                     WindowUserSett.show(null, "WindowUserSett");
@@ -277,8 +275,7 @@ public class WindowEditPar : CommonWindow
             form.Add("exam", examType);
             if (type != null) if (isBalls) form.Add("type", droplistKey[type.value]); else
                 {
-                    DropDownItem pair = AllTypes.CATEGORY_DISC[type.value];
-                    form.Add("type", pair.key);
+                    form.Add("type", AllTypes.CATEGORY_DISC[type.value].key);
                 }
             if (group != null) form.Add("group", group);
             if (sizePar != null)
