@@ -274,8 +274,7 @@ public class ShowShedulePanel : MonoBehaviour
 
                 if (showDays.ContainsKey(dateString))
                 {
-                    var currObj = showDays[dateString].showPars(ParsContainer);
-                    y += currObj.Count;
+                    y += showDays[dateString].showPars(ParsContainer).Count;
                 }                
             }
 
