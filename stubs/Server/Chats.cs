@@ -1,5 +1,5 @@
 // Part of the backend stand-in (see Backend.cs).
-// Chats and messages (jobs C1-C10): the chat tables of the info reply and the poll, reading and sending
+// Chats and messages: the chat tables of the info reply and the poll, reading and sending
 // messages (group and personal), pictures (sendmedia/getmedia, also used by other areas), creating and
 // editing chats, members and their roles.
 //

@@ -1,10 +1,10 @@
 // Part of the backend stand-in (see Backend.cs).
-// Materials, library and documents (jobs F1-F7): a material is a task of type "content" (Tasks.cs keeps the
+// Materials, library and documents: a material is a task of type "content" (Tasks.cs keeps the
 // tasks and sends them in the info reply and the poll) whose result holds what it gives: an uploaded file,
 // a file uploaded before (a content), a link or an e-library book. Here: the uploaded files (uploadcontent;
 // a material's file through uploadtaskcontent of type "content", which comes before the tasks' own handler),
 // linking them to materials, deleting, copying materials between chats, a teacher's uploaded files and where
-// they are used, and the e-library's stand-in (bookget). The programme documents (F7) are files under data/docs.
+// they are used, and the e-library's stand-in (bookget). The programme documents are files under data/docs.
 //
 // Tables: "content" {id, uid (who uploaded it), time, name (the file's name), type ("content"), status ("1",
 // "-1" deleted), view (times opened), path (its file: a db.saveFile address, never sent)}; "books" (the

@@ -1,6 +1,6 @@
 // Part of the backend stand-in (see Backend.cs).
-// Tasks (jobs E1-E9): the tasks of a user's chats and their results in the info reply and the poll, creating
-// and editing tasks (materials of issue 10 too: tasks of type "content"), a task with its results (gettask),
+// Tasks: the tasks of a user's chats and their results in the info reply and the poll, creating
+// and editing tasks (materials too: tasks of type "content"), a task with its results (gettask),
 // a member's result (addtaskres: an answer, a press, a scan), the files of results (uploadtaskcontent, served
 // by gettaskfile and by getmedia of type "task"), grading (edittaskres) and resetting a test task (victdelanswer).
 //

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // Chats and messages (jobs C1-C10). Seed: chat 1 "Программирование" (discipline of 1-ИС), chat 2 CH with two
+    // Chats and messages. Seed: chat 1 "Программирование" (discipline of 1-ИС), chat 2 CH with two
     // messages; the teacher (user 2) is the admin of both, the student (user 3, row 4 of chat 2) a member.
     public class ChatsTests
     {

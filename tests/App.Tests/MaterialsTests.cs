@@ -7,7 +7,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // Materials, library and documents (jobs F1-F7) in the seed's discipline chat 1 "Программирование" (run by the
+    // Materials, library and documents in the seed's discipline chat 1 "Программирование" (run by the
     // teacher); the teacher's requests from another device set up what a test starts from; the e-library is the seed's "books".
     public class MaterialsTests
     {

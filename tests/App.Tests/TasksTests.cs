@@ -9,7 +9,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // Tasks (jobs E1-E9) in the seed's discipline chat 1 "Программирование": the teacher (user 2) runs it, the
+    // Tasks in the seed's discipline chat 1 "Программирование": the teacher (user 2) runs it, the
     // student (user 3) is a member. What a test starts from is set up by their requests from another device.
     public class TasksTests
     {

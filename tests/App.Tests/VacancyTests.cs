@@ -8,7 +8,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // Vacancies (jobs D1-D3): chats of the category "vacn" that the employer (user 6) posts.
+    // Vacancies: chats of the category "vacn" that the employer (user 6) posts.
     public class VacancyTests
     {
         const string E = "employer@college.test", S = "student@college.test";
