@@ -112,8 +112,8 @@ public class ShowTask :  MonoBehaviour
     {
         // Result of the current user, plus the result under id -1. For QR and attendance the -1
         // result must exist before the action is offered.
-        myChatTaskRes = task.getTaseRes(Main.User.id);
-        ChatTaskRes allTaskRes = task.getTaseRes(-1);
+        myChatTaskRes = task.getTaskRes(Main.User.id);
+        ChatTaskRes allTaskRes = task.getTaskRes(-1);
         if (TaskName != null)
             TaskName.text = task.name;
         if (TaskDesc != null)
@@ -224,7 +224,7 @@ public class ShowTask :  MonoBehaviour
                             // The scan target is built from the -1 result's val, with "id:code" as
                             // the key, so id 5 and code "ab" give "5:ab". After a scan, "1" is
                             // sent, then user data is updated before redrawing.
-                            SimpleBarcodeScanner.readBarCode(Queries.getMediaUrl(task.getTaseRes(-1).val, "content", "task", task.getTaseRes(-1).id.ToString()+":"+task.getTaseRes(-1).code), delegate
+                            SimpleBarcodeScanner.readBarCode(Queries.getMediaUrl(task.getTaskRes(-1).val, "content", "task", task.getTaskRes(-1).id.ToString()+":"+task.getTaskRes(-1).code), delegate
                             {
                                 Queries.addTaskRes(task.id.ToString(), AllTypes.TASK_RES_QR, "1", (data) =>
                                     {

@@ -85,7 +85,7 @@ public class WindowEditTask : CommonWindow
 		window.chatData = chatData;
 		window.chatTask = chatTask;
 	    if(window.chatTask != null)
-	       window.myChatTaskRes = chatTask.getTaseRes(Logic.Main.User.id);
+	       window.myChatTaskRes = chatTask.getTaskRes(Logic.Main.User.id);
 		// onShow runs after callback, chatData, chatTask and myChatTaskRes are assigned, since
 		// init reads all of them and returns early when chatData is null.
 		window.onShow(true, false);
@@ -147,8 +147,8 @@ public class WindowEditTask : CommonWindow
 				{
 					// For QR tasks the picture slot shows the shared result stored under user id
 					// -1 rather than the task logo; its media key is built as "id:code".
-					if (chatTask.getTaseRes(-1) != null)
-					   img.setUrl = Logic.Queries.getMediaUrl(chatTask.getTaseRes(-1).val, "content", "task", chatTask.getTaseRes(-1).id +":"+ chatTask.getTaseRes(-1).code); 
+					if (chatTask.getTaskRes(-1) != null)
+					   img.setUrl = Logic.Queries.getMediaUrl(chatTask.getTaskRes(-1).val, "content", "task", chatTask.getTaskRes(-1).id +":"+ chatTask.getTaskRes(-1).code); 
 				}
 				else
 					img.setUrl = chatTask.getImgUrl(imgId);
@@ -590,10 +590,10 @@ public class WindowEditTask : CommonWindow
 	{
 		if (chatTask.category == AllTypes.TASK_RES_QR)
 		{
-			var taskRes = chatTask.getTaseRes(-1);
+			var taskRes = chatTask.getTaskRes(-1);
 			var url = "";
 			if(taskRes != null)
-				url =Logic.Queries.getMediaUrl(chatTask.getTaseRes(-1).val, "content", "task", taskRes.id + ":" + taskRes.code);
+				url =Logic.Queries.getMediaUrl(chatTask.getTaskRes(-1).val, "content", "task", taskRes.id + ":" + taskRes.code);
 			WindowViewMedia.show(url, null, "WindowViewMedia");
 		}
 		else

@@ -312,7 +312,7 @@ public class WindowUserInfo : CommonWindow
 
     private void addPersonChat()
     {
-        var chatData = Main.User.chats.addPersonCaht(uid);
+        var chatData = Main.User.chats.addPersonChat(uid);
 
         Main.Hud.curTypeRight = AllTypes.CHAT_PANEL_MESS;
         Main.Hud.CurCategoryChats = AllTypes.CATEGORY_CHAT_NULL;

@@ -863,7 +863,7 @@ namespace Logic
         public string media = "";
         public ChatData chat;
 
-        private static Dictionary<string, int> emojy = new Dictionary<string, int>() {
+        private static Dictionary<string, int> emoticons = new Dictionary<string, int>() {
             {":)",4 }
         };
 
@@ -934,7 +934,7 @@ namespace Logic
         {
             // Emoticons become TextMesh Pro sprite tags before sending, for example ":)" becomes
             // "<sprite=4>".
-            foreach (var emoji in emojy)
+            foreach (var emoji in emoticons)
             {
                 text = text.Replace(emoji.Key, "<sprite=" + emoji.Value + ">");
             }            

@@ -254,19 +254,19 @@ namespace Logic {
 				// the chat id itself rather than a field inside each entry.
 				foreach (KeyValuePair<string, JSONNode> pair in data[Model.CHAT_PARSDATA_TABLE])
 				{
-					string ch = pair.Key;
-					foreach (KeyValuePair<string, JSONNode> pair1 in pair.Value)
+					string chatId = pair.Key;
+					foreach (KeyValuePair<string, JSONNode> entry in pair.Value)
 					{
-						JSONNode json = pair1.Value;
-						if (All.ContainsKey(ch))
+						JSONNode json = entry.Value;
+						if (All.ContainsKey(chatId))
 						{
 							try
 							{
-								All[ch].updateParData(json);
+								All[chatId].updateParData(json);
 							}
 							catch
 							{
-								log.error("Error chat par: " + pair1.Key);
+								log.error("Error chat par: " + entry.Key);
 							}
 						}
 					}
@@ -371,7 +371,7 @@ namespace Logic {
 							// A message from an unknown partner creates the personal chat with that
 							// partner. Every message now in that chat is returned, which here is
 							// just the one added.
-							chat = addPersonCaht(uid);
+							chat = addPersonChat(uid);
 							chat.updateMess(json, true);
 							
 							if (uid1 != Main.User.id) {
@@ -402,11 +402,11 @@ namespace Logic {
 			return curChatMess;
         }
 		
-		public static void AddChat(string CurCategoryChats, ChatDataBlank _ChtaBlank=null, Action callback = null) {
+		public static void AddChat(string CurCategoryChats, ChatDataBlank _chatBlank=null, Action callback = null) {
 			if(CurCategoryChats==AllTypes.CATEGORY_CHAT_VACANСY)
 				WindowEditVacancy.show(null, callback);
 			else
-				WindowEditChat.show(null, _ChtaBlank, callback);
+				WindowEditChat.show(null, _chatBlank, callback);
 		}
 
 		public void getChatText(ChatData chat, Action callback) {
@@ -452,7 +452,7 @@ namespace Logic {
 			All.Remove(chatid);			
 		}
 		
-		public ChatData addPersonCaht(int uid) {
+		public ChatData addPersonChat(int uid) {
 			string key = ChatData.getPersChatId(uid);
 			if(All.ContainsKey(key)) {
 				return All[key];
@@ -595,7 +595,7 @@ namespace Logic {
         /// </summary>
         public bool isComplete()
         {
-            ChatTaskRes taskres = getTaseRes(Main.User.id);
+            ChatTaskRes taskres = getTaskRes(Main.User.id);
             if (taskres == null) return false;
 
             if (category == AllTypes.TASK_RES_FILE && !BaseUtils.isStringEmpty(taskres.file))
@@ -617,7 +617,7 @@ namespace Logic {
         }
 		
 		public void updateTaskRes(JSONNode data) {
-			// Results are keyed by their own id. Matching by user goes through getTaseRes, which
+			// Results are keyed by their own id. Matching by user goes through getTaskRes, which
 			// scans the results and returns the first one for that uid.
 			int res_id = data["id"];
 			if (TaskRes.ContainsKey(res_id)) {
@@ -629,7 +629,7 @@ namespace Logic {
 			}
         }
 
-        public ChatTaskRes getTaseRes(int uid) {
+        public ChatTaskRes getTaskRes(int uid) {
             foreach (KeyValuePair<int, ChatTaskRes> pair in TaskRes)
             {
                 if (pair.Value.uid == uid)
@@ -686,12 +686,12 @@ namespace Logic {
         }
         
         public string getImgUrl(int id) {
-            ChatTaskRes curTaseRes = getTaseRes(Main.User.id); // Для книг рисунок берем из результата задания
+            ChatTaskRes curTaskRes = getTaskRes(Main.User.id); // Для книг рисунок берем из результата задания
             // A book result may carry its own cover in mess; otherwise the image comes from the
             // standard task logo URL.
-            if(curTaseRes!=null && curTaseRes.status==AllTypes.CHAT_BOOK) {
-                if(curTaseRes!=null && curTaseRes.mess!=null && curTaseRes.mess["cover"]!=null)
-                    return curTaseRes.mess["cover"];
+            if(curTaskRes!=null && curTaskRes.status==AllTypes.CHAT_BOOK) {
+                if(curTaskRes!=null && curTaskRes.mess!=null && curTaskRes.mess["cover"]!=null)
+                    return curTaskRes.mess["cover"];
             }
             return ChatTask.getTaskImgUrl(id);
         }        
