@@ -20,7 +20,7 @@ public class ShowMessPanel : MonoBehaviour
     public TMP_InputField messText;
     public Button btnSend;
     public Button btnMedia;
-    private string medaiFile = "";
+    private string mediaFile = "";
 
     public GameObject EmojiPanel;
     public TMP_SpriteAsset EmojiAsset;
@@ -30,7 +30,7 @@ public class ShowMessPanel : MonoBehaviour
     ShowChat chatShow;
     RectTransform panel;
     RectTransform parent;
-    float heigth;
+    float height;
 
     public ShowChatMenu chatMenu;
 
@@ -72,7 +72,7 @@ public class ShowMessPanel : MonoBehaviour
         listMess =  new Dictionary<string, ShowChatMess>();
 
         // Reset before messages load; updateMess recomputes it from spacing on every pass.
-        heigth = spacing;
+        height = spacing;
 
         Main.User.chats.getChatText(_chat, () =>
       {
@@ -127,14 +127,14 @@ public class ShowMessPanel : MonoBehaviour
         Media.onMediaSelect(500, (string path) =>
         {
 
-            medaiFile = path;
+            mediaFile = path;
             // Full opacity marks an attached file; 0.3 alpha marks none.
             btnMedia.image.color = new Color(1, 1, 1, 1);
 
         }, () =>
         {
 
-            medaiFile = "";
+            mediaFile = "";
             btnMedia.image.color = new Color(1, 1, 1, 0.3f);
 
         });
@@ -147,12 +147,12 @@ public class ShowMessPanel : MonoBehaviour
         btnSend.interactable = false;
 
         // An attached image is uploaded first, and the message is sent with the returned media id.
-        if (medaiFile != "")
+        if (mediaFile != "")
         {
 
-            Media.onSend(medaiFile, "img", chat.id, (string mediaId) =>
+            Media.onSend(mediaFile, "img", chat.id, (string mediaId) =>
             {
-                qu(mediaId);
+                sendMess(mediaId);
             }, () =>
             {
 
@@ -166,7 +166,7 @@ public class ShowMessPanel : MonoBehaviour
         }
         else if (messText.text != "")
         {
-            qu("");
+            sendMess("");
         }
         else
         {
@@ -175,7 +175,7 @@ public class ShowMessPanel : MonoBehaviour
         }
     }
 
-    void qu(string media)
+    void sendMess(string media)
     {
         if (editMess != null)
         {
@@ -190,7 +190,7 @@ public class ShowMessPanel : MonoBehaviour
 
               btnSend.interactable = true;
 
-              medaiFile = "";
+              mediaFile = "";
               btnMedia.image.color = new Color(1, 1, 1, 0.3f);
 
 
@@ -233,10 +233,10 @@ public class ShowMessPanel : MonoBehaviour
 
         Main.User.chats.NewMess.Remove(chat.id);
 
-        var output = chat.Mess.OrderByDescending(x => x.Value.time).ToDictionary(x => x.Key, y => y.Value);
+        var byTime = chat.Mess.OrderByDescending(x => x.Value.time).ToDictionary(x => x.Key, y => y.Value);
 
         int i = 0;
-        foreach (var item in output)
+        foreach (var item in byTime)
         {
             i++;
             // Existing message views are re-initialised in place; only unseen ids get a new
@@ -261,28 +261,28 @@ public class ShowMessPanel : MonoBehaviour
 
         // Forces a layout pass so initSize can read up-to-date sizes of new message views.
         Canvas.ForceUpdateCanvases();
-        heigth = spacing;
+        height = spacing;
 
 
         // Places messages by numeric id, newest first from the bottom; int.Parse requires every id
         // to be numeric.
-        var output2 = listMess.OrderByDescending(x => int.Parse(x.Value.mess.id)).ToDictionary(x => x.Key, y => y.Value);
+        var byId = listMess.OrderByDescending(x => int.Parse(x.Value.mess.id)).ToDictionary(x => x.Key, y => y.Value);
 
-        foreach (var item in output2)
+        foreach (var item in byId)
         {
 
-            item.Value.mainRect.anchoredPosition = new Vector2(0, heigth);
+            item.Value.mainRect.anchoredPosition = new Vector2(0, height);
 
             // Each message sits spacing above the previous one: with spacing 25 and heights 100
             // and 80, positions are 25 and 150.
-            heigth += item.Value.initSize(parent.rect.width)+spacing;
+            height += item.Value.initSize(parent.rect.width)+spacing;
 
         }
 
-        float resize = heigth + spacing;
+        float resize = height + spacing;
 
         // The content keeps at least the viewport height, so a short chat still fills the panel.
-        if (heigth <= parent.rect.height)
+        if (height <= parent.rect.height)
         {
             panel.sizeDelta = new Vector2(parent.rect.width, parent.rect.height);
         }

@@ -69,18 +69,18 @@ namespace Assets.Scripts.Logic {
             }
         }
 
-        public static void onSend(string medaiFile, string type, string val, Action<string> onSend, Action onError) {
+        public static void onSend(string mediaFile, string type, string val, Action<string> onSend, Action onError) {
             // An empty path sends nothing and calls neither callback.
-            if (medaiFile != "") {
-                byte[] fileimg = File.ReadAllBytes(medaiFile);
-                var filename = Path.GetFileName(medaiFile);
+            if (mediaFile != "") {
+                byte[] fileimg = File.ReadAllBytes(mediaFile);
+                var filename = Path.GetFileName(mediaFile);
                 Queries.sendMedia("", filename, type, val, fileimg, (data) => {
                     // onSend receives the new media id; a reply without a media table calls
                     // neither callback.
                     if (data != null && data[Model.MEDIA_TABLE] != null) {
-                        var newUrl = (string)data[Model.MEDIA_TABLE]["id"];
+                        var mediaId = (string)data[Model.MEDIA_TABLE]["id"];
                         if (onSend != null) {
-                            onSend(newUrl);
+                            onSend(mediaId);
                         }
                     }
                 }, (data) => {
@@ -94,15 +94,15 @@ namespace Assets.Scripts.Logic {
         /// <summary>
         /// Same as onSend but passes an existing id to replace that media record.
         /// </summary>
-        public static void onUpdate(string id, string medaiFile, string type, string val, Action<string> onSend, Action onError) {
-            if (medaiFile != "") {
-                byte[] fileimg = File.ReadAllBytes(medaiFile);
-                var filename = Path.GetFileName(medaiFile);
+        public static void onUpdate(string id, string mediaFile, string type, string val, Action<string> onSend, Action onError) {
+            if (mediaFile != "") {
+                byte[] fileimg = File.ReadAllBytes(mediaFile);
+                var filename = Path.GetFileName(mediaFile);
                 Queries.sendMedia(id, filename, type, val, fileimg, (data) => {
                     if (data != null && data[Model.MEDIA_TABLE] != null) {
-                        var newUrl = (string)data[Model.MEDIA_TABLE]["id"];
+                        var mediaId = (string)data[Model.MEDIA_TABLE]["id"];
                         if (onSend != null) {
-                            onSend(newUrl);
+                            onSend(mediaId);
                         }
                     }
                 }, (data) => {
