@@ -362,23 +362,23 @@ public class ShowChatsPanel : MonoBehaviour
         }
 
         // добавление чата в список и если чат новый отображение
-        ShowChat ss = t.GetComponent<ShowChat>();
-        ss.init(chat);
+        ShowChat showChat = t.GetComponent<ShowChat>();
+        showChat.init(chat);
         // Dictionary.Add throws if the id is already listed, so callers must check chatList first
         // as Refresh does.
-        chatList.Add(chat.id, ss);
+        chatList.Add(chat.id, showChat);
         if (newChats)
         {
-            ss.setAsNew();
+            showChat.setAsNew();
         }
 
         // Unread messages or a new task mark the entry as new even when newChats is false.
         if (chat.notReaded || chat.newTask)
         {
-            ss.setAsNew();
+            showChat.setAsNew();
         }
 
-        return ss;
+        return showChat;
     }
     /// <summary>
     /// Проверка непрочитанных сообщений в чате, обновление 

@@ -140,11 +140,11 @@ public class ShowContentChatPanel : MonoBehaviour
 
     void addNewContent(ChatTask task)
     {
-        ShowContentChat news = AssetManager
+        ShowContentChat contentChat = AssetManager
                 .getPrefab("Objects/ContentChat", ContentScrool.transform)
                 .GetComponent<ShowContentChat>();
-        news.init(task, groupList);
-        contentList.Add(task.id, news);
+        contentChat.init(task, groupList);
+        contentList.Add(task.id, contentChat);
     }
 
     public void OnReturnClick()

@@ -69,10 +69,10 @@ public class ShowVacancyTaskPanel : ShowTaskPanel
     {
         bool resume = false;
 
-        int tuser = chat.userStatus(Main.User.id);
+        int userStatus = chat.userStatus(Main.User.id);
 
         // Admins can add the resume task only while the chat has no tasks at all.
-        btnAddResumeTask.gameObject.SetActive(tuser == AllTypes.CHATUSER_ADMIN && chat.Tasks.Count == 0);
+        btnAddResumeTask.gameObject.SetActive(userStatus == AllTypes.CHATUSER_ADMIN && chat.Tasks.Count == 0);
 
         BaseUtils.RemoveAllChildren(TasksList.transform);
 
@@ -89,27 +89,27 @@ public class ShowVacancyTaskPanel : ShowTaskPanel
                     if (t.Value.name == "Резюме") resume = true;
 
                     GameObject g = AssetManager.getPrefab("Objects/Task_ResUserVacancy", TasksList.transform);
-                    ShowTaskRes TaskPanel = g.GetComponent<ShowTaskRes>();
-                    TaskPanel.init(res.Value, t.Value);
-                    ShowUser UserInfo = g.GetComponent<ShowUser>();
+                    ShowTaskRes taskPanel = g.GetComponent<ShowTaskRes>();
+                    taskPanel.init(res.Value, t.Value);
+                    ShowUser userInfo = g.GetComponent<ShowUser>();
                     GlobalUser globuser = Main.User.globalUsers[res.Value.uid];
-                    UserInfo.init(globuser, (user) =>
+                    userInfo.init(globuser, (user) =>
                     {
                         WindowUserInfo.show(user.id, "WindowUserInfo");
                         return;
                     });
 
                     // Admins see result rows without the saved-file button.
-                    if (tuser == AllTypes.CHATUSER_ADMIN) TaskPanel.btnSavedFile.gameObject.SetActive(false);
+                    if (userStatus == AllTypes.CHATUSER_ADMIN) taskPanel.btnSavedFile.gameObject.SetActive(false);
                 }
             }
         }
 
         // Non-admins get the upload button only when the resume task exists and has no shown
         // result yet.
-        btnAddResume.gameObject.SetActive(tuser != AllTypes.CHATUSER_ADMIN && resumeTask > 0 && !resume);
+        btnAddResume.gameObject.SetActive(userStatus != AllTypes.CHATUSER_ADMIN && resumeTask > 0 && !resume);
 
-        if (tuser == AllTypes.CHATUSER_ADMIN)
+        if (userStatus == AllTypes.CHATUSER_ADMIN)
         {
             TaskList.gameObject.SetActive(true);
         }

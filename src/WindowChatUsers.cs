@@ -81,7 +81,7 @@ public class WindowChatUsers : CommonWindow
 
   void showUsers()
   {
-    int nn;
+    int index;
 
     foreach (var u in chatData.Users)
     {
@@ -141,13 +141,13 @@ public class WindowChatUsers : CommonWindow
           break;
       }
     }
-    nn = 0;
+    index = 0;
     // After adding rows, sibling indices are reassigned so display order follows userSort.
-    var query2 = listUser.OrderBy(x => x.Value.userSort).ToDictionary(x => x.Key, x => x.Value);
-    foreach (KeyValuePair<string, ShowChatUser> item in query2)
+    var sorted = listUser.OrderBy(x => x.Value.userSort).ToDictionary(x => x.Key, x => x.Value);
+    foreach (KeyValuePair<string, ShowChatUser> item in sorted)
     {
-      item.Value.transform.SetSiblingIndex(nn);
-      nn++;
+      item.Value.transform.SetSiblingIndex(index);
+      index++;
     }
   }
 

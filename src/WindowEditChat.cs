@@ -62,21 +62,21 @@ public class WindowEditChat : CommonWindow
     /// Показать окно 
     /// </summary>
     /// <param name="chatData">для какой беседа</param>
-    /// <param name="_ChatBlank">шаблон для новых бесед</param>
-    public static void show(ChatData chatData, ChatDataBlank _ChatBlank = null, System.Action callback = null)
+    /// <param name="_chatBlank">шаблон для новых бесед</param>
+    public static void show(ChatData chatData, ChatDataBlank _chatBlank = null, System.Action callback = null)
     {
         GameObject obj = Base.AssetManager.getWindowPrefab("WindowEditChat", Main.WindowParent, true);
         RectTransform trans = obj.GetComponent<RectTransform>();
         trans.localPosition = new Vector3(0, 1000, 0);
         trans.localScale = new Vector3(1, 1, 1);
-        var WindowSessionsInfo = obj.GetComponent<WindowEditChat>();
-        WindowSessionsInfo.addBack(obj, false);
-        WindowsArray.Add(WindowSessionsInfo);
+        var window = obj.GetComponent<WindowEditChat>();
+        window.addBack(obj, false);
+        WindowsArray.Add(window);
 
-        WindowSessionsInfo.callback = callback;
-        WindowSessionsInfo.chatData = chatData;
-        WindowSessionsInfo.chatDataBlank = _ChatBlank;
-        WindowSessionsInfo.onShow(true, false);
+        window.callback = callback;
+        window.chatData = chatData;
+        window.chatDataBlank = _chatBlank;
+        window.onShow(true, false);
     }
 
     public override void init()
@@ -158,9 +158,9 @@ public class WindowEditChat : CommonWindow
                 btnAddUser.gameObject.SetActive(false);
                 btnAddUsers.gameObject.SetActive(false);
                 btnAddGroup.gameObject.SetActive(false);
-                foreach (TMP_InputField Profile in Profiles)
+                foreach (TMP_InputField profile in Profiles)
                 {
-                    Profile.readOnly = true;
+                    profile.readOnly = true;
                 }
                 yearProfile.readOnly = true;
                 // Someone with no ChatUser record for this chat only views it. There are no
@@ -187,16 +187,16 @@ public class WindowEditChat : CommonWindow
 
             if (chatData.profiles != null)
             {
-                int id = 0;
+                int index = 0;
                 // Profiles are stored joined by "#". Any parts beyond the number of input boxes
                 // are ignored. For example, "A#B#C" with two boxes fills only "A" and "B".
-                foreach (string Profile in chatData.profiles.Split("#"))
+                foreach (string profile in chatData.profiles.Split("#"))
                 {
-                    if (id < Profiles.Count)
+                    if (index < Profiles.Count)
                     {
-                        Profiles[id].text = Profile;
+                        Profiles[index].text = profile;
                     }
-                    id++;
+                    index++;
                 }
             }
 
@@ -265,7 +265,7 @@ public class WindowEditChat : CommonWindow
 
         // The dropdown index is needed even when the dropdown itself is hidden: non-admins get the
         // status text built from it.
-        int val = AllTypes.initDropdown(AllTypes.CHAT_STATUS, chatStatus, status);
+        int statusIndex = AllTypes.initDropdown(AllTypes.CHAT_STATUS, chatStatus, status);
         
         if (userStatus == AllTypes.CHATUSER_ADMIN)
         {
@@ -276,7 +276,7 @@ public class WindowEditChat : CommonWindow
         } 
         else
         {
-            txtChatStatus.text = "Статус : " + AllTypes.CHAT_STATUS[val].text;
+            txtChatStatus.text = "Статус : " + AllTypes.CHAT_STATUS[statusIndex].text;
         }
 
         btnAddGroup.interactable = (userStatus == AllTypes.CHATUSER_ADMIN);
@@ -284,7 +284,7 @@ public class WindowEditChat : CommonWindow
 
         if (chatStatus != null)
         {
-            chatStatus.value = val;
+            chatStatus.value = statusIndex;
             chatStatus.gameObject.SetActive(userStatus == AllTypes.CHATUSER_ADMIN);
         }
         // Only the disc category is checked on the chat itself. The other headers depend on the
@@ -317,15 +317,15 @@ public class WindowEditChat : CommonWindow
         // one. For other categories a logo is picked by id through onImageSelect.
         if (category == AllTypes.CATEGORY_CHAT_EVENT)
         {
-            string box_id = "";
-            string folder = chatData.id;
-            string path = "event";
+            string id = "";
+            string ownerid = chatData.id;
+            string folder = "event";
             List<string> extensions = new List<string>();
             extensions.Add("jpg");
             extensions.Add("png");
 
-            Queries.selectFile(box_id, folder, path, null, extensions);
-            ImageStreaming.clearCache(Queries.getMediaUrl("", "content", path, folder));
+            Queries.selectFile(id, ownerid, folder, null, extensions);
+            ImageStreaming.clearCache(Queries.getMediaUrl("", "content", folder, ownerid));
         }
         else
         {
@@ -451,11 +451,11 @@ public class WindowEditChat : CommonWindow
                 }
 
                 List<string> newProfiles = new List<string>();
-                foreach (TMP_InputField Profile in Profiles)
+                foreach (TMP_InputField profile in Profiles)
                 {
-                    if (Profile.text != "")
+                    if (profile.text != "")
                     {
-                        newProfiles.Add(Profile.text);
+                        newProfiles.Add(profile.text);
                     }
                 }
 
@@ -521,10 +521,10 @@ public class WindowEditChat : CommonWindow
                 // The group string is rebuilt with the same "#" separator and flag used when the
                 // chat was created, so an unchanged list compares equal to chatData.group and is
                 // left out of the request.
-                string _gr = ChatData.groupText(groupList, "#", true);
-                if (chatData.group != _gr)
+                string groups = ChatData.groupText(groupList, "#", true);
+                if (chatData.group != groups)
                 {
-                    args.Add("group", _gr);
+                    args.Add("group", groups);
                 }
             }
 
@@ -532,11 +532,11 @@ public class WindowEditChat : CommonWindow
             // above. Empty profile boxes are dropped, so the list is packed together. For example,
             // "A", "", "B" is sent as "A#B".
             List<string> profiles = new List<string>();
-            foreach (TMP_InputField Profile in Profiles)
+            foreach (TMP_InputField profile in Profiles)
             {
-                if (Profile.text != "")
+                if (profile.text != "")
                 {
-                    profiles.Add(Profile.text);
+                    profiles.Add(profile.text);
                 }
             }
 

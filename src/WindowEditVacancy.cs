@@ -67,7 +67,7 @@ public class WindowEditVacancy : CommonWindow
         btn_ok.onClick.AddListener(onOk);
 
         // A new post starts with status ON; an existing one starts with its own status.
-        string CHAT_STATUS = AllTypes.STATUS_ON;
+        string status = AllTypes.STATUS_ON;
 
         addImage.gameObject.SetActive(false);
 
@@ -99,7 +99,7 @@ public class WindowEditVacancy : CommonWindow
             img.setUrl = chatData.getImgUrl(-1);
             toggleMess.onSwitch(chatData.needMess(Main.User.id));
             toggleMessTask.onSwitch(chatData.needMessTask(Main.User.id));
-            CHAT_STATUS = chatData.status.ToString();
+            status = chatData.status.ToString();
             // Someone who is neither admin nor member has nothing to save, so the toggles and OK
             // are hidden.
             if(userStatus != AllTypes.CHATUSER_ADMIN)
@@ -122,7 +122,7 @@ public class WindowEditVacancy : CommonWindow
         }
 
         // index points into CHAT_STATUS for the current status; non-admins see it only as text.
-        int index = AllTypes.initDropdown(AllTypes.CHAT_STATUS, chatStatus, CHAT_STATUS);
+        int index = AllTypes.initDropdown(AllTypes.CHAT_STATUS, chatStatus, status);
         if(userStatus == AllTypes.CHATUSER_ADMIN)
         {
             txtChatStatus.text = "Статус";
@@ -223,7 +223,7 @@ public class WindowEditVacancy : CommonWindow
 
         // Read before the admin check, so chatStatus must exist even when it is hidden for
         // non-admins.
-        Assets.Scripts.Show.Object.DropDownItem idItem = AllTypes.CHAT_STATUS[chatStatus.value];
+        Assets.Scripts.Show.Object.DropDownItem currentStatus = AllTypes.CHAT_STATUS[chatStatus.value];
 
         if (userStatus == AllTypes.CHATUSER_ADMIN)
         {
@@ -237,7 +237,7 @@ public class WindowEditVacancy : CommonWindow
                 data.Add("name", name.text);
                 data.Add("desc", desc.text);
                 data.Add("img", imgId.ToString());
-                data.Add("status", idItem.key);
+                data.Add("status", currentStatus.key);
 
 
                 SimpleJSON.JSONNode js = SimpleJSON.JSONNode.Parse("{}");
@@ -276,7 +276,7 @@ public class WindowEditVacancy : CommonWindow
                 if (chatData.name != name.text) data.Add("name", name.text);
                 if (chatData.desc != desc.text) data.Add("desc", desc.text);
                 if (chatData.img != imgId) data.Add("img", imgId.ToString());
-                if (chatData.status.ToString() != idItem.key) data.Add("status", idItem.key);
+                if (chatData.status.ToString() != currentStatus.key) data.Add("status", currentStatus.key);
 
                 // The extra fields are written into chatData locally before sending, and data is
                 // sent only when the serialized JSON differs from the stored string.

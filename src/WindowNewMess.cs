@@ -22,41 +22,41 @@ public class WindowNewMess : CommonWindow {
         if (isWindowOpen(pref)) {
             return;
         }
-        var gameObject = AssetManager.getWindowPrefab(pref, Main.SystemWindowParent);
-        var component = gameObject.GetComponent<RectTransform>();
-        component.localPosition = new Vector3(0f, 0f, 0f);
-        component.localScale = new Vector3(1f, 1f, 1f);
-        var component2 = gameObject.GetComponent<WindowNewMess>();
-        component2.name = pref;
-        component2.mess = _mess;
-        WindowsArray.Add(component2);
-        component2.onShow(animate: false);
+        var go = AssetManager.getWindowPrefab(pref, Main.SystemWindowParent);
+        var rect = go.GetComponent<RectTransform>();
+        rect.localPosition = new Vector3(0f, 0f, 0f);
+        rect.localScale = new Vector3(1f, 1f, 1f);
+        var window = go.GetComponent<WindowNewMess>();
+        window.name = pref;
+        window.mess = _mess;
+        WindowsArray.Add(window);
+        window.onShow(animate: false);
     }
 
     public override void init() {
         base.init();
-        List<ShowChatMess> list = new List<ShowChatMess>();
+        List<ShowChatMess> views = new List<ShowChatMess>();
 
         foreach (var item in mess) {
             var prefab = AssetManager.getPrefab(ShowChatMess.getNamePrefab(item), messContainer);
             // Each new item goes to the top, so the last message in the list appears first.
             prefab.transform.SetAsFirstSibling();
-            var component = prefab.GetComponent<ShowChatMess>();
-            component.init(item, showChat: true, onClick);
+            var view = prefab.GetComponent<ShowChatMess>();
+            view.init(item, showChat: true, onClick);
 
-            if (component.backImage != null) {
-                component.backImage.enabled = true;
+            if (view.backImage != null) {
+                view.backImage.enabled = true;
             }
 
-            list.Add(component);
+            views.Add(view);
         }
 
         // Layout is forced first so the container width is final before each message is sized from
         // it.
         Canvas.ForceUpdateCanvases();
 
-        foreach (var item2 in list) {
-            item2.initSize(messContainer.rect.width);
+        foreach (var view in views) {
+            view.initSize(messContainer.rect.width);
         }
     }
 
