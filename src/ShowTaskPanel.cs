@@ -125,21 +125,21 @@ public class ShowTaskPanel : MonoBehaviour
 
     private void addNewTask(ChatTask task, bool setNum)
     {
-        string patreFab = taskPrefab;
+        string prefab = taskPrefab;
         // Event chats use a prefab variant named by the task's "view" value, or "_1" when there is
         // none.
         if (chat.isEvent())
         {
             if(task.getDataKey("view") != null)
             {
-                patreFab = taskPrefab + "_" + task.getDataKey("view");
+                prefab = taskPrefab + "_" + task.getDataKey("view");
             }
             else
             {
-                patreFab = taskPrefab + "_1";
+                prefab = taskPrefab + "_1";
             }
         }
-        GameObject item = AssetManager.getPrefab(patreFab, TasksList.transform);
+        GameObject item = AssetManager.getPrefab(prefab, TasksList.transform);
         // The row is placed by the task's number, so rows follow task order and not arrival order.
         item.transform.SetSiblingIndex(task.num);
         ShowTask taskItem = item.GetComponent<ShowTask>();

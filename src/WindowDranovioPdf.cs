@@ -17,16 +17,16 @@ public class WindowDranovioPdf : CommonWindow {
 			return;
 		GameObject      go            = AssetManager.getWindowPrefab(pref, Main.WindowParent, true);
 		RectTransform   rTransform    = go.GetComponent<RectTransform>();
-		WindowDranovioPdf winLibrary = go.GetComponent<WindowDranovioPdf>();
+		WindowDranovioPdf window = go.GetComponent<WindowDranovioPdf>();
 
 		rTransform.localPosition = new Vector3(0, 1000, 0);
 		rTransform.localScale    = new Vector3(1, 1, 1);
-		winLibrary.name          = pref;
+		window.name          = pref;
 
-		winLibrary.addBack(go);
+		window.addBack(go);
 
-		WindowsArray.Add(winLibrary);
-		winLibrary.onShow(false);
+		WindowsArray.Add(window);
+		window.onShow(false);
 	}
 
 	public override void init() {

@@ -251,10 +251,10 @@ public class WindowEditContent : CommonWindow
 
     public void onLibraryClick()
     {
-        WindowLibrary.show((cont) => {
+        WindowLibrary.show((book) => {
             selectedFile = null;
             selectedContent = null;
-            selectedBook = cont;
+            selectedBook = book;
             addContentPanel.SetActive(false);
             statusTaskRes.text = Translate.getText("Выбрана книга из библиотеки \n" + selectedBook.getDescr());
         });

@@ -431,15 +431,15 @@ public class WindowEditTask : CommonWindow
 				listUserTasks = new Dictionary<string, UserListObj>();
 				// Results with a negative uid, such as the shared QR entry at -1, are not
 				// per-student and are left out of the list.
-				foreach (var resp in chatTask.TaskRes)
+				foreach (var res in chatTask.TaskRes)
 				{
-				    if (resp.Value.uid >= 0)
+				    if (res.Value.uid >= 0)
 					{
-						var uid = resp.Value.uid.ToString();
+						var uid = res.Value.uid.ToString();
 						var sort = "0";
-                        if (Logic.Main.User.globalUsers.ContainsKey(resp.Value.uid))
+                        if (Logic.Main.User.globalUsers.ContainsKey(res.Value.uid))
 						{
-                            var gUser = Logic.Main.User.globalUsers[resp.Value.uid];
+                            var gUser = Logic.Main.User.globalUsers[res.Value.uid];
 							// Keys use "id_code" so a student with a submission is not added a
 							// second time by the all-users pass below.
 							uid = gUser.id + "_" + gUser.code;
@@ -451,7 +451,7 @@ public class WindowEditTask : CommonWindow
 						    sort = gUser.group + " " + gUser.name;
 						}
 						var item = Base.AssetManager.getPrefab("Objects/Task_ResUser", userScroll.transform).GetComponent<ShowTaskRes>();
-						item.init(resp.Value, chatTask);
+						item.init(res.Value, chatTask);
 						listUserTasks.Add(uid, new UserListObj(){view = item.gameObject, sort = sort});
 					}
 				}
@@ -465,9 +465,9 @@ public class WindowEditTask : CommonWindow
 					        continue;
 					    }
 
-						if (Main.User.groupUsers.ContainsKey(@group))
+						if (Main.User.groupUsers.ContainsKey(group))
 						{
-							foreach (var user in Main.User.groupUsers[@group])
+							foreach (var user in Main.User.groupUsers[group])
 							{
 								string uid;
 							    string name = "Task_ChatUser";

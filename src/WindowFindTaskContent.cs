@@ -55,17 +55,17 @@ public class WindowFindTaskContent : CommonWindow
             listContent = new Dictionary<int, ContentTask>();
             if (data != null && data["m_conttasks"] != null)
             {
-                foreach (var _rate in data["m_conttasks"])
+                foreach (var row in data["m_conttasks"])
                 {
-                    if (_rate.Key != "")
+                    if (row.Key != "")
                     {
                         // The task id must be in Main.User.chats.allTasks, or the indexer below
                         // fails for that entry.
-                        var tsk_id = (int)_rate.Value["task"];
+                        var tsk_id = (int)row.Value["task"];
 
-                        ChatTaskRes cont = new ChatTaskRes(Main.User.chats.allTasks[tsk_id], _rate.Value);
+                        ChatTaskRes taskRes = new ChatTaskRes(Main.User.chats.allTasks[tsk_id], row.Value);
                         // Keyed by result id, so a duplicate id in the reply throws on Add.
-                        listContent.Add(cont.id, new ContentTask() { content= contenttask, taskres=cont});
+                        listContent.Add(taskRes.id, new ContentTask() { content= contenttask, taskres=taskRes});
                     }
                 }
             }

@@ -104,8 +104,8 @@ public class WindowLibrary : CommonWindow {
 		foreach (var book in listBook) {
 			// Numbering starts at 1.
 			i++;
-			ShowBookLan param = AssetManager.getPrefab("Objects/BookLan", BookScroll.transform).GetComponent<ShowBookLan>();
-			param.init(book.Value, i, onClick, onSelectClick);
+			ShowBookLan row = AssetManager.getPrefab("Objects/BookLan", BookScroll.transform).GetComponent<ShowBookLan>();
+			row.init(book.Value, i, onClick, onSelectClick);
 		}
 	}
 
