@@ -73,7 +73,7 @@ public class PdfComment : MonoBehaviour
         // The input field is replaced by a button at the same place. Clicking the button reopens
         // the field with the stored text.
         Destroy(uig);
-        GameObject uiObj = Instantiate(button_zametka, new Vector2(classinput.x, classinput.y), Quaternion.identity) as GameObject;
+        GameObject uiObj = Instantiate(button_zametka, new Vector2(classinput.x, classinput.y), Quaternion.identity);
         uiObj.transform.SetParent(this.PageContainer);
         uiObj.transform.localScale = new Vector3(1f, 1f, 1f);
         Debug.Log("X" + uiObj.transform.position.x.ToString() + "Y" + uiObj.transform.position.y.ToString());
@@ -84,16 +84,16 @@ public class PdfComment : MonoBehaviour
     }
 
     // открытие поля ввода для редактирования комментария по нажатию на его кнопку.
-    public void onEditComment(Vector2 vector2, string commemt, GameObject uibutton)
+    public void onEditComment(Vector2 vector2, string comment, GameObject uibutton)
     {
-        GameObject uiObj = Instantiate(myPrefab, vector2, Quaternion.identity) as GameObject;
+        GameObject uiObj = Instantiate(myPrefab, vector2, Quaternion.identity);
         uiObj.transform.SetParent(this.PageContainer);
         uiObj.transform.localScale = new Vector3(1f, 1f, 1f);
         Debug.Log("X" + uiObj.transform.position.x.ToString() + "Y" + uiObj.transform.position.y.ToString());
         InputField input = uiObj.GetComponent<InputField>();
         // Each time editing ends, a new entry is added and the field is swapped for a button.
         input.onEndEdit.AddListener(delegate { endinputedit(input, uiObj); });
-        input.GetComponent<InputField>().text = commemt;
+        input.GetComponent<InputField>().text = comment;
         Destroy(uibutton);
 
 
@@ -131,17 +131,17 @@ public class PdfComment : MonoBehaviour
     }
 
     // метод для создания кнопки комментария после захода в уже содержащуюся _ранее_ форму.
-    public void OnlyShowComment(Vector2 vector2, string commemt, GameObject uibutton)
+    public void OnlyShowComment(Vector2 vector2, string comment, GameObject uibutton)
     {
 
        
         Debug.Log("XY");
-        GameObject uiObj = Instantiate(myPrefab, vector2, Quaternion.identity) as GameObject;
+        GameObject uiObj = Instantiate(myPrefab, vector2, Quaternion.identity);
         uiObj.transform.SetParent(this.PageContainer);
         uiObj.transform.localScale = new Vector3(1f, 1f, 1f);
         
         InputField input = uiObj.GetComponent<InputField>();
-        input.GetComponent<InputField>().text = commemt;
+        input.GetComponent<InputField>().text = comment;
         // Restored comments are shown read-only and get no onEndEdit listener, so opening them
         // adds nothing to the list.
         input.readOnly = true;
@@ -231,7 +231,7 @@ public class PdfComment : MonoBehaviour
             // overriding the world position given to Instantiate.
             RectTransformUtility.ScreenPointToLocalPointInRectangle(this.gameObject.GetComponent<RectTransform>(), Input.mousePosition, Camera.main, out pos);
 
-            GameObject uiObj = Instantiate(myPrefab, pos, Quaternion.identity) as GameObject;
+            GameObject uiObj = Instantiate(myPrefab, pos, Quaternion.identity);
             uiObj.transform.SetParent(this.gameObject.transform, false);
             uiObj.transform.localPosition = pos;
 

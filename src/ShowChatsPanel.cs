@@ -111,7 +111,7 @@ public class ShowChatsPanel : MonoBehaviour
         // through the role.
         Title.gameObject.SetActive(!(Settings.roleAction("chat_add")));
         //Сворачивание и разворачивание чата при клике
-        btnSizeToggle.init(new System.Action(() => Logic.Main.Hud.switchPanel(false, false)), Logic.Main.Hud.minimizeChats);
+        btnSizeToggle.init(() => Logic.Main.Hud.switchPanel(false, false), Logic.Main.Hud.minimizeChats);
         //Поиск чата в списке
         if (searchField != null)
         {
@@ -225,7 +225,7 @@ public class ShowChatsPanel : MonoBehaviour
         {
             // After the chat is made the list is refreshed with newChats true, so entries added
             // then are marked as new.
-            Logic.Chats.AddChat(CurCategoryChats, null, new System.Action(() => { Refresh(true, CurCategoryChats); }));
+            Logic.Chats.AddChat(CurCategoryChats, null, () => { Refresh(true, CurCategoryChats); });
         }
     }
 

@@ -89,7 +89,7 @@ public class ShowContent : MonoBehaviour
         if (time != null)
         {
             // The timestamp is shown as a date only, in the device's short date format.
-            time.text = BaseUtils.DateTimeToString((long)content.time,System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern);
+            time.text = BaseUtils.DateTimeToString(content.time,System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern);
         }
         
         if (view != null)

@@ -53,7 +53,7 @@ public class ShowContentBookPanel : MonoBehaviour
         }
         // A library book is picked first, then the edit window is opened filled from it; the list
         // refreshes with the current chat on save.
-        WindowLibrary.show((book) => { WindowEditContent.show(chat, null, new System.Action(() => { Refresh(null); }), false, "WindowEditBookContent").initByBook(book); });
+        WindowLibrary.show((book) => { WindowEditContent.show(chat, null, () => { Refresh(null); }, false, "WindowEditBookContent").initByBook(book); });
     }
     /// <summary>
     /// Копирование учебного контента
@@ -96,7 +96,7 @@ public class ShowContentBookPanel : MonoBehaviour
         }
         // Chat text is loaded first and Refresh runs in the callback, so this needs a chat either
         // passed in or set earlier.
-        Main.User.chats.getChatText(chat, new System.Action(() => { Refresh(chat); }));
+        Main.User.chats.getChatText(chat, () => { Refresh(chat); });
         if (groupList != null)
         {
             for (int i = 0; i < AllTypes.CATEGORY_DISC.Count; i++)

@@ -187,13 +187,11 @@ public class WindowEditContent : CommonWindow
         {
             // initDropdown returns the index of the stored key. New material defaults to an empty
             // category and STATUS_ON.
-            var catVal = AllTypes.initDropdown(AllTypes.CATEGORY_DISC, category, initCat);
-            category.value = catVal;
+            category.value = AllTypes.initDropdown(AllTypes.CATEGORY_DISC, category, initCat);
         }
         if (TaskStatus != null)
         {
-            var statVal = AllTypes.initDropdown(AllTypes.BASE_STATUS, TaskStatus, initSt);
-            TaskStatus.value = statVal;
+            TaskStatus.value = AllTypes.initDropdown(AllTypes.BASE_STATUS, TaskStatus, initSt);
         }
 
         updateFile();

@@ -623,9 +623,8 @@ namespace Logic {
 			if (TaskRes.ContainsKey(res_id)) {
 				TaskRes[res_id].update(data);
 			} else {
-				int id = data["id"];
 				ChatTaskRes taskRes = new ChatTaskRes(this, data);
-				TaskRes.Add(id, taskRes);
+				TaskRes.Add(res_id, taskRes);
 			}
         }
 

@@ -34,7 +34,7 @@ namespace Assets.Scripts.Show.UI {
         public void OnPointerClick(PointerEventData eventData) {
             if (eventData.button == PointerEventData.InputButton.Left) {                
                 Vector2 localPoint = Vector2.zero;
-                RectTransformUtility.ScreenPointToLocalPointInRectangle((RectTransform)gameObject.GetComponent<RectTransform>(), Input.mousePosition, Camera.main, out localPoint);
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(gameObject.GetComponent<RectTransform>(), Input.mousePosition, Camera.main, out localPoint);
 
                 // Normalised coordinates: a click at x 150 in a parent 300 wide is stored as 0.5.
                 lastPos = new Vector2(localPoint.x / parent.rect.width, localPoint.y / parent.rect.height);
