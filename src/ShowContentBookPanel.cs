@@ -157,10 +157,10 @@ public class ShowContentBookPanel : MonoBehaviour
     /// <param name="task">Задача</param>
     private void addNewContent(ChatTask task)
     {
-        ShowContentChat sc = AssetManager.getPrefab("Objects/ContentBookChat", ContentScrool.transform).GetComponent<ShowContentChat>();
-        sc.init(task, groupList);
+        ShowContentChat contentChat = AssetManager.getPrefab("Objects/ContentBookChat", ContentScrool.transform).GetComponent<ShowContentChat>();
+        contentChat.init(task, groupList);
         // Keyed by task id; Add throws on a duplicate, so Refresh checks first.
-        contentList.Add(task.id, sc);
+        contentList.Add(task.id, contentChat);
     }
     #endregion
 }

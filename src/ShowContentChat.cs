@@ -71,13 +71,13 @@ public class ShowContentChat : MonoBehaviour
         {
             // The category maps to a folder index, which is limited to the last folder, so an
             // unknown or new category lands there instead of going out of range.
-            int onum=AllTypes.getDropdownNum(AllTypes.CATEGORY_DISC,task.category);
-            if(onum>=groupList.Count)
-                onum=groupList.Count-1;
-            groupList[onum].gameObject.SetActive(true);
+            int groupIndex=AllTypes.getDropdownNum(AllTypes.CATEGORY_DISC,task.category);
+            if(groupIndex>=groupList.Count)
+                groupIndex=groupList.Count-1;
+            groupList[groupIndex].gameObject.SetActive(true);
             // Reparenting into the folder's content makes the card appear under that folder
             // heading.
-            gameObject.transform.parent=groupList[onum].content.transform;
+            gameObject.transform.parent=groupList[groupIndex].content.transform;
         }
         onUpdate();
     }

@@ -91,10 +91,10 @@ public class WindowFindChat : CommonWindow
         }
         GameObject chatObj = AssetManager.getPrefab("Objects/"+ prefab, ChatsList.transform);
         chatObj.transform.SetSiblingIndex(index);
-        ShowChatSelect scl = chatObj.GetComponent<ShowChatSelect>();
-        scl.init(chat, RefreshContent);
-        chatList.Add(chat.id, scl);
-        return scl;
+        ShowChatSelect chatSelect = chatObj.GetComponent<ShowChatSelect>();
+        chatSelect.init(chat, RefreshContent);
+        chatList.Add(chat.id, chatSelect);
+        return chatSelect;
     }
 
 
