@@ -111,7 +111,7 @@ public class ShowChatsPanel : MonoBehaviour
         // through the role.
         Title.gameObject.SetActive(!(Settings.roleAction("chat_add")));
         //Сворачивание и разворачивание чата при клике
-        btnSizeToggle.init(new System.Action(() => Logic.Main.Hud.switchPanel(false, false)), Logic.Main.Hud.minimizeChats);
+        btnSizeToggle.init(() => Logic.Main.Hud.switchPanel(false, false), Logic.Main.Hud.minimizeChats);
         //Поиск чата в списке
         if (searchField != null)
         {
@@ -225,7 +225,7 @@ public class ShowChatsPanel : MonoBehaviour
         {
             // After the chat is made the list is refreshed with newChats true, so entries added
             // then are marked as new.
-            Logic.Chats.AddChat(CurCategoryChats, null, new System.Action(() => { Refresh(true, CurCategoryChats); }));
+            Logic.Chats.AddChat(CurCategoryChats, null, () => { Refresh(true, CurCategoryChats); });
         }
     }
 
@@ -362,23 +362,23 @@ public class ShowChatsPanel : MonoBehaviour
         }
 
         // добавление чата в список и если чат новый отображение
-        ShowChat ss = t.GetComponent<ShowChat>();
-        ss.init(chat);
+        ShowChat showChat = t.GetComponent<ShowChat>();
+        showChat.init(chat);
         // Dictionary.Add throws if the id is already listed, so callers must check chatList first
         // as Refresh does.
-        chatList.Add(chat.id, ss);
+        chatList.Add(chat.id, showChat);
         if (newChats)
         {
-            ss.setAsNew();
+            showChat.setAsNew();
         }
 
         // Unread messages or a new task mark the entry as new even when newChats is false.
         if (chat.notReaded || chat.newTask)
         {
-            ss.setAsNew();
+            showChat.setAsNew();
         }
 
-        return ss;
+        return showChat;
     }
     /// <summary>
     /// Проверка непрочитанных сообщений в чате, обновление 

@@ -85,7 +85,7 @@ public class WindowEditTask : CommonWindow
 		window.chatData = chatData;
 		window.chatTask = chatTask;
 	    if(window.chatTask != null)
-	       window.myChatTaskRes = chatTask.getTaseRes(Logic.Main.User.id);
+	       window.myChatTaskRes = chatTask.getTaskRes(Logic.Main.User.id);
 		// onShow runs after callback, chatData, chatTask and myChatTaskRes are assigned, since
 		// init reads all of them and returns early when chatData is null.
 		window.onShow(true, false);
@@ -147,8 +147,8 @@ public class WindowEditTask : CommonWindow
 				{
 					// For QR tasks the picture slot shows the shared result stored under user id
 					// -1 rather than the task logo; its media key is built as "id:code".
-					if (chatTask.getTaseRes(-1) != null)
-					   img.setUrl = Logic.Queries.getMediaUrl(chatTask.getTaseRes(-1).val, "content", "task", chatTask.getTaseRes(-1).id +":"+ chatTask.getTaseRes(-1).code); 
+					if (chatTask.getTaskRes(-1) != null)
+					   img.setUrl = Logic.Queries.getMediaUrl(chatTask.getTaskRes(-1).val, "content", "task", chatTask.getTaskRes(-1).id +":"+ chatTask.getTaskRes(-1).code); 
 				}
 				else
 					img.setUrl = chatTask.getImgUrl(imgId);
@@ -431,15 +431,15 @@ public class WindowEditTask : CommonWindow
 				listUserTasks = new Dictionary<string, UserListObj>();
 				// Results with a negative uid, such as the shared QR entry at -1, are not
 				// per-student and are left out of the list.
-				foreach (var resp in chatTask.TaskRes)
+				foreach (var res in chatTask.TaskRes)
 				{
-				    if (resp.Value.uid >= 0)
+				    if (res.Value.uid >= 0)
 					{
-						var uid = resp.Value.uid.ToString();
+						var uid = res.Value.uid.ToString();
 						var sort = "0";
-                        if (Logic.Main.User.globalUsers.ContainsKey(resp.Value.uid))
+                        if (Logic.Main.User.globalUsers.ContainsKey(res.Value.uid))
 						{
-                            var gUser = Logic.Main.User.globalUsers[resp.Value.uid];
+                            var gUser = Logic.Main.User.globalUsers[res.Value.uid];
 							// Keys use "id_code" so a student with a submission is not added a
 							// second time by the all-users pass below.
 							uid = gUser.id + "_" + gUser.code;
@@ -451,7 +451,7 @@ public class WindowEditTask : CommonWindow
 						    sort = gUser.group + " " + gUser.name;
 						}
 						var item = Base.AssetManager.getPrefab("Objects/Task_ResUser", userScroll.transform).GetComponent<ShowTaskRes>();
-						item.init(resp.Value, chatTask);
+						item.init(res.Value, chatTask);
 						listUserTasks.Add(uid, new UserListObj(){view = item.gameObject, sort = sort});
 					}
 				}
@@ -465,9 +465,9 @@ public class WindowEditTask : CommonWindow
 					        continue;
 					    }
 
-						if (Main.User.groupUsers.ContainsKey(@group))
+						if (Main.User.groupUsers.ContainsKey(group))
 						{
-							foreach (var user in Main.User.groupUsers[@group])
+							foreach (var user in Main.User.groupUsers[group])
 							{
 								string uid;
 							    string name = "Task_ChatUser";
@@ -590,10 +590,10 @@ public class WindowEditTask : CommonWindow
 	{
 		if (chatTask.category == AllTypes.TASK_RES_QR)
 		{
-			var taskRes = chatTask.getTaseRes(-1);
+			var taskRes = chatTask.getTaskRes(-1);
 			var url = "";
 			if(taskRes != null)
-				url =Logic.Queries.getMediaUrl(chatTask.getTaseRes(-1).val, "content", "task", taskRes.id + ":" + taskRes.code);
+				url =Logic.Queries.getMediaUrl(chatTask.getTaskRes(-1).val, "content", "task", taskRes.id + ":" + taskRes.code);
 			WindowViewMedia.show(url, null, "WindowViewMedia");
 		}
 		else
