@@ -409,7 +409,7 @@ public class Hud : MonoBehaviour {
 		Main.Hud.onClearChats();
 		Main.Hud.curTypeRight = AllTypes.CHAT_PANEL_MESS;
 		delChatPanel();
-		Main.Hud.CurCategoryChats = AllTypes.CATEGORY_CHAT_VACANСY;
+		Main.Hud.CurCategoryChats = AllTypes.CATEGORY_CHAT_VACANCY;
 		Main.Hud.onShowChats(true);
 	}
 
@@ -423,7 +423,7 @@ public class Hud : MonoBehaviour {
 		string namePref = "Panels/ChatsPanel";
 		if (Main.Hud.CurCategoryChats == AllTypes.CATEGORY_CHAT_EVENT)
 			namePref = "Panels/EventsPanel";
-		if (Main.Hud.CurCategoryChats == AllTypes.CATEGORY_CHAT_VACANСY)
+		if (Main.Hud.CurCategoryChats == AllTypes.CATEGORY_CHAT_VACANCY)
 			namePref = "Panels/VacancyPanel";
 
 		if (curChatPanel != null)

@@ -98,7 +98,7 @@ public class ShowChatsPanel : MonoBehaviour
         if (CurCategoryChats == AllTypes.CATEGORY_CHAT_EVENT)
         {
             btnAddChat.gameObject.SetActive(Main.User.isAdmin);
-        } else if (CurCategoryChats == AllTypes.CATEGORY_CHAT_VACANСY)
+        } else if (CurCategoryChats == AllTypes.CATEGORY_CHAT_VACANCY)
         {
             btnAddChat.gameObject.SetActive(Main.User.isEmployer);
         } else
@@ -255,7 +255,7 @@ public class ShowChatsPanel : MonoBehaviour
             textAddChat.text = Translate.getText("Новое мероприятие");
         }
         // если чат категории  вакансия будет выведен соответствующий заголовок и кнопка
-        else if (CurCategoryChats == AllTypes.CATEGORY_CHAT_VACANСY)
+        else if (CurCategoryChats == AllTypes.CATEGORY_CHAT_VACANCY)
         {
             textTitle.text = Translate.getText("Вакансии");
             textAddChat.text = Translate.getText("Новая вакансия");
@@ -344,7 +344,7 @@ public class ShowChatsPanel : MonoBehaviour
         }
 
         // если вакансии
-        if (CurCategoryChats == AllTypes.CATEGORY_CHAT_VACANСY)
+        if (CurCategoryChats == AllTypes.CATEGORY_CHAT_VACANCY)
         {
             // то соответствующий шаблон
             templ = "ChatVacancy";
@@ -466,7 +466,7 @@ public class ShowChatsPanel : MonoBehaviour
             {
                 messText.text = Translate.getText("Мероприятия отсутствуют");
             }
-            else if (Main.Hud.CurCategoryChats == AllTypes.CATEGORY_CHAT_VACANСY)
+            else if (Main.Hud.CurCategoryChats == AllTypes.CATEGORY_CHAT_VACANCY)
             {
                 messText.text = Translate.getText("Список вакансий пуст");
             }

@@ -291,7 +291,7 @@ public class ShowMainPanel : MonoBehaviour
     {
         newMessDisc.gameObject.SetActive(Main.User.chats.hasNotReaded(AllTypes.CATEGORY_CHAT_DISC));
         newMessChats.gameObject.SetActive(Main.User.chats.hasNotReaded(AllTypes.CATEGORY_CHAT_NULL));
-        newVacancyChats.gameObject.SetActive(Main.User.chats.hasNotReaded(AllTypes.CATEGORY_CHAT_VACANСY));
+        newVacancyChats.gameObject.SetActive(Main.User.chats.hasNotReaded(AllTypes.CATEGORY_CHAT_VACANCY));
 
 
         resize();

@@ -55,7 +55,7 @@ public class ShowVictorinaQuestion : MonoBehaviour {
 		contNext.SetActive(true);
 		// Each type gets its own hint. For a plain choice, cntansw is how many answers may be
 		// picked at once.
-		if (question.type == AllTypes.VICTORINA_SEQUENСE) {
+		if (question.type == AllTypes.VICTORINA_SEQUENCE) {
 			Mess.text = "Выберите все ответы";
 		}
 		else if (question.type == AllTypes.VICTORINA_EQUAL) {
@@ -191,7 +191,7 @@ public class ShowVictorinaQuestion : MonoBehaviour {
 	/// Handles a click on an answer. What it does depends on the question type.
 	/// </summary>
 	void onSelect(ShowVictorinaAnswer answerClick) {
-		if (question.type == AllTypes.VICTORINA_SEQUENСE) {
+		if (question.type == AllTypes.VICTORINA_SEQUENCE) {
 			// In a sequence only the most recently numbered answer can be un-numbered, so the
 			// numbers stay a gap-free run 1..curSelectedCnt.
 			if (answerClick.selectedNum > 0) {
@@ -260,7 +260,7 @@ public class ShowVictorinaQuestion : MonoBehaviour {
 	/// </summary>
 	void onNext() {
 		List<string> answers = new List<string>();
-		if (question.type == AllTypes.VICTORINA_SEQUENСE) {
+		if (question.type == AllTypes.VICTORINA_SEQUENCE) {
 			// Sorting by the assigned order number lists the answers in the user's chosen order
 			// before they are joined.
 			showAnswers.Sort((x, y) => x.selectedNum.CompareTo(y.selectedNum));
@@ -293,7 +293,7 @@ public class ShowVictorinaQuestion : MonoBehaviour {
 			}
 		} else {
 			foreach (var showAnswer in showAnswers) {
-				if (question.type == AllTypes.VICTORINA_SEQUENСE) {
+				if (question.type == AllTypes.VICTORINA_SEQUENCE) {
 					if (showAnswer.num > 0) {
 						answers.Add (showAnswer.num.ToString ());
 					}

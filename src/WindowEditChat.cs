@@ -305,7 +305,7 @@ public class WindowEditChat : CommonWindow
             header.text = Translate.getText("Мероприятие");
             imgHelp.text = Translate.getText("изображение\n300x200");
         }
-        else if (Main.Hud.CurCategoryChats == AllTypes.CATEGORY_CHAT_VACANСY)
+        else if (Main.Hud.CurCategoryChats == AllTypes.CATEGORY_CHAT_VACANCY)
         {
             header.text = Translate.getText("Вакансия");
         }

@@ -41,7 +41,7 @@ public class WindowEditVacancy : CommonWindow
     /// <summary>
     /// Every post created here uses the vacancy category.
     /// </summary>
-    private string category = AllTypes.CATEGORY_CHAT_VACANСY;
+    private string category = AllTypes.CATEGORY_CHAT_VACANCY;
 
     public static void show(ChatData chatData, System.Action callback = null)
     {

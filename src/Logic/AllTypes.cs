@@ -14,7 +14,7 @@ namespace Logic
         public static string CATEGORY_CHAT_NULL = "";
         public static string CATEGORY_CHAT_DISC = "disc";//Категория канала дисциплина
         public static string CATEGORY_CHAT_EVENT = "evnt";//Категория канала мероприятие
-        public static string CATEGORY_CHAT_VACANСY = "vacn";//Категория канала вакансии
+        public static string CATEGORY_CHAT_VACANCY = "vacn";//Категория канала вакансии
         public static string CHAT_PANEL_MESS = "mess";
         public static string CHAT_PANEL_TASK = "task";
         public static string CHAT_PANEL_CONTENT = "content";
@@ -152,7 +152,7 @@ namespace Logic
         };
 
         public static string VICTORINA_SELECT = "выбор";
-        public static string VICTORINA_SEQUENСE = "последовательность";
+        public static string VICTORINA_SEQUENCE = "последовательность";
         public static string VICTORINA_EQUAL = "соответствие";
         public static string VICTORINA_WRITE = "ввод";
 

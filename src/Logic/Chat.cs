@@ -797,7 +797,7 @@ namespace Logic
         //Вакансия    
         public bool isVacancy()
         {
-            if (category == AllTypes.CATEGORY_CHAT_VACANСY)
+            if (category == AllTypes.CATEGORY_CHAT_VACANCY)
             {
                 return true;
             }

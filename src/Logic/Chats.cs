@@ -403,7 +403,7 @@ namespace Logic {
         }
 		
 		public static void AddChat(string CurCategoryChats, ChatDataBlank _chatBlank=null, Action callback = null) {
-			if(CurCategoryChats==AllTypes.CATEGORY_CHAT_VACANСY)
+			if(CurCategoryChats==AllTypes.CATEGORY_CHAT_VACANCY)
 				WindowEditVacancy.show(null, callback);
 			else
 				WindowEditChat.show(null, _chatBlank, callback);
