@@ -60,7 +60,10 @@ namespace App.Tests
                 app.see("ChatVacancy/chatName \"Стажёр-программист\"");
                 app.acts("click ChatVacancy/btnClick", "click MessPanel/chatMenu/btnSett");
                 app.see("WindowEditVacancy/txtStatus \"в этой беседе (#3) ваш статус Администратор\"");
-                app.acts("file " + logo, "click WindowEditVacancy/btnImage", "type WindowEditVacancy/condition Удалённо, 20 часов в неделю", "click WindowEditVacancy/btn_ok");
+                // The logo's upload is let finish first, as its reply carries the chat as it was before the edit.
+                app.acts("file " + logo, "click WindowEditVacancy/btnImage");
+                app.idle();
+                app.acts("type WindowEditVacancy/condition Удалённо, 20 часов в неделю", "click WindowEditVacancy/btn_ok");
                 app.act("click MessPanel/chatMenu/btnTask");
                 app.see("TaskVacancyPanel/condition \"Удалённо, 20 часов в неделю\"");
                 var image = app.player.find("ChatVacancy/chatImage").GetComponent<Image>();
