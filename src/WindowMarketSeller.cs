@@ -65,12 +65,12 @@ public class WindowMarketSeller : CommonWindow {
         var rect = go.GetComponent<RectTransform>();
         rect.localPosition = new Vector3(0f, 0f, 0f);
         rect.localScale = new Vector3(1f, 1f, 1f);
-        var win = go.GetComponent<WindowMarketSeller>();
-        win.name = pref;
-        win.addBack(go);
-        win.close_callback = _close;
-        WindowsArray.Add(win);
-        win.onShow(animate: false);
+        var window = go.GetComponent<WindowMarketSeller>();
+        window.name = pref;
+        window.addBack(go);
+        window.close_callback = _close;
+        WindowsArray.Add(window);
+        window.onShow(animate: false);
     }
 
     public override void init() {

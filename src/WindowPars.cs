@@ -25,17 +25,17 @@ public class WindowPars : CommonWindow {
             return;
         }
         
-        var windowObj = AssetManager.getWindowPrefab(pref, Main.WindowParent);
-        var rt = windowObj.GetComponent<RectTransform>();
-        rt.localPosition = new Vector3(0f, 0f, 0f);
-        rt.localScale = new Vector3(1f, 1f, 1f);
-        var newWindow = windowObj.GetComponent<WindowPars>();
-        newWindow.name = pref;
-        newWindow.addBack(windowObj);
-        newWindow.chat = _chat;
-        newWindow.group = _group;
-        WindowsArray.Add(newWindow);
-        newWindow.onShow(animate: false);
+        var go = AssetManager.getWindowPrefab(pref, Main.WindowParent);
+        var rect = go.GetComponent<RectTransform>();
+        rect.localPosition = new Vector3(0f, 0f, 0f);
+        rect.localScale = new Vector3(1f, 1f, 1f);
+        var window = go.GetComponent<WindowPars>();
+        window.name = pref;
+        window.addBack(go);
+        window.chat = _chat;
+        window.group = _group;
+        WindowsArray.Add(window);
+        window.onShow(animate: false);
     }
 
     public override void init() {

@@ -43,16 +43,16 @@ public class WindowParsStats : CommonWindow {
             return;
         }
         
-        var windowObj = AssetManager.getWindowPrefab(pref, Main.WindowParent);
-        var rt = windowObj.GetComponent<RectTransform>();
-        rt.localPosition = new Vector3(0f, 0f, 0f);
-        rt.localScale = new Vector3(1f, 1f, 1f);
-        var newWindow = windowObj.GetComponent<WindowParsStats>();
-        newWindow.name = pref;
-        newWindow.addBack(windowObj);
-        newWindow.chatData = _chat;
-        WindowsArray.Add(newWindow);
-        newWindow.onShow(animate: false);
+        var go = AssetManager.getWindowPrefab(pref, Main.WindowParent);
+        var rect = go.GetComponent<RectTransform>();
+        rect.localPosition = new Vector3(0f, 0f, 0f);
+        rect.localScale = new Vector3(1f, 1f, 1f);
+        var window = go.GetComponent<WindowParsStats>();
+        window.name = pref;
+        window.addBack(go);
+        window.chatData = _chat;
+        WindowsArray.Add(window);
+        window.onShow(animate: false);
     }
 
     public override void init() {
